@@ -1,0 +1,35 @@
+using System;
+
+namespace Hydra.Sdk.Backend.Extension
+{
+    internal static class StringExtensions
+    {
+        internal static string TryFetchOAuthCode(this string responseData)
+        {
+            if (string.IsNullOrEmpty(responseData))
+                return null;
+            const string start = "code=";
+            var index = responseData.IndexOf(start, StringComparison.Ordinal);
+            if (index < 0)
+                return null;
+            // Everything after the first "code=" is kept, so later parameters stay attached; only
+            // trailing ampersands are trimmed.
+            return responseData.Substring(index + start.Length)
+                .TrimEnd(new[] { '&' });
+        }
+
+        internal static bool Contains(this string stringData, string containedString, StringComparison comparisonType)
+        {
+            // Throws when stringData is null, unlike the string-only overloads callers may expect.
+            return stringData.IndexOf(
+                containedString,
+                comparisonType) >= 0;
+        }
+
+        internal static string ToLowerString(this object item)
+        {
+            // Uses the current culture's lowercasing rules.
+            return item.ToString().ToLower();
+        }
+    }
+}

@@ -1,0 +1,22 @@
+using Hydra.Sdk.Backend.Response;
+using Hydra.Sdk.Backend.Response.GetCurrentUser;
+using Newtonsoft.Json.Linq;
+
+namespace Hydra.Sdk.Backend.Mapper
+{
+    /// <summary>
+    /// Builds the current user from the "subscriber" object; a missing key or required field
+    /// throws.
+    /// </summary>
+    class GetCurrentUserMapper : BaseResponseMapper<GetCurrentUserResponse>
+    {
+        internal override GetCurrentUserResponse FromResponse(string data)
+        {
+            var subscriber = new Subscriber((JObject)JObject.Parse(data)["subscriber"]);
+            return new GetCurrentUserResponse
+            {
+                Subscriber = subscriber
+            };
+        }
+    }
+}

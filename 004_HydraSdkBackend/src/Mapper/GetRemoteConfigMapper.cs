@@ -1,0 +1,72 @@
+using System;
+using System.Collections.Generic;
+using Newtonsoft.Json.Linq;
+using Hydra.Sdk.Backend.Response;
+
+namespace Hydra.Sdk.Backend.Mapper
+{
+    /// <summary>
+    /// Pulls support emails, routed server addresses and a bypass hash out of the remote config.
+    /// </summary>
+    class GetRemoteConfigMapper : BaseResponseMapper<GetRemoteConfigResponse>
+    {
+        internal override GetRemoteConfigResponse FromResponse(string data)
+        {
+            JObject o = JObject.Parse(data);
+
+            // Unlike the later sections, "application.support" is required; a missing path throws.
+            var supportEmailsTokens = o["application"]["support"];
+
+            var supportEmails = new List<string>();
+            foreach (var email in supportEmailsTokens.AsJEnumerable())
+            {
+                supportEmails.Add(email.Value<string>());
+            }
+
+            var ipAddresses = new List<string>();
+            // The route section is optional; a missing path leaves the address list empty rather
+            // than failing.
+            try
+            {
+                var iplist = o["sd"]["sd"]["routes"]["torrent"]["sections"];
+                foreach (var servers in iplist)
+                {
+                    foreach (var server in servers["servers"])
+                    {
+                        // Each server entry is walked down two levels, and the first child of each
+                        // innermost item is read as an address string.
+                        foreach (var ip in server)
+                        {
+                            foreach (var ipDescription in ip)
+                            {
+                                var innerIP = ipDescription.First;
+                                ipAddresses.Add(innerIP.Value<string>());
+                            }
+                        }
+                    }
+                }
+            }
+            catch (NullReferenceException)
+            {
+            }
+
+            var configRes = new GetRemoteConfigResponse
+            {
+                SupportEmails = supportEmails,
+                IpAddresses = ipAddresses
+            };
+
+            // Missing "files" or "bpl" leaves ByPassHash unset.
+            try
+            {
+                var files = o["files"];
+                configRes.ByPassHash = files["bpl"].Value<string>();
+            }
+            catch (NullReferenceException)
+            {
+            }
+
+            return configRes;
+        }
+    }
+}

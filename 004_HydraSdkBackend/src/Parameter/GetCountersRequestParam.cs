@@ -1,0 +1,26 @@
+using Hydra.Sdk.Common.Extension;
+
+namespace Hydra.Sdk.Backend.Parameter
+{
+    /// <summary>
+    /// Counters need both an access token and a username; empty strings are rejected like null.
+    /// </summary>
+    public sealed class GetCountersRequestParam : BaseRequestParam
+    {
+        public GetCountersRequestParam(string accessToken, string username)
+        {
+            AccessToken = accessToken;
+            Username = username;
+            ThrowIfNotIntegral();
+        }
+
+        public string AccessToken { get;}
+        public string Username { get;}
+
+        public override void ThrowIfNotIntegral()
+        {
+            AccessToken.ThrowIfNullOrEmpty(RequestParametersException.Create(nameof(AccessToken)));
+            Username.ThrowIfNullOrEmpty(RequestParametersException.Create(nameof(Username)));
+        }
+    }
+}

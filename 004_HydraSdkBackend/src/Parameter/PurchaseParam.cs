@@ -1,0 +1,28 @@
+using Hydra.Sdk.Common.Extension;
+
+namespace Hydra.Sdk.Backend.Parameter
+{
+    /// <summary>
+    /// Token and type are required; the purchase token may be null.
+    /// </summary>
+    public sealed class PurchaseParam : BaseRequestParam
+    {
+        public PurchaseParam(string accessToken, string type, string token = null)
+        {
+            AccessToken = accessToken;
+            Type = type;
+            Token = token;
+            ThrowIfNotIntegral();
+        }
+
+        public string AccessToken { get; }
+        public string Type { get; }
+        public string Token { get; }
+
+        public override void ThrowIfNotIntegral()
+        {
+            AccessToken.ThrowIfNullOrEmpty(RequestParametersException.Create(nameof(AccessToken)));
+            Type.ThrowIfNullOrEmpty(RequestParametersException.Create(nameof(Type)));
+        }
+    }
+}

@@ -1,0 +1,264 @@
+using System;
+using System.Text;
+using System.Threading.Tasks;
+using Hydra.Sdk.Backend.Extension;
+using Hydra.Sdk.Backend.Mapper;
+using Hydra.Sdk.Backend.Misc;
+using Hydra.Sdk.Backend.Parameter;
+using Hydra.Sdk.Backend.Response;
+using Hydra.Sdk.Common.IoC;
+using Hydra.Sdk.Common.Provider;
+
+namespace Hydra.Sdk.Backend.Proxy
+{
+    /// <summary>
+    /// Builds and sends each partner backend request; every call adds a "nocache" query value taken
+    /// from the current clock ticks, so URLs differ from call to call.
+    /// </summary>
+    internal class PartnerBackendServiceProxy : BaseProxy
+    {
+        private const string RemoteConfigWindowsDeviceType = "windows";
+
+        private const string LoginPath = "user/login";
+        private const string LogoutPath = "user/logout";
+        private const string CredentialsPath = "user/credentials";
+        private const string ProvidePath = "user/provide";
+        private const string CountriesPath = "user/countries";
+        private const string CountersPath = "user/counters";
+        private const string IsConenctedPath = "user/isVpn";
+        private const string ConfigPath = "user/config";
+        private const string RemainingTrafficPath = "user/remainingTraffic";
+        private const string RemoteConfigPath = "user/remoteConfig";
+        private const string PurchasePath = "user/purchase";
+        private const string CurrentPath = "user/current";
+        private const string Verify = "user/verify";
+
+        private static readonly PostLoginMapper PostLoginMapper;
+        private static readonly GetIsConnectedMapper GetIsConnectedMapper;
+        private static readonly GetVerifyMapper GetVerifyMapper;
+        private static readonly GetCountersMapper GetCountersMapper;
+        private static readonly GetCredentialsMapper GetCredentialsMapper;
+        private static readonly GetProvideMapper GetProvideMapper;
+        private static readonly GetCountriesMapper GetCountriesMapper;
+        private static readonly GetConfigMapper GetConfigMapper;
+        private static readonly GetLogoutMapper GetLogoutMapper;
+        private static readonly GetRemainingTrafficMapper GetRemainingTrafficMapper;
+        private static readonly GetRemoteConfigMapper GetRemoteConfigMapper;
+        private static readonly PostPurchaseMapper PostPurchaseMapper;
+        private static readonly GetCurrentUserMapper GetCurrentUserMapper;
+
+        /// <summary>
+        /// Read from the container on every use, so a change to the configured carrier id applies
+        /// to the next request.
+        /// </summary>
+        private string CarrierId => HydraIoc.Container.Resolve<IBackendConfigurationProvider>().CarrierId;
+
+        /// <summary>
+        /// Mappers are built once per process and shared by every proxy instance.
+        /// </summary>
+        static PartnerBackendServiceProxy()
+        {
+            GetLogoutMapper = new GetLogoutMapper();
+            PostLoginMapper = new PostLoginMapper();
+            GetIsConnectedMapper = new GetIsConnectedMapper();
+            GetVerifyMapper = new GetVerifyMapper();
+            GetCountersMapper = new GetCountersMapper();
+            GetCredentialsMapper = new GetCredentialsMapper();
+            GetCountriesMapper = new GetCountriesMapper();
+            GetConfigMapper = new GetConfigMapper();
+            GetRemainingTrafficMapper = new GetRemainingTrafficMapper();
+            GetRemoteConfigMapper = new GetRemoteConfigMapper();
+            PostPurchaseMapper = new PostPurchaseMapper();
+            GetCurrentUserMapper = new GetCurrentUserMapper();
+            GetProvideMapper = new GetProvideMapper();
+        }
+
+        internal PartnerBackendServiceProxy(string baseUrl) : base(baseUrl)
+        {
+        }
+
+        /// <summary>
+        /// Throws on bad parameters; the service layer checks them first and returns a failed
+        /// result instead.
+        /// </summary>
+        internal Task<PostLoginResponse> LoginAsync(LoginParam loginParam)
+        {
+            loginParam.ThrowIfNotIntegral();
+
+            // The device id is sent as Base64 of the UTF-8 text "carrierId_deviceId". For example,
+            // carrier "c" with device "d" encodes "c_d".
+            string deviceIdBase64 =
+                Convert.ToBase64String(Encoding.UTF8.GetBytes(string.Concat(CarrierId, "_", loginParam.DeviceId)));
+
+            // Language, country and time zone from SystemInfo are sent with the login request.
+            var systemInfo = new SystemInfo();
+            return Post()
+                .SetResourcePath(LoginPath)
+                .AddUrlSegment("access_token", loginParam.OAuthAccessToken)
+                .AddUrlSegment("device_id", deviceIdBase64)
+                .AddUrlSegment("device_type", loginParam.DeviceType.GetDescription())
+                .AddUrlSegment("carrier_id", CarrierId)
+                .AddUrlSegment("auth_method", loginParam.AuthenticationMethod.Method)
+                .AddUrlSegment("device_name", loginParam.DeviceName)
+                .AddUrlSegment("nocache", DateTime.Now.Ticks)
+                .AddUrlSegment("language", systemInfo.Language)
+                .AddUrlSegment("country", systemInfo.Country)
+                .AddUrlSegment("tz", systemInfo.Timezone)
+                .Execute(PostLoginMapper);
+        }
+
+        internal Task<GetLogoutResponse> LogoutAsync(LogoutRequestParam parameters)
+        {
+            parameters.ThrowIfNotIntegral();
+
+            return Get()
+                .SetResourcePath(LogoutPath)
+                .AddUrlSegment("access_token", parameters.AccessToken)
+                .AddUrlSegment("nocache", DateTime.Now.Ticks)
+                .Execute(GetLogoutMapper);
+        }
+
+        internal Task<GetVerifyResponse> VerifyAsync(VerifyParam parameters)
+        {
+            parameters.ThrowIfNotIntegral();
+
+            // Username and password go in the query string of a GET request.
+            return Get()
+                .SetResourcePath(Verify)
+                .AddUrlSegment("username", parameters.Username)
+                .AddUrlSegment("password", parameters.Password)
+                .AddUrlSegment("nocache", DateTime.Now.Ticks)
+                .Execute(GetVerifyMapper);
+        }
+
+        internal Task<GetCredentialsResponse> GetCredentialsAsync(GetCredentialsParam parameters)
+        {
+            parameters.ThrowIfNotIntegral();
+
+            // Country is added only when it is set; the type goes in lower case.
+            return Get()
+                .SetResourcePath(CredentialsPath)
+                .AddUrlSegment("access_token", parameters.AccessToken)
+                .AddUrlSegment("cert", parameters.WithCertificate)
+                .AddUrlSegmentIfNotNull("country", parameters.CountryCode)
+                .AddUrlSegment("type", parameters.VpnType.Type.ToLowerString())
+                .AddUrlSegment("nocache", DateTime.Now.Ticks)
+                .Execute(GetCredentialsMapper);
+        }
+
+        /// <summary>
+        /// Same query as credentials; only the path and the mapper differ.
+        /// </summary>
+        internal Task<GetProvideResponse> GetProvideAsync(GetCredentialsParam parameters)
+        {
+            parameters.ThrowIfNotIntegral();
+
+            return Get()
+                .SetResourcePath(ProvidePath)
+                .AddUrlSegment("access_token", parameters.AccessToken)
+                .AddUrlSegment("cert", parameters.WithCertificate)
+                .AddUrlSegmentIfNotNull("country", parameters.CountryCode)
+                .AddUrlSegment("type", parameters.VpnType.Type.ToLowerString())
+                .AddUrlSegment("nocache", DateTime.Now.Ticks)
+                .Execute(GetProvideMapper);
+        }
+
+        internal Task<GetCountriesResponse> GetCountriesAsync(string accessToken = null)
+        {
+            // The type is always "hydra-tcp" for the country list.
+            return Get()
+                .SetResourcePath(CountriesPath)
+                .AddUrlSegmentIfNotNull("access_token", accessToken)
+                .AddUrlSegment("type", "hydra-tcp")
+                .AddUrlSegment("nocache", DateTime.Now.Ticks)
+                .Execute(GetCountriesMapper);
+        }
+
+        internal Task<GetCountersResponse> GetCounters(GetCountersRequestParam parameters)
+        {
+            return Get()
+                .SetResourcePath(CountersPath)
+                .AddUrlSegment("access_token", parameters.AccessToken)
+                .AddUrlSegment("username", parameters.Username)
+                .AddUrlSegment("nocache", DateTime.Now.Ticks)
+                .Execute(GetCountersMapper);
+        }
+
+        internal Task<GetIsConnectedResponse> IsConnectedAsync()
+        {
+            return Get()
+                .SetResourcePath(IsConenctedPath)
+                .AddUrlSegment("nocache", DateTime.Now.Ticks)
+                .Execute(GetIsConnectedMapper);
+        }
+
+        internal Task<GetConfigResponse> GetConfigAsync()
+        {
+            return Get()
+                .SetResourcePath(ConfigPath)
+                .AddUrlSegment("nocache", DateTime.Now.Ticks)
+                .Execute(GetConfigMapper);
+        }
+
+        internal Task<GetRemainingTrafficResponse> GetRemainingTrafficAsync(GetRemaningTrafficParam parameters)
+        {
+            return Get()
+                .SetResourcePath(RemainingTrafficPath)
+                .AddUrlSegment("access_token", parameters.AccessToken)
+                .AddUrlSegment("nocache", DateTime.Now.Ticks)
+                .Execute(GetRemainingTrafficMapper);
+        }
+
+        /// <summary>
+        /// Uses the same Base64 "carrierId_deviceId" device id that login sends.
+        /// </summary>
+        internal Task<GetRemoteConfigResponse> GetRemoteConfig(RemoteConfigParam parameters)
+        {
+            string deviceIdBase64 =
+                Convert.ToBase64String(Encoding.UTF8.GetBytes(String.Concat(CarrierId, "_", parameters.DeviceId)));
+
+            string deviceType;
+            // WindowsExe is sent as "windows" here instead of its own description; every other
+            // device type sends its description.
+            if (parameters.DeviceType == DeviceType.WindowsExe)
+            {
+                deviceType = RemoteConfigWindowsDeviceType;
+            }
+            else
+            {
+                deviceType = parameters.DeviceType.GetDescription();
+            }
+
+            return Get()
+                .SetResourcePath(RemoteConfigPath)
+                .AddUrlSegment("nocache", DateTime.Now.Ticks)
+                .AddUrlSegment("carrier_id", CarrierId)
+                .AddUrlSegment("access_token", parameters.AccessToken)
+                .AddUrlSegment("device_type", deviceType)
+                .AddUrlSegment("device_id", deviceIdBase64)
+                .Execute(GetRemoteConfigMapper);
+        }
+
+        internal Task<PostPurchaseResponse> PostPurchaseAsync(PurchaseParam parameters)
+        {
+            // POST, but all values still go in the query string; no body is set.
+            return Post()
+                .SetResourcePath(PurchasePath)
+                .AddUrlSegment("access_token", parameters.AccessToken)
+                .AddUrlSegment("type", parameters.Type)
+                .AddUrlSegment("token", parameters.Token)
+                .AddUrlSegment("nocache", DateTime.Now.Ticks)
+                .Execute(PostPurchaseMapper);
+        }
+        
+        internal Task<GetCurrentUserResponse> GetCurrentUserAsync(string accessToken)
+        {
+            return Get()
+                .SetResourcePath(CurrentPath)
+                .AddUrlSegment("access_token", accessToken)
+                .AddUrlSegment("nocache", DateTime.Now.Ticks)
+                .Execute(GetCurrentUserMapper);
+        }
+
+    }
+}

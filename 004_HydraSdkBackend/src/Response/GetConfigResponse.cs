@@ -1,0 +1,12 @@
+using System.Collections.Generic;
+
+namespace Hydra.Sdk.Backend.Response
+{
+    /// <summary>
+    /// Config data as key/value strings; null when the call failed.
+    /// </summary>
+    public class GetConfigResponse : BaseApiResult
+    {
+        public Dictionary<string, string> Data { get; set; }
+    }
+}

@@ -1,0 +1,13 @@
+using Hydra.Sdk.Backend.Misc;
+using Newtonsoft.Json;
+
+namespace Hydra.Sdk.Backend.Response
+{
+    /// <summary>
+    /// VPN credentials; null when the call failed.
+    /// </summary>
+    public class GetCredentialsResponse : BaseApiResult
+    {
+        public VpnCredentials VpnCredentials { get; set; }
+    }
+}

@@ -1,0 +1,12 @@
+using Newtonsoft.Json;
+
+namespace Hydra.Sdk.Backend.Response
+{
+    /// <summary>
+    /// Connection flag; false both when not connected and when the call failed.
+    /// </summary>
+    public class GetIsConnectedResponse : BaseApiResult
+    {
+        public bool IsConnected { get; set; }
+    }
+}

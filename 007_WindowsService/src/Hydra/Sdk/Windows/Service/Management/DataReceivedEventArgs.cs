@@ -1,0 +1,17 @@
+using System;
+using System.Net.Sockets;
+
+namespace Hydra.Sdk.Windows.Service.Management
+{
+    internal class DataReceivedEventArgs : EventArgs
+    {
+        public string Data { get; }
+        public TcpClient Client { get; }
+
+        public DataReceivedEventArgs(string data, TcpClient client)
+        {
+            Data = data;
+            Client = client;
+        }
+    }
+}

@@ -1,0 +1,68 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Hydra.Sdk.Common.IoC;
+using Hydra.Sdk.Vpn2.IoC;
+using Hydra.Sdk.Vpn2.Service;
+using Hydra.Sdk.Windows.Service.Management.Commands;
+
+namespace Hydra.Sdk.Windows.Service.Management
+{
+    internal class VpnManagement
+    {
+        private readonly List<ManagementCommand> commands;
+        private readonly EventsTcpServer eventsTcpServer;
+        private readonly IHydraVpnClient hydraVpnClient;
+        private ManagementTcpServer managementTcpServer;
+
+        public VpnManagement()
+        {
+            var bootstrapper = new HydraVpnBootstrapper();
+            bootstrapper.Bootstrap();
+
+            hydraVpnClient = HydraIoc.Container.Resolve<IHydraVpnClient>();
+            eventsTcpServer = new EventsTcpServer(hydraVpnClient);
+
+            commands = new List<ManagementCommand>
+            {
+                new ManagementCheckCommand(hydraVpnClient),
+                new ManagementConnectCommand(hydraVpnClient, eventsTcpServer),
+                new ManagementDisconnectCommand(hydraVpnClient, eventsTcpServer)
+            };
+        }
+
+        public void Start(int tcpPort)
+        {
+            managementTcpServer = new ManagementTcpServer(tcpPort);
+            managementTcpServer.DataReceived += ManagementTcpServerOnDataReceived;
+            managementTcpServer.Failed += ManagementTcpServer_Failed;
+            managementTcpServer.Start();
+        }
+
+        public void Stop()
+        {
+            managementTcpServer?.Stop();
+            hydraVpnClient.Disconnect();
+        }
+
+        private void ManagementTcpServer_Failed(object sender, System.EventArgs e)
+        {
+            Stop();
+        }
+
+        private void ManagementTcpServerOnDataReceived(object sender, DataReceivedEventArgs dataReceivedEventArgs)
+        {
+            var command = commands.FirstOrDefault(x => x.CanHandle(dataReceivedEventArgs.Data));
+            if (command == null)
+            {
+                return;
+            }
+
+            Task.Run(() =>
+            {
+                var result = command.Handle(dataReceivedEventArgs.Data);
+                managementTcpServer.SendResponse(result, dataReceivedEventArgs.Client);
+            });
+        }
+    }
+}

@@ -1,0 +1,53 @@
+using System.Diagnostics;
+
+namespace Hydra.Sdk.Windows.Service
+{
+    partial class VpnService
+    {
+        /// <summary> 
+        /// Обязательная переменная конструктора.
+        /// </summary>
+        private System.ComponentModel.IContainer components = null;
+
+        /// <summary> 
+        /// Clean up any resources being used.
+        /// </summary>
+        /// <param name="disposing">true if managed resources should be disposed; otherwise, false.</param>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (components != null))
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        #region Component Designer generated code
+
+        /// <summary> 
+        /// Required method for Designer support - do not modify 
+        /// the contents of this method with the code editor.
+        /// </summary>
+        private void InitializeComponent()
+        {
+            this.VpnServiceLog = new EventLog();
+            ((System.ComponentModel.ISupportInitialize)(this.VpnServiceLog)).BeginInit();
+            // 
+            // VpnServiceLog
+            // 
+            this.VpnServiceLog.Log = "Application";
+            this.VpnServiceLog.Source = "hydraService";
+            // 
+            // VpnService
+            // 
+            this.ServiceName = "hydrasvc";
+            ((System.ComponentModel.ISupportInitialize)(this.VpnServiceLog)).EndInit();
+
+        }
+
+        #endregion
+
+
+        internal System.Diagnostics.EventLog VpnServiceLog;
+    }
+}

@@ -1,0 +1,83 @@
+using WindowsService.Foundation.Firewall.Events;
+using WindowsService.Foundation.Firewall.Modules;
+using WindowsService.Foundation.Firewall.NetFilter;
+using WindowsService.Foundation.Firewall.Rules;
+using WindowsService.Foundation.Firewall;
+using WindowsService.Foundation.Vpn.Firewall;
+using WindowsService.Foundation.Networking;
+using WindowsService.Foundation.Networking.DomainName;
+using WindowsService.Foundation.Networking.Routing;
+using WindowsService.Foundation.Networking.Vpn;
+using WindowsService.Foundation.Vpn;
+using WindowsService.Foundation.Vpn.Hydra;
+using WindowsService.Foundation.Vpn.Networking;
+using Hydra.Sdk.Windows.IoC;
+using WindowsService.Foundation.ExtProc.Hydra;
+using WindowsService.Foundation.Sdk;
+
+namespace WindowsService
+{
+    /// <summary>
+    /// Registers every firewall, routing, DNS and tunnel component as a singleton in the shared
+    /// container, so each interface resolves to one instance for the life of the process.
+    /// </summary>
+    internal class HydraServiceBootstrapper : HydraBootstrapper
+    {
+        /// <summary>
+        /// Main calls this only when started with no arguments, before the service runs; the
+        /// install and uninstall paths never build the container.
+        /// </summary>
+        internal static void Bootstrap()
+        {
+            // Assigned first because every registration below goes into this container; calling
+            // Bootstrap again replaces it and drops earlier registrations.
+            HydraIoc.Container = new HydraIocContainer();
+
+            HydraIoc.Container.RegisterSingleton<IFilteringRuleConsumer, NetFilterSdkFilteringRuleConsumer>();
+
+            HydraIoc.Container.RegisterSingleton<IFirewall, Foundation.Firewall.Firewall>();
+
+            HydraIoc.Container.RegisterSingleton<INetFilterSdkService, NetFilterSdkService>();
+            HydraIoc.Container.RegisterSingleton<INetFilterLoader, NetFilterLoader>();
+            HydraIoc.Container.RegisterSingleton<IFilteringThreadEventsInternal, FilteringThreadEventsMediator>();
+            HydraIoc.Container.RegisterSingleton<ITcpEventsInternal, TcpEventsMediator>();
+            HydraIoc.Container.RegisterSingleton<IUdpEventsInternal, UdpEventsMediator>();
+            HydraIoc.Container.RegisterSingleton<IIPEventsInternal, IPEventsMediator>();
+            HydraIoc.Container.RegisterSingleton<INetFilterSdkParameters, NetFilterSdkParameters>();
+            HydraIoc.Container.RegisterSingleton<IFilteringRuleConverter<NF_RULE_EX>, NetFilterSdkFilteringRuleConverter>();
+            HydraIoc.Container.RegisterSingleton<IBindingRuleConsumer, NetFilterSdkBindingRuleConsumer>();
+            HydraIoc.Container.RegisterSingleton<IBindingRuleConverter<NF_BINDING_RULE>, NetFilterSdkBindingRuleConverter>();
+
+            // The context is registered first among the firewall modules, but the order of these
+            // calls does not decide when instances are created.
+            HydraIoc.Container.RegisterSingleton<IFirewallModuleContextInternal, DefaultFirewallModuleContext>();
+            // DefaultRuleBuilderFactory is registered again below for the binding-rule factory
+            // interface.
+            HydraIoc.Container.RegisterSingleton<IFilteringRuleBuilderFactory, DefaultRuleBuilderFactory>();
+            HydraIoc.Container.RegisterSingleton<IFilteringRuleBuilder, Foundation.Firewall.Rules.FilteringRuleBuilder>();
+            HydraIoc.Container.RegisterSingleton<IBindingRuleBuilderFactory, DefaultRuleBuilderFactory>();
+            HydraIoc.Container.RegisterSingleton<IBypassProcessesFirewallModule, BypassProcessesFirewallModule>();
+            HydraIoc.Container.RegisterSingleton<IPreventIPLeakFirewallModule, PreventIPLeakFirewallModule>();
+            HydraIoc.Container.RegisterSingleton<IBlockICMPModule, BlockICMPModule>();
+            HydraIoc.Container.RegisterSingleton<INetworkAdapterInfoService, NetworkAdapterInfoService>();
+            // TunnelStateManager is reachable only through IVpnSessionEvents.
+            HydraIoc.Container.RegisterSingleton<IVpnSessionEvents, TunnelStateManager>();
+            HydraIoc.Container.RegisterSingleton<INetworkInterfaceCatalog, NetworkInterfaceCatalog>();
+            HydraIoc.Container.RegisterSingleton<IHydraConsumeFirewallRules, HydraFirewallModule>();
+            HydraIoc.Container.RegisterSingleton<IHydraLauncher, DefaultHydraLauncher>();
+            // Registered by its concrete type, so consumers must resolve
+            // HydraExecutablePathProvider itself rather than an interface.
+            HydraIoc.Container.RegisterSingleton<HydraExecutablePathProvider>();
+            HydraIoc.Container.RegisterSingleton<IExtProcConfiguration, ExtProcConfiguration>();
+
+            HydraIoc.Container.RegisterSingleton<IPathCatalog, PathCatalog>();
+
+            HydraIoc.Container.RegisterSingleton<IDnsCacheService, DnsCacheService>();
+            HydraIoc.Container.RegisterSingleton<IStaticRouteService, StaticRouteService>();
+            HydraIoc.Container.RegisterSingleton<IKillSwitchFirewallModule, KillSwitchFirewallModule>();
+            HydraIoc.Container.RegisterSingleton<IThrottlingModule, ThrottlingModule>();
+            HydraIoc.Container.RegisterSingleton<IBypassDomainRoutingService, BypassDomainRoutingService>();
+            HydraIoc.Container.RegisterSingleton<IBypassRouteService, BypassRouteService>();
+        }
+    }
+}

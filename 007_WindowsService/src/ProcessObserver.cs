@@ -1,0 +1,44 @@
+using System.Diagnostics;
+using System.Threading.Tasks;
+using Hydra.Sdk.Windows.IoC;
+using WindowsService.Foundation.Firewall.NetFilter;
+
+namespace WindowsService
+{
+    /// <summary>
+    /// Watches one client process and tears down filtering and the VPN when it exits.
+    /// </summary>
+    internal class ProcessObserver
+    {
+        private readonly VpnService vpnService;
+        private Process currentProcess;
+
+        public ProcessObserver(VpnService vpnService)
+        {
+            this.vpnService = vpnService;
+        }
+
+        /// <summary>
+        /// Process.GetProcessById throws when no process has this id, so Start fails before any
+        /// waiting task is started.
+        /// </summary>
+        public void Start(int processId)
+        {
+            currentProcess = Process.GetProcessById(processId);
+
+            Task.Run(() =>
+            {
+                this.WaitForExit();
+            });
+        }
+
+        private void WaitForExit()
+        {
+            this.currentProcess.WaitForExit();
+            // Filtering is disabled before the VPN stops, so it does not outlive the watched
+            // client.
+            HydraIoc.Container.Resolve<INetFilterSdkService>().Disable();
+            vpnService.Stop();
+        }
+    }
+}

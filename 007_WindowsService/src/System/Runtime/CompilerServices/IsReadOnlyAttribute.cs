@@ -1,0 +1,9 @@
+namespace System.Runtime.CompilerServices
+{
+    /// <summary>
+    /// Namespace and name must stay exact, because C# finds this attribute by its full name.
+    /// </summary>
+    internal sealed class IsReadOnlyAttribute : Attribute
+    {
+    }
+}

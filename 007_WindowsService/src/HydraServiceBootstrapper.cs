@@ -56,14 +56,6 @@ namespace WindowsService
             HydraIoc.Container.RegisterSingleton<IFilteringRuleBuilderFactory, DefaultRuleBuilderFactory>();
             HydraIoc.Container.RegisterSingleton<IFilteringRuleBuilder, Foundation.Firewall.Rules.FilteringRuleBuilder>();
             HydraIoc.Container.RegisterSingleton<IBindingRuleBuilderFactory, DefaultRuleBuilderFactory>();
-            HydraIoc.Container.RegisterSingleton<IBypassProcessesFirewallModule, BypassProcessesFirewallModule>();
-            HydraIoc.Container.RegisterSingleton<IPreventIPLeakFirewallModule, PreventIPLeakFirewallModule>();
-            HydraIoc.Container.RegisterSingleton<IBlockICMPModule, BlockICMPModule>();
-            HydraIoc.Container.RegisterSingleton<INetworkAdapterInfoService, NetworkAdapterInfoService>();
-            // TunnelStateManager is reachable only through IVpnSessionEvents.
-            HydraIoc.Container.RegisterSingleton<IVpnSessionEvents, TunnelStateManager>();
-            HydraIoc.Container.RegisterSingleton<INetworkInterfaceCatalog, NetworkInterfaceCatalog>();
-            HydraIoc.Container.RegisterSingleton<IHydraConsumeFirewallRules, HydraFirewallModule>();
             HydraIoc.Container.RegisterSingleton<IHydraLauncher, DefaultHydraLauncher>();
             // Registered by its concrete type, so consumers must resolve
             // HydraExecutablePathProvider itself rather than an interface.
@@ -72,12 +64,9 @@ namespace WindowsService
 
             HydraIoc.Container.RegisterSingleton<IPathCatalog, PathCatalog>();
 
-            HydraIoc.Container.RegisterSingleton<IDnsCacheService, DnsCacheService>();
-            HydraIoc.Container.RegisterSingleton<IStaticRouteService, StaticRouteService>();
             HydraIoc.Container.RegisterSingleton<IKillSwitchFirewallModule, KillSwitchFirewallModule>();
-            HydraIoc.Container.RegisterSingleton<IThrottlingModule, ThrottlingModule>();
-            HydraIoc.Container.RegisterSingleton<IBypassDomainRoutingService, BypassDomainRoutingService>();
-            HydraIoc.Container.RegisterSingleton<IBypassRouteService, BypassRouteService>();
+
+            HydraIoc.Container.RegisterSingleton<VpnClient>();
         }
     }
 }

@@ -1,6 +1,6 @@
 using System.Diagnostics;
 
-namespace Hydra.Sdk.Windows.Service
+namespace WindowsService
 {
     partial class VpnService
     {

@@ -1,9 +1,8 @@
 using System;
 using System.ServiceProcess;
-using Hydra.Sdk.Common.Logger;
-using Hydra.Sdk.Windows.Service.Management;
+using WindowsService.Management;
 
-namespace Hydra.Sdk.Windows.Service
+namespace WindowsService
 {
     internal partial class VpnService : ServiceBase
     {

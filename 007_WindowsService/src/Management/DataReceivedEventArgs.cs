@@ -1,7 +1,7 @@
 using System;
 using System.Net.Sockets;
 
-namespace Hydra.Sdk.Windows.Service.Management
+namespace WindowsService.Management
 {
     internal class DataReceivedEventArgs : EventArgs
     {

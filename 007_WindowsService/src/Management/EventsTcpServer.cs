@@ -4,20 +4,20 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
-using Hydra.Sdk.Vpn2.Service;
-using Hydra.Sdk.Vpn2.Service.EventsHandling;
 using Newtonsoft.Json;
+using WindowsService.Foundation.Common;
+using WindowsService.Foundation.ExtProc.Hydra;
 
-namespace Hydra.Sdk.Windows.Service.Management
+namespace WindowsService.Management
 {
     internal class EventsTcpServer
     {
         private readonly TcpListener tcpListener;
-        private readonly IVpnClient vpnClient;
+        private readonly VpnClient vpnClient;
 
         private readonly List<TcpClient> connectedClients = new List<TcpClient>();
 
-        public EventsTcpServer(IVpnClient vpnClient)
+        public EventsTcpServer(VpnClient vpnClient)
         {
             this.vpnClient = vpnClient;
             this.vpnClient.Connected -= VpnClientOnConnected;
@@ -26,7 +26,8 @@ namespace Hydra.Sdk.Windows.Service.Management
             this.vpnClient.Connected += VpnClientOnConnected;
             this.vpnClient.Disconnected += VpnClientOnDisconnected;
             this.vpnClient.StatisticsChanged += VpnClientOnStatisticsChanged;
-            this.vpnClient.ConnectedServerChanged += VpnClientOnConnectedServerChanged;
+            this.vpnClient.FireshieldDomainBlocked += VpnClientOnFireshieldDomainBlocked;
+            this.vpnClient.FireshieldUnsafeResourceBlocked += VpnClientOnFireshieldUnsafeResourceBlocked;
 
             tcpListener = new TcpListener(IPAddress.Loopback, 0);
         }
@@ -88,27 +89,39 @@ namespace Hydra.Sdk.Windows.Service.Management
             }
         }
 
-        private void VpnClientOnConnected(object sender, VpnConnectedEventArgs vpnConnectedEventArgs)
+        private void VpnClientOnConnected(object sender, System.EventArgs e)
         {
-            var ev = new {type = "connected"};
+            var ev = new {name = "connected"};
             SendEvent(ev);
         }
 
-        private void VpnClientOnDisconnected(object sender, VpnDisconnectedEventArgs e)
+        private void VpnClientOnDisconnected(object sender, ValueEventArgs<int> e)
         {
-            var ev = new { type = "disconnected" };
+            var ev = new { name = "disconnected", errorCode = e.Value };
             SendEvent(ev);
         }
 
-        private void VpnClientOnStatisticsChanged(object sender, VpnStatisticsChangedEventArgs e)
+        private void VpnClientOnStatisticsChanged(object sender, ValueEventArgs<TrafficCounters> e)
         {
-            var ev = new { type = "statistics", bytesReceived = e.Data.BytesReceived, bytesSent = e.Data.BytesSent};
+            var ev = new { name = "statistics", bytesReceived = e.Value.Rx, bytesSent = e.Value.Tx};
             SendEvent(ev);
         }
 
-        private void VpnClientOnConnectedServerChanged(object sender, VpnConnectedServerEventArgs vpnConnectedServerEventArgs)
+        private void VpnClientOnFireshieldDomainBlocked(object sender, ValueEventArgs<long> e)
         {
-            var ev = new { type = "connectedServer", connectedServer = vpnConnectedServerEventArgs.Info?.ConnectedServer?.ToString() };
+            var ev = new { name = "fireshieldblock", domainsBlockedCount = e.Value };
+            SendEvent(ev);
+        }
+
+        private void VpnClientOnFireshieldUnsafeResourceBlocked(object sender, ValueEventArgs<UnsafeBlockedResource> e)
+        {
+            var r = e.Value;
+            var ev = new
+            {
+                name = "fireshieldunsaferesourceblock", resource = r.Resource, proto = r.Proto, port = r.Port, type = r.Type,
+                categoryLabel = r.CategoryLabel, categoryId = r.CategoryId, sources = r.Sources, sourcesLength = r.SourcesLength,
+                customLabels = r.CustomLabels, customLabelsLength = r.CustomLabelsLength, action = r.Action
+            };
             SendEvent(ev);
         }
     }

@@ -1,10 +1,11 @@
 using System;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 
-namespace Hydra.Sdk.Windows.Service.Management
+namespace WindowsService.Management
 {
     internal class ManagementTcpServer
     {
@@ -43,27 +44,27 @@ namespace Hydra.Sdk.Windows.Service.Management
             }
         }
 
+        /// <summary>
+        /// Reads commands from one client until it closes the connection; each command ends with
+        /// "#", which is not passed on.
+        /// </summary>
         private void ProcessClient(TcpClient client)
         {
-            var stream = client.GetStream();
+            var reader = new StreamReader(client.GetStream(), Encoding.UTF8);
+            var data = new StringBuilder();
             try
             {
-                while (true)
+                int symbol;
+                while ((symbol = reader.Read()) >= 0)
                 {
-                    var response = new byte[client.Available];
-                    if (stream.Read(response, 0, response.Length) == 0)
+                    if (symbol != '#')
                     {
-                        if (stream.DataAvailable)
-                        {
-                            continue;
-                        }
-
-                        break;
+                        data.Append((char)symbol);
+                        continue;
                     }
 
-                    var data = Encoding.UTF8.GetString(response);
-
-                    DataReceived?.Invoke(this, new DataReceivedEventArgs(data, client));
+                    DataReceived?.Invoke(this, new DataReceivedEventArgs(data.ToString(), client));
+                    data.Clear();
                 }
             }
             catch

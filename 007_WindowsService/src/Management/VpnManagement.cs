@@ -1,33 +1,32 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Hydra.Sdk.Common.IoC;
-using Hydra.Sdk.Vpn2.IoC;
-using Hydra.Sdk.Vpn2.Service;
-using Hydra.Sdk.Windows.Service.Management.Commands;
+using Hydra.Sdk.Windows.IoC;
+using WindowsService.Management.Commands;
+using WindowsService.Management.Commands.BaseClasses;
 
-namespace Hydra.Sdk.Windows.Service.Management
+namespace WindowsService.Management
 {
     internal class VpnManagement
     {
         private readonly List<ManagementCommand> commands;
         private readonly EventsTcpServer eventsTcpServer;
-        private readonly IHydraVpnClient hydraVpnClient;
+        private readonly VpnClient hydraVpnClient;
         private ManagementTcpServer managementTcpServer;
 
         public VpnManagement()
         {
-            var bootstrapper = new HydraVpnBootstrapper();
-            bootstrapper.Bootstrap();
-
-            hydraVpnClient = HydraIoc.Container.Resolve<IHydraVpnClient>();
+            hydraVpnClient = HydraIoc.Container.Resolve<VpnClient>();
             eventsTcpServer = new EventsTcpServer(hydraVpnClient);
 
             commands = new List<ManagementCommand>
             {
                 new ManagementCheckCommand(hydraVpnClient),
                 new ManagementConnectCommand(hydraVpnClient, eventsTcpServer),
-                new ManagementDisconnectCommand(hydraVpnClient, eventsTcpServer)
+                new ManagementDisconnectCommand(hydraVpnClient, eventsTcpServer),
+                new ManagementEnableKillSwitchCommand(hydraVpnClient, eventsTcpServer),
+                new ManagementDisableKillSwitchCommand(hydraVpnClient, eventsTcpServer),
+                new ManagementInitNetFilterCommand()
             };
         }
 

@@ -1,6 +1,6 @@
-using Hydra.Sdk.Vpn2.Service;
+using WindowsService.Management.Commands.BaseClasses;
 
-namespace Hydra.Sdk.Windows.Service.Management.Commands
+namespace WindowsService.Management.Commands
 {
     internal class ManagementCheckCommand : ManagementCommand
     {
@@ -8,7 +8,7 @@ namespace Hydra.Sdk.Windows.Service.Management.Commands
         private long bytesReceived;
         private long bytesSent;
 
-        public ManagementCheckCommand(IVpnClient vpnClient)
+        public ManagementCheckCommand(VpnClient vpnClient)
         {
             vpnClient.Connected += (sender, args) =>
             {
@@ -22,8 +22,8 @@ namespace Hydra.Sdk.Windows.Service.Management.Commands
             };
             vpnClient.StatisticsChanged += (sender, args) =>
                                            {
-                                               bytesReceived = args.Data.BytesReceived;
-                                               bytesSent = args.Data.BytesSent;
+                                               bytesReceived = args.Value.Rx;
+                                               bytesSent = args.Value.Tx;
                                            };
         }
 

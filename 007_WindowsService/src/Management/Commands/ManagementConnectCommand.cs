@@ -1,16 +1,14 @@
-using Hydra.Sdk.Vpn2.Config;
-using Hydra.Sdk.Vpn2.Service;
 using Newtonsoft.Json.Linq;
+using WindowsService.Management.Commands.BaseClasses;
 
-namespace Hydra.Sdk.Windows.Service.Management.Commands
+namespace WindowsService.Management.Commands
 {
     class ManagementConnectCommand : ManagementCommand
     {
         private readonly EventsTcpServer eventsTcpServer;
-        private readonly IHydraVpnClient vpnClient;
-        private HydraConfigParams configParams;
+        private readonly VpnClient vpnClient;
 
-        public ManagementConnectCommand(IHydraVpnClient vpnClient, EventsTcpServer eventsTcpServer)
+        public ManagementConnectCommand(VpnClient vpnClient, EventsTcpServer eventsTcpServer)
         {
             this.vpnClient = vpnClient;
             this.eventsTcpServer = eventsTcpServer;
@@ -27,11 +25,13 @@ namespace Hydra.Sdk.Windows.Service.Management.Commands
 
             try
             {
-                configParams = GetConfigParams(json);
-                ConnectionInfo statusModel = vpnClient.Connect(configParams).Result;
+                vpnClient.Connect(
+                    json["config"].ToObject<string>(),
+                    json["enableLogging"].ToObject<bool>(),
+                    json["killSwitchEnabled"].ToObject<bool>()).GetAwaiter().GetResult();
                 var eventsPort = eventsTcpServer.Start();
 
-                return !statusModel.ServiceError.HasValue && eventsPort >= 0 ? SuccessResult(eventsPort) : ErrorResult();
+                return eventsPort >= 0 ? SuccessResult(eventsPort) : ErrorResult();
             }
             catch
             {
@@ -43,54 +43,6 @@ namespace Hydra.Sdk.Windows.Service.Management.Commands
         {
             var result = SuccessResult();
             return result.Insert(result.IndexOf("}", System.StringComparison.Ordinal), $", \"eventsPort\" : {port} ");
-        }
-
-        private HydraConfigParams GetConfigParams(JObject data)
-        {
-            var x = new HydraConfigParams
-                    {
-                        Channel = data["channel"] != null
-                                      ? data["channel"].ToObject<string>()
-                                      : string.Empty,
-                        ConnectionString = data["connectionString"] != null
-                                               ? data["connectionString"].ToObject<string>()
-                                               : string.Empty,
-                        DestinationIp = data["destinationIp"] != null
-                                            ? data["destinationIp"].ToObject<string>()
-                                            : string.Empty,
-                        Patch = data["patch"] != null
-                                    ? data["patch"].ToObject<string>()
-                                    : string.Empty,
-                        UserHash = data["userHash"] != null
-                                       ? data["userHash"].ToObject<string>()
-                                       : string.Empty,
-                        Version = data["version"] != null
-                                      ? data["version"].ToObject<string>()
-                                      : string.Empty,
-                        BypassDomains = data["bypassDomains"] != null
-                                            ? data["bypassDomains"].ToObject<string[]>()
-                                            : new string[0],
-                        ReconnectOnWakeUp = data["reconnectOnWakeUp"] == null ||
-                                            data["reconnectOnWakeUp"].ToObject<bool>(),
-                        ExecutablesFolder = data["executablesFolder"] != null
-                                                ? data["executablesFolder"].ToObject<string>()
-                                                : string.Empty,
-                        Servers = data["servers"] != null
-                                      ? data["servers"].ToObject<string[]>()
-                                      : new string[0],
-                        IsPkiOn = data["isPkiOn"] != null
-                                  ? data["isPkiOn"].ToObject<bool>()
-                                  : true,
-                        IpAddresses = data["ipAddresses"] != null
-                                          ? data["ipAddresses"].ToObject<string[]>()
-                                          : new string[0]
-                    };
-
-            if (data["destinationPort"] != null)
-            {
-                x.DestinationPort = data["destinationPort"].ToObject<int>();
-            }
-            return x;
         }
     }
 }

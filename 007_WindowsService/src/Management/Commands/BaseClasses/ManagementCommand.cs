@@ -1,6 +1,6 @@
 using Newtonsoft.Json.Linq;
 
-namespace Hydra.Sdk.Windows.Service.Management.Commands
+namespace WindowsService.Management.Commands.BaseClasses
 {
     abstract class ManagementCommand
     {
@@ -14,13 +14,7 @@ namespace Hydra.Sdk.Windows.Service.Management.Commands
 
         protected static JObject GetJsonObject(string data)
         {
-            data = GetJsonString(data);
             return JObject.Parse(data);
-        }
-
-        protected static string GetJsonString(string data)
-        {
-            return data.Replace(@"\", @"\\");
         }
 
         protected static bool HasCommandName(string data, string name)

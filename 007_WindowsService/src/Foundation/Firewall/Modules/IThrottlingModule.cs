@@ -1,5 +1,5 @@
 using Hydra.Sdk.Windows.Config;
-using WindowsService.Foundation.Firewall.Rules;
+using SpeedLimit = WindowsService.Foundation.Firewall.Rules.SpeedLimit;
 
 namespace WindowsService.Foundation.Firewall.Modules
 {

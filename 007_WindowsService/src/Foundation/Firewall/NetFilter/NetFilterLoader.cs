@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using Hydra.Sdk.Windows.Logger;
 
 namespace WindowsService.Foundation.Firewall.NetFilter
 {
@@ -16,6 +17,80 @@ namespace WindowsService.Foundation.Firewall.NetFilter
         /// </summary>
         void Load(NF_EventHandler eventHandler, NF_IPEventHandler ipEventHandler);
         void Unload();
+    }
+
+    /// <summary>
+    /// Starts the driver named in the parameters and hands it native callback tables that call the
+    /// managed handlers.
+    /// </summary>
+    internal sealed class NetFilterLoader : INetFilterLoader
+    {
+        private readonly INetFilterSdkParameters parameters;
+
+        /// <summary>
+        /// Held here for as long as the driver may call them, so the delegates are not collected.
+        /// </summary>
+        private NF_EventHandlerInternal eventHandlerInternal;
+        private NF_IPEventHandlerInternal ipEventHandlerInternal;
+
+        public NetFilterLoader(INetFilterSdkParameters parameters)
+        {
+            this.parameters = parameters;
+        }
+
+        public bool IsLoaded { get; private set; }
+
+        public void Load(NF_EventHandler eventHandler, NF_IPEventHandler ipEventHandler)
+        {
+            // The managed handlers take some structures by value and the UDP data calls add the
+            // options length, so those entries are adapted here.
+            eventHandlerInternal = new NF_EventHandlerInternal
+            {
+                threadStart = eventHandler.threadStart,
+                threadEnd = eventHandler.threadEnd,
+                tcpConnectRequest = eventHandler.tcpConnectRequest,
+                tcpConnected = (ulong id, ref NF_TCP_CONN_INFO pConnInfo) => eventHandler.tcpConnected(id, pConnInfo),
+                tcpClosed = (ulong id, ref NF_TCP_CONN_INFO pConnInfo) => eventHandler.tcpClosed(id, pConnInfo),
+                tcpReceive = eventHandler.tcpReceive,
+                tcpSend = eventHandler.tcpSend,
+                tcpCanReceive = eventHandler.tcpCanReceive,
+                tcpCanSend = eventHandler.tcpCanSend,
+                udpCreated = (ulong id, ref NF_UDP_CONN_INFO pConnInfo) => eventHandler.udpCreated(id, pConnInfo),
+                udpConnectRequest = eventHandler.udpConnectRequest,
+                udpClosed = (ulong id, ref NF_UDP_CONN_INFO pConnInfo) => eventHandler.udpClosed(id, pConnInfo),
+                udpReceive = (id, remoteAddress, buf, len, options) =>
+                    eventHandler.udpReceive(id, remoteAddress, buf, len, options, OptionsLength(options)),
+                udpSend = (id, remoteAddress, buf, len, options) =>
+                    eventHandler.udpSend(id, remoteAddress, buf, len, options, OptionsLength(options)),
+                udpCanReceive = eventHandler.udpCanReceive,
+                udpCanSend = eventHandler.udpCanSend
+            };
+            ipEventHandlerInternal = new NF_IPEventHandlerInternal
+            {
+                ipReceive = ipEventHandler.ipReceive,
+                ipSend = ipEventHandler.ipSend
+            };
+
+            NFAPI.nf_setOptions(parameters.HandlerThreads, (uint)NF_FLAGS.NFF_NONE);
+            NfInterop.NFCall(() => NFAPI.nf_init(parameters.DriverName, ref eventHandlerInternal));
+            NFAPI.nf_setIPEventHandler(ref ipEventHandlerInternal);
+
+            IsLoaded = true;
+            HydraLogger.Trace($"NetFilter driver {parameters.DriverName} loaded");
+        }
+
+        public void Unload()
+        {
+            NFAPI.nf_free();
+
+            IsLoaded = false;
+            HydraLogger.Trace("NetFilter driver unloaded");
+        }
+
+        private static int OptionsLength(IntPtr options)
+        {
+            return Marshal.PtrToStructure<NF_UDP_OPTIONS>(options).optionsLength;
+        }
     }
 
     #region NetFilter SDK Types and Constants

@@ -121,10 +121,17 @@ namespace WindowsService
             killSwitchModule.Enable();
         }
 
+        /// <summary>
+        /// Only a kill switch that is on is switched off; before the first use the packet filter
+        /// is not up.
+        /// </summary>
         public void DisableKillSwitch()
         {
             HydraLogger.Trace("Disable kill switch");
-            killSwitchModule.Disable();
+            if (killSwitchModule.State == State.Active)
+            {
+                killSwitchModule.Disable();
+            }
         }
 
         private void MelraDorOnStateChanged(object sender, ValueEventArgs<OperationalState> e)

@@ -3,9 +3,14 @@
 // by keeping what the service hands it - the driver name and callback tables given at start, the
 // filtering rule table (nf_setRulesEx / nf_deleteRules) and the binding rule table
 // (nf_addBindingRule / nf_deleteBindingRules) - and exposes them read-only. No traffic passes
-// through it, so it never calls the callbacks itself.
+// through it, so it never calls the callbacks itself. So that a run can read them from outside the
+// process, every change of the driver name or the tables is also written to the file
+// netfilter-driver.json in the service's working directory.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json;
 
 namespace WindowsService.Foundation.Firewall.NetFilter
 {
@@ -14,6 +19,8 @@ namespace WindowsService.Foundation.Firewall.NetFilter
         private static readonly object locker = new object();
         private static readonly List<NF_RULE_EX> rules = new List<NF_RULE_EX>();
         private static readonly List<NF_BINDING_RULE> bindingRules = new List<NF_BINDING_RULE>();
+
+        private const string TablesFile = "netfilter-driver.json";
 
         /// <summary>
         /// Name of the driver the API was started with; null while it is not started.
@@ -58,6 +65,7 @@ namespace WindowsService.Foundation.Firewall.NetFilter
             {
                 EventHandler = pHandler;
                 DriverName = driverName;
+                Publish();
             }
 
             return NF_STATUS.NF_STATUS_SUCCESS;
@@ -80,6 +88,7 @@ namespace WindowsService.Foundation.Firewall.NetFilter
                 IPEventHandler = default(NF_IPEventHandlerInternal);
                 rules.Clear();
                 bindingRules.Clear();
+                Publish();
             }
         }
 
@@ -97,6 +106,7 @@ namespace WindowsService.Foundation.Firewall.NetFilter
 
                 rules.Clear();
                 rules.AddRange(newRules);
+                Publish();
                 return NF_STATUS.NF_STATUS_SUCCESS;
             }
         }
@@ -111,6 +121,7 @@ namespace WindowsService.Foundation.Firewall.NetFilter
                 }
 
                 rules.Clear();
+                Publish();
                 return NF_STATUS.NF_STATUS_SUCCESS;
             }
         }
@@ -129,6 +140,7 @@ namespace WindowsService.Foundation.Firewall.NetFilter
                 }
 
                 bindingRules.Insert(toHead != 0 ? 0 : bindingRules.Count, rule);
+                Publish();
                 return NF_STATUS.NF_STATUS_SUCCESS;
             }
         }
@@ -143,6 +155,7 @@ namespace WindowsService.Foundation.Firewall.NetFilter
                 }
 
                 bindingRules.Clear();
+                Publish();
                 return NF_STATUS.NF_STATUS_SUCCESS;
             }
         }
@@ -162,6 +175,28 @@ namespace WindowsService.Foundation.Firewall.NetFilter
         internal static NF_STATUS nf_ipPostReceive(IntPtr buf, int len, ref NF_IP_PACKET_OPTIONS options) => Status();
 
         internal static NF_STATUS nf_ipPostSend(IntPtr buf, int len, ref NF_IP_PACKET_OPTIONS options) => Status();
+
+        /// <summary>
+        /// Called under the lock, after each change.
+        /// </summary>
+        private static void Publish()
+        {
+            var tables = new
+            {
+                driverName = DriverName,
+                rules = rules.Select(r => new
+                {
+                    r.protocol, r.processId, r.direction, r.localPort, r.remotePort, r.ip_family, r.localIpAddress,
+                    r.localIpAddressMask, r.remoteIpAddress, r.remoteIpAddressMask, r.filteringFlag, r.processName
+                }),
+                bindingRules = bindingRules.Select(r => new
+                {
+                    r.protocol, r.processId, r.processName, r.localPort, r.ip_family, r.localIpAddress,
+                    r.localIpAddressMask, r.newLocalIpAddress, r.newLocalPort, r.filteringFlag
+                })
+            };
+            File.WriteAllText(TablesFile, JsonConvert.SerializeObject(tables, Formatting.Indented));
+        }
 
         /// <summary>
         /// Data handed back to a started driver is passed on; there is no network behind it here.

@@ -69,6 +69,7 @@ namespace ServiceHost
                 typeof(ServiceBase).GetField("stop_event", Instance).SetValue(service, stopRequested);
                 Console.WriteLine($"Starting {service.ServiceName} with [{string.Join(", ", startArguments)}]");
                 typeof(ServiceBase).GetMethod("OnStart", Instance).Invoke(service, new object[] { startArguments });
+                Console.WriteLine($"Running {service.ServiceName}");
             }
 
             new Thread(() =>

@@ -26,7 +26,7 @@ namespace WindowsService.Foundation.Common.Networking
             return bytes;
         }
 
-        internal static IPEndPoint CreateFromBytes(byte[] bytes)
+        internal static IPEndPoint CreateFromBytes(this byte[] bytes)
             => CreateFromSpan(bytes.AsSpan());
 
         /// <summary>

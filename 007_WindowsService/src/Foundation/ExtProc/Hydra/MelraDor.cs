@@ -22,7 +22,6 @@ namespace WindowsService.Foundation.ExtProc.Hydra
     using WindowsService.Foundation.Common;
     using WindowsService.Foundation.Common.Diagnostics;
     using WindowsService.Foundation.Common.Interop;
-    using WindowsService.Foundation.Common.IO;
     using WindowsService.Foundation.Common.Networking;
     using WindowsService.Foundation.Common.Tasks;
     using WindowsService.Foundation.Common.Threading;
@@ -513,11 +512,11 @@ namespace WindowsService.Foundation.ExtProc.Hydra
             return Array.AsReadOnly(info.Select(x => new DomainInfo
             {
                 HostName = x.HostName,
-                Error = x.DomainError,
+                Error = (DomainError)x.DomainError,
                 Addresses = Array.AsReadOnly(x.Addresses.Select(y => new IPConnInfo
                 {
                     Address = GetAddress(y.Address),
-                    State = y.State,
+                    State = (ConnectionState)y.State,
                     ErrorDetail = y.ErrorDetail,
                 }).ToArray()),
             }).ToArray());
@@ -650,12 +649,12 @@ namespace WindowsService.Foundation.ExtProc.Hydra
         /// </summary>
         void ITunnelController.NotifyState(TunnelState state)
         {
-            StateChanged.SafeInvoke(this, new ValueEventArgs<OperationalState>(state));
+            StateChanged.SafeInvoke(this, new ValueEventArgs<OperationalState>((OperationalState)state));
         }
 
         void ITunnelController.NotifyError(TunnelError error)
         {
-            ErrorOccurred.SafeInvoke(this, new ValueEventArgs<OperationalError>(error));
+            ErrorOccurred.SafeInvoke(this, new ValueEventArgs<OperationalError>((OperationalError)error));
         }
 
         void ITunnelController.NotifyFin()
@@ -962,10 +961,10 @@ namespace WindowsService.Foundation.ExtProc.Hydra
             {
                 using (ActivateContextForRpcCall(false))
                 {
-                    NETWORK_DEVICE_INFO info = RpcObj.InitNetworkDevice(networkDevice, supportedAdapters);
+                    NETWORK_DEVICE_INFO info = RpcObj.InitNetworkDevice((global::Foundation.ExtProc.Hydra.ComTypes.NetworkDevice)networkDevice, supportedAdapters);
                     return new NetworkDeviceInfo
                     {
-                        NetDeviceType = info.NetDeviceType,
+                        NetDeviceType = (NetworkDevice)info.NetDeviceType,
                         PrimaryAdapterIndex = Convert.ToInt32(info.PrimaryAdapterIndex),
                         VirtualAdapterIndex = info.VirtualAdapterIndex == uint.MaxValue
                             ? (int?)null

@@ -1,5 +1,4 @@
 using System.Diagnostics;
-using System.Threading.Tasks;
 using Hydra.Sdk.Windows.IoC;
 using WindowsService.Foundation.Firewall.NetFilter;
 
@@ -26,10 +25,10 @@ namespace WindowsService
         {
             currentProcess = Process.GetProcessById(processId);
 
-            Task.Run(() =>
-            {
-                this.WaitForExit();
-            });
+            // Exited is raised for any process; Mono's WaitForExit returns at once for a process
+            // it did not start itself.
+            currentProcess.Exited += (sender, args) => this.WaitForExit();
+            currentProcess.EnableRaisingEvents = true;
         }
 
         private void WaitForExit()

@@ -1,5 +1,6 @@
 using System;
-using Hydra.Sdk.Common.Provider;
+using System.Reflection;
+using Hydra.Sdk.Windows.Provider;
 
 namespace Hydra.Sdk.Backend.IoC
 {
@@ -21,6 +22,12 @@ namespace Hydra.Sdk.Backend.IoC
         public event EventHandler CarrierIdChanged;
 
         public string VpnServerUrl { get; }
+
+        /// <summary>
+        /// Version of the running program (its entry assembly), sent with provide requests.
+        /// </summary>
+        public string ApplicationVersion { get; } = Assembly.GetEntryAssembly()?.GetName().Version.ToString();
+
         public string DeviceId { get; }
         public string CarrierId { get; private set; }
 

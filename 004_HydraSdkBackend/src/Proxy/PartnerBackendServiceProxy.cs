@@ -6,8 +6,8 @@ using Hydra.Sdk.Backend.Mapper;
 using Hydra.Sdk.Backend.Misc;
 using Hydra.Sdk.Backend.Parameter;
 using Hydra.Sdk.Backend.Response;
-using Hydra.Sdk.Common.IoC;
-using Hydra.Sdk.Common.Provider;
+using Hydra.Sdk.Windows.IoC;
+using Hydra.Sdk.Windows.Provider;
 
 namespace Hydra.Sdk.Backend.Proxy
 {

@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 using Hydra.Sdk.Backend.Extension;
 using Hydra.Sdk.Backend.Mapper;
 using Hydra.Sdk.Backend.Response;
-using Hydra.Sdk.Common.Logger;
+using Hydra.Sdk.Windows.Logger;
 using RestSharp;
 
 namespace Hydra.Sdk.Backend.Proxy

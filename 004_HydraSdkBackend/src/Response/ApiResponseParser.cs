@@ -2,7 +2,7 @@ using System;
 using Hydra.Sdk.Backend.Mapper;
 using Hydra.Sdk.Backend.Misc;
 using Hydra.Sdk.Backend.Parameter;
-using Hydra.Sdk.Common.Logger;
+using Hydra.Sdk.Windows.Logger;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 

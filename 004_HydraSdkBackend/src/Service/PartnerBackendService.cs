@@ -6,7 +6,7 @@ using Hydra.Sdk.Backend.Parameter;
 using Hydra.Sdk.Backend.Proxy;
 using Hydra.Sdk.Backend.Response;
 using Hydra.Sdk.Common.Extension;
-using Hydra.Sdk.Common.IoC;
+using Hydra.Sdk.Windows.IoC;
 
 namespace Hydra.Sdk.Backend.Service
 {

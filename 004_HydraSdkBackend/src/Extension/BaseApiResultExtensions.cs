@@ -1,5 +1,5 @@
-using Hydra.Sdk.Backend.Misc;
-using Hydra.Sdk.Backend.Response;
+using Backend.UserApi.Model.Enums;
+using Backend.UserApi.Responses;
 
 namespace Hydra.Sdk.Backend.Extension
 {
@@ -9,7 +9,7 @@ namespace Hydra.Sdk.Backend.Extension
         /// Returns the same instance so calls can be chained.
         /// </summary>
         internal static T SetErrorState<T>(this T apiResult, string errorMessage = null)
-            where T : BaseApiResult
+            where T : BaseResponse
         {
             apiResult.SetError(errorMessage);
             return apiResult;
@@ -19,7 +19,7 @@ namespace Hydra.Sdk.Backend.Extension
         /// Result is set after SetError so NotResponding overrides whatever SetError assigned.
         /// </summary>
         internal static T SetNotRespondingErrorState<T>(this T apiResult, string errorMessage = null)
-            where T : BaseApiResult
+            where T : BaseResponse
         {
             apiResult.SetError(errorMessage);
             apiResult.Result = ResponseResult.NotResponding;

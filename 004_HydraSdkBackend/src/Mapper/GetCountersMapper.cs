@@ -1,5 +1,5 @@
 using System;
-using Hydra.Sdk.Backend.Response;
+using Backend.UserApi.Responses;
 using Newtonsoft.Json;
 
 namespace Hydra.Sdk.Backend.Mapper
@@ -7,13 +7,13 @@ namespace Hydra.Sdk.Backend.Mapper
     /// <summary>
     /// Never throws: bad JSON or a null result both become an error response.
     /// </summary>
-    class GetCountersMapper : BaseResponseMapper<GetCountersResponse>
+    class GetCountersMapper : BaseResponseMapper<CountersResponse>
     {
-        internal override GetCountersResponse FromResponse(string data)
+        internal override CountersResponse FromResponse(string data)
         {
             try
             {
-                return JsonConvert.DeserializeObject<GetCountersResponse>(data) ?? CreateErrorResponse();
+                return JsonConvert.DeserializeObject<CountersResponse>(data) ?? CreateErrorResponse();
             }
             catch (Exception)
             {
@@ -21,9 +21,9 @@ namespace Hydra.Sdk.Backend.Mapper
             }
         }
 
-        private GetCountersResponse CreateErrorResponse()
+        private CountersResponse CreateErrorResponse()
         {
-            var response = new GetCountersResponse();
+            var response = new CountersResponse();
             // Marks failure with no message text.
             response.SetError(null);
 

@@ -1,17 +1,17 @@
 using System.Linq;
 using Hydra.Sdk.Backend.Misc;
-using Hydra.Sdk.Backend.Response;
+using Backend.UserApi.Responses;
 using Newtonsoft.Json.Linq;
 
 namespace Hydra.Sdk.Backend.Mapper
 {
-    class GetCountriesMapper : BaseResponseMapper<GetCountriesResponse>
+    class GetCountriesMapper : BaseResponseMapper<NodesResponse>
     {
         /// <summary>
         /// Fails if "countries" is missing or an entry lacks an integer "servers"; CarrierId and
         /// Token stay unset.
         /// </summary>
-        internal override GetCountriesResponse FromResponse(string data)
+        internal override NodesResponse FromResponse(string data)
         {
             var json = JObject.Parse(data);
 
@@ -21,7 +21,7 @@ namespace Hydra.Sdk.Backend.Mapper
                 Servers = (int)token["servers"],
             }).ToList();
 
-            return new GetCountriesResponse()
+            return new NodesResponse()
             {
                 VpnCountries = countries
             };

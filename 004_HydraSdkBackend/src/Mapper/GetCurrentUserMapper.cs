@@ -1,4 +1,4 @@
-using Hydra.Sdk.Backend.Response;
+using Backend.UserApi.Responses;
 using Hydra.Sdk.Backend.Response.GetCurrentUser;
 using Newtonsoft.Json.Linq;
 
@@ -8,12 +8,12 @@ namespace Hydra.Sdk.Backend.Mapper
     /// Builds the current user from the "subscriber" object; a missing key or required field
     /// throws.
     /// </summary>
-    class GetCurrentUserMapper : BaseResponseMapper<GetCurrentUserResponse>
+    class GetCurrentUserMapper : BaseResponseMapper<CurrentResponse>
     {
-        internal override GetCurrentUserResponse FromResponse(string data)
+        internal override CurrentResponse FromResponse(string data)
         {
             var subscriber = new Subscriber((JObject)JObject.Parse(data)["subscriber"]);
-            return new GetCurrentUserResponse
+            return new CurrentResponse
             {
                 Subscriber = subscriber
             };

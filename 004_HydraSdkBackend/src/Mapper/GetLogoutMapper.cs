@@ -1,15 +1,15 @@
-using Hydra.Sdk.Backend.Response;
+using Backend.UserApi.Responses;
 
 namespace Hydra.Sdk.Backend.Mapper
 {
-    class GetLogoutMapper : BaseResponseMapper<GetLogoutResponse>
+    class GetLogoutMapper : BaseResponseMapper<LogoutResponse>
     {
         /// <summary>
         /// Ignores the body and always returns an empty logout result.
         /// </summary>
-        internal override GetLogoutResponse FromResponse(string data)
+        internal override LogoutResponse FromResponse(string data)
         {
-            return new GetLogoutResponse();
+            return new LogoutResponse();
         }
     }
 }

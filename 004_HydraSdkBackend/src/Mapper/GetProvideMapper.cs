@@ -1,6 +1,6 @@
 using Newtonsoft.Json;
 using Hydra.Sdk.Backend.Misc;
-using Hydra.Sdk.Backend.Response;
+using Backend.UserApi.Responses;
 
 namespace Hydra.Sdk.Backend.Mapper
 {
@@ -8,16 +8,16 @@ namespace Hydra.Sdk.Backend.Mapper
     /// Deserializes a provide reply into credentials with server list and keeps the raw JSON
     /// alongside.
     /// </summary>
-    class GetProvideMapper : BaseResponseMapper<GetProvideResponse>
+    class GetProvideMapper : BaseResponseMapper<ProvideResponse>
     {
-        internal override GetProvideResponse FromResponse(string data)
+        internal override ProvideResponse FromResponse(string data)
         {
             var vpnCredentials = JsonConvert.DeserializeObject<VpnProvideCredentials>(data);
             // Throws NullReferenceException if the body is empty, since deserializing then yields
             // null.
             vpnCredentials.JsonData = data;
 
-            return new GetProvideResponse
+            return new ProvideResponse
             {
                 VpnProvideCredentials = vpnCredentials
             };

@@ -1,19 +1,19 @@
 using System;
-using Hydra.Sdk.Backend.Response;
-using Hydra.Sdk.Backend.Misc;
+using Backend.UserApi.Responses;
+using Backend.UserApi.Model.Enums;
 using Newtonsoft.Json.Linq;
 
 namespace Hydra.Sdk.Backend.Mapper
 {
-    class GetRemainingTrafficMapper : BaseResponseMapper<GetRemainingTrafficResponse>
+    class GetRemainingTrafficMapper : BaseResponseMapper<RemainingTrafficResponse>
     {
         /// <summary>
         /// Reads the "result" string first: "not_authorized" is an error, "unlimited" sets only the
         /// flag, anything else needs all four counters.
         /// </summary>
-        internal override GetRemainingTrafficResponse FromResponse(string data)
+        internal override RemainingTrafficResponse FromResponse(string data)
         {
-            var result = new GetRemainingTrafficResponse();
+            var result = new RemainingTrafficResponse();
             var json = JObject.Parse(data);
             var resultStr = (string)json["result"];
 

@@ -1,16 +1,16 @@
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
-using Hydra.Sdk.Backend.Response;
+using Backend.UserApi.Responses;
 
 namespace Hydra.Sdk.Backend.Mapper
 {
     /// <summary>
     /// Pulls support emails, routed server addresses and a bypass hash out of the remote config.
     /// </summary>
-    class GetRemoteConfigMapper : BaseResponseMapper<GetRemoteConfigResponse>
+    class GetRemoteConfigMapper : BaseResponseMapper<RemoteConfigResponse>
     {
-        internal override GetRemoteConfigResponse FromResponse(string data)
+        internal override RemoteConfigResponse FromResponse(string data)
         {
             JObject o = JObject.Parse(data);
 
@@ -50,11 +50,15 @@ namespace Hydra.Sdk.Backend.Mapper
             {
             }
 
-            var configRes = new GetRemoteConfigResponse
+            var configRes = new RemoteConfigResponse
             {
                 SupportEmails = supportEmails,
-                IpAddresses = ipAddresses
+                IpAddresses = ipAddresses,
+                PatchData = data
             };
+
+            // Missing "files" or "cnl" leaves ClientNetworksListHash unset.
+            configRes.ClientNetworksListHash = (string)o["files"]?["cnl"];
 
             // Missing "files" or "bpl" leaves ByPassHash unset.
             try

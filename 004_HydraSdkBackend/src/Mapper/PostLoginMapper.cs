@@ -1,19 +1,19 @@
-using Hydra.Sdk.Backend.Response;
+using Backend.UserApi.Responses;
 using Newtonsoft.Json.Linq;
 
 namespace Hydra.Sdk.Backend.Mapper
 {
-    class PostLoginMapper : BaseResponseMapper<PostLoginResponse>
+    class PostLoginMapper : BaseResponseMapper<LoginResponse>
     {
         /// <summary>
         /// Any missing "subscriber" or "bundle" object throws; a missing leaf value just becomes
         /// null.
         /// </summary>
-        internal override PostLoginResponse FromResponse(string data)
+        internal override LoginResponse FromResponse(string data)
         {
             var res = JObject.Parse(data);
 
-            return new PostLoginResponse
+            return new LoginResponse
             {
                 AccessToken = (string)res["access_token"],
                 Name = (string)res["subscriber"]["name"],

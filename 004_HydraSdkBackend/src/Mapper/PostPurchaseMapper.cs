@@ -1,5 +1,5 @@
 using System;
-using Hydra.Sdk.Backend.Response;
+using Backend.UserApi.Responses;
 using Newtonsoft.Json.Linq;
 
 namespace Hydra.Sdk.Backend.Mapper
@@ -7,9 +7,9 @@ namespace Hydra.Sdk.Backend.Mapper
     /// <summary>
     /// Any result other than "ok", ignoring case, means not purchased.
     /// </summary>
-    class PostPurchaseMapper : BaseResponseMapper<PostPurchaseResponse>
+    class PostPurchaseMapper : BaseResponseMapper<PurchaseResponse>
     {
-        internal override PostPurchaseResponse FromResponse(string data)
+        internal override PurchaseResponse FromResponse(string data)
         {
             var json = JObject.Parse(data);
             var result = (string)json["result"];
@@ -17,13 +17,13 @@ namespace Hydra.Sdk.Backend.Mapper
             // Throws when "result" is absent, since the cast gives null.
             if (!result.Equals("ok", StringComparison.OrdinalIgnoreCase))
             {
-                return new PostPurchaseResponse()
+                return new PurchaseResponse()
                 {
                     IsPurchased = false,
                 };
             }
 
-            return new PostPurchaseResponse()
+            return new PurchaseResponse()
             {
                 IsPurchased = true,
             };

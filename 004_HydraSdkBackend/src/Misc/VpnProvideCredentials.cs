@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Backend.UserApi.Model.Provide;
 using Newtonsoft.Json;
 
 namespace Hydra.Sdk.Backend.Misc
@@ -19,5 +20,11 @@ namespace Hydra.Sdk.Backend.Misc
         public string ExpireTime { get; set; }
         [JsonProperty("result")]
         public string Result { get; set; }
+
+        /// <summary>
+        /// Engine config patch; its data is left out when the asked config version is current.
+        /// </summary>
+        [JsonProperty("config")]
+        public Config Config { get; set; }
     }
 }

@@ -16,17 +16,22 @@ namespace Hydra.Sdk.Backend.Proxy
         }
 
         /// <summary>
+        /// Whether requests go through the system proxy, as the framework does by default.
+        /// </summary>
+        internal bool UseProxy { get; set; } = true;
+
+        /// <summary>
         /// Each call returns a new request, so parameters added to one call never leak into the
         /// next.
         /// </summary>
         protected virtual ProxyRequest Get()
         {
-            return new ProxyRequest(baseUrl, new RestRequest(Method.GET));
+            return new ProxyRequest(baseUrl, new RestRequest(Method.GET), UseProxy);
         }
 
         protected virtual ProxyRequest Post()
         {
-            return new ProxyRequest(baseUrl, new RestRequest(Method.POST));
+            return new ProxyRequest(baseUrl, new RestRequest(Method.POST), UseProxy);
         }
     }
 }

@@ -1,6 +1,8 @@
 using System;
 using System.Text;
 using System.Threading.Tasks;
+using Backend.UserApi.Parameters;
+using Backend.UserApi.Responses;
 using Hydra.Sdk.Backend.Extension;
 using Hydra.Sdk.Backend.Mapper;
 using Hydra.Sdk.Backend.Misc;
@@ -32,6 +34,9 @@ namespace Hydra.Sdk.Backend.Proxy
         private const string PurchasePath = "user/purchase";
         private const string CurrentPath = "user/current";
         private const string Verify = "user/verify";
+        private const string LocationsPath = "user/locations";
+        private const string BypassDomainsPath = "user/bypassDomains";
+        private const string NetworkRulesPath = "user/networkRules";
 
         private static readonly PostLoginMapper PostLoginMapper;
         private static readonly GetIsConnectedMapper GetIsConnectedMapper;
@@ -46,10 +51,13 @@ namespace Hydra.Sdk.Backend.Proxy
         private static readonly GetRemoteConfigMapper GetRemoteConfigMapper;
         private static readonly PostPurchaseMapper PostPurchaseMapper;
         private static readonly GetCurrentUserMapper GetCurrentUserMapper;
+        private static readonly GetLocationsMapper GetLocationsMapper;
+        private static readonly GetBypassDomainsMapper GetBypassDomainsMapper;
+        private static readonly GetNetworkRulesMapper GetNetworkRulesMapper;
 
         /// <summary>
         /// Read from the container on every use, so a change to the configured carrier id applies
-        /// to the next request.
+        /// to the next request. Used only where the parameters name no carrier.
         /// </summary>
         private string CarrierId => HydraIoc.Container.Resolve<IBackendConfigurationProvider>().CarrierId;
 
@@ -71,6 +79,9 @@ namespace Hydra.Sdk.Backend.Proxy
             PostPurchaseMapper = new PostPurchaseMapper();
             GetCurrentUserMapper = new GetCurrentUserMapper();
             GetProvideMapper = new GetProvideMapper();
+            GetLocationsMapper = new GetLocationsMapper();
+            GetBypassDomainsMapper = new GetBypassDomainsMapper();
+            GetNetworkRulesMapper = new GetNetworkRulesMapper();
         }
 
         internal PartnerBackendServiceProxy(string baseUrl) : base(baseUrl)
@@ -81,14 +92,15 @@ namespace Hydra.Sdk.Backend.Proxy
         /// Throws on bad parameters; the service layer checks them first and returns a failed
         /// result instead.
         /// </summary>
-        internal Task<PostLoginResponse> LoginAsync(LoginParam loginParam)
+        internal Task<LoginResponse> LoginAsync(LoginParams loginParam)
         {
             loginParam.ThrowIfNotIntegral();
+            string carrierId = loginParam.CarrierId ?? CarrierId;
 
             // The device id is sent as Base64 of the UTF-8 text "carrierId_deviceId". For example,
             // carrier "c" with device "d" encodes "c_d".
             string deviceIdBase64 =
-                Convert.ToBase64String(Encoding.UTF8.GetBytes(string.Concat(CarrierId, "_", loginParam.DeviceId)));
+                Convert.ToBase64String(Encoding.UTF8.GetBytes(string.Concat(carrierId, "_", loginParam.DeviceId)));
 
             // Language, country and time zone from SystemInfo are sent with the login request.
             var systemInfo = new SystemInfo();
@@ -97,7 +109,7 @@ namespace Hydra.Sdk.Backend.Proxy
                 .AddUrlSegment("access_token", loginParam.OAuthAccessToken)
                 .AddUrlSegment("device_id", deviceIdBase64)
                 .AddUrlSegment("device_type", loginParam.DeviceType.GetDescription())
-                .AddUrlSegment("carrier_id", CarrierId)
+                .AddUrlSegment("carrier_id", carrierId)
                 .AddUrlSegment("auth_method", loginParam.AuthenticationMethod.Method)
                 .AddUrlSegment("device_name", loginParam.DeviceName)
                 .AddUrlSegment("nocache", DateTime.Now.Ticks)
@@ -107,7 +119,7 @@ namespace Hydra.Sdk.Backend.Proxy
                 .Execute(PostLoginMapper);
         }
 
-        internal Task<GetLogoutResponse> LogoutAsync(LogoutRequestParam parameters)
+        internal Task<LogoutResponse> LogoutAsync(LogoutParams parameters)
         {
             parameters.ThrowIfNotIntegral();
 
@@ -131,7 +143,7 @@ namespace Hydra.Sdk.Backend.Proxy
                 .Execute(GetVerifyMapper);
         }
 
-        internal Task<GetCredentialsResponse> GetCredentialsAsync(GetCredentialsParam parameters)
+        internal Task<GetCredentialsResponse> GetCredentialsAsync(ProvideParams parameters)
         {
             parameters.ThrowIfNotIntegral();
 
@@ -149,7 +161,7 @@ namespace Hydra.Sdk.Backend.Proxy
         /// <summary>
         /// Same query as credentials; only the path and the mapper differ.
         /// </summary>
-        internal Task<GetProvideResponse> GetProvideAsync(GetCredentialsParam parameters)
+        internal Task<ProvideResponse> GetProvideAsync(ProvideParams parameters)
         {
             parameters.ThrowIfNotIntegral();
 
@@ -159,11 +171,14 @@ namespace Hydra.Sdk.Backend.Proxy
                 .AddUrlSegment("cert", parameters.WithCertificate)
                 .AddUrlSegmentIfNotNull("country", parameters.CountryCode)
                 .AddUrlSegment("type", parameters.VpnType.Type.ToLowerString())
+                .AddUrlSegmentIfNotNull("sdk_version", parameters.SdkVersion)
+                .AddUrlSegmentIfNotNull("app_version", parameters.AppVersion)
+                .AddUrlSegmentIfNotNull("config_version", parameters.ConfigVersion)
                 .AddUrlSegment("nocache", DateTime.Now.Ticks)
                 .Execute(GetProvideMapper);
         }
 
-        internal Task<GetCountriesResponse> GetCountriesAsync(string accessToken = null)
+        internal Task<NodesResponse> GetCountriesAsync(string accessToken = null)
         {
             // The type is always "hydra-tcp" for the country list.
             return Get()
@@ -174,7 +189,7 @@ namespace Hydra.Sdk.Backend.Proxy
                 .Execute(GetCountriesMapper);
         }
 
-        internal Task<GetCountersResponse> GetCounters(GetCountersRequestParam parameters)
+        internal Task<CountersResponse> GetCounters(CountersParams parameters)
         {
             return Get()
                 .SetResourcePath(CountersPath)
@@ -200,7 +215,7 @@ namespace Hydra.Sdk.Backend.Proxy
                 .Execute(GetConfigMapper);
         }
 
-        internal Task<GetRemainingTrafficResponse> GetRemainingTrafficAsync(GetRemaningTrafficParam parameters)
+        internal Task<RemainingTrafficResponse> GetRemainingTrafficAsync(RemainingTrafficParams parameters)
         {
             return Get()
                 .SetResourcePath(RemainingTrafficPath)
@@ -212,10 +227,11 @@ namespace Hydra.Sdk.Backend.Proxy
         /// <summary>
         /// Uses the same Base64 "carrierId_deviceId" device id that login sends.
         /// </summary>
-        internal Task<GetRemoteConfigResponse> GetRemoteConfig(RemoteConfigParam parameters)
+        internal Task<RemoteConfigResponse> GetRemoteConfig(RemoteConfigParams parameters)
         {
+            string carrierId = parameters.CarrierId ?? CarrierId;
             string deviceIdBase64 =
-                Convert.ToBase64String(Encoding.UTF8.GetBytes(String.Concat(CarrierId, "_", parameters.DeviceId)));
+                Convert.ToBase64String(Encoding.UTF8.GetBytes(String.Concat(carrierId, "_", parameters.DeviceId)));
 
             string deviceType;
             // WindowsExe is sent as "windows" here instead of its own description; every other
@@ -232,14 +248,14 @@ namespace Hydra.Sdk.Backend.Proxy
             return Get()
                 .SetResourcePath(RemoteConfigPath)
                 .AddUrlSegment("nocache", DateTime.Now.Ticks)
-                .AddUrlSegment("carrier_id", CarrierId)
+                .AddUrlSegment("carrier_id", carrierId)
                 .AddUrlSegment("access_token", parameters.AccessToken)
                 .AddUrlSegment("device_type", deviceType)
                 .AddUrlSegment("device_id", deviceIdBase64)
                 .Execute(GetRemoteConfigMapper);
         }
 
-        internal Task<PostPurchaseResponse> PostPurchaseAsync(PurchaseParam parameters)
+        internal Task<PurchaseResponse> PostPurchaseAsync(PurchaseParams parameters)
         {
             // POST, but all values still go in the query string; no body is set.
             return Post()
@@ -251,13 +267,59 @@ namespace Hydra.Sdk.Backend.Proxy
                 .Execute(PostPurchaseMapper);
         }
         
-        internal Task<GetCurrentUserResponse> GetCurrentUserAsync(string accessToken)
+        internal Task<CurrentResponse> GetCurrentUserAsync(string accessToken)
         {
             return Get()
                 .SetResourcePath(CurrentPath)
                 .AddUrlSegment("access_token", accessToken)
                 .AddUrlSegment("nocache", DateTime.Now.Ticks)
                 .Execute(GetCurrentUserMapper);
+        }
+
+        internal Task<LocationsResponse> GetLocationsAsync(LocationsParams parameters)
+        {
+            parameters.ThrowIfNotIntegral();
+
+            return Get()
+                .SetResourcePath(LocationsPath)
+                .AddUrlSegment("access_token", parameters.Carrier.Token)
+                .AddUrlSegment("type", parameters.ProtocolType.Type)
+                .AddUrlSegment("nocache", DateTime.Now.Ticks)
+                .Execute(GetLocationsMapper);
+        }
+
+        /// <summary>
+        /// The hash is the one remote config announced for the list ("files.bpl").
+        /// </summary>
+        internal Task<BypassDomainsResponse> GetBypassDomainsAsync(BypassDomainsParams parameters)
+        {
+            parameters.ThrowIfNotIntegral();
+
+            return Get()
+                .SetResourcePath(BypassDomainsPath)
+                .AddUrlSegment("access_token", parameters.Carrier.Token)
+                .AddUrlSegment("carrier_id", parameters.Carrier.Id)
+                .AddUrlSegmentIfNotNull("server", parameters.Server?.Address)
+                .AddUrlSegment("hash", parameters.Hash)
+                .AddUrlSegment("nocache", DateTime.Now.Ticks)
+                .Execute(GetBypassDomainsMapper);
+        }
+
+        /// <summary>
+        /// The hash is the one remote config announced for the rules ("files.cnl").
+        /// </summary>
+        internal Task<NetworkRulesResponse> GetNetworkRulesAsync(NetworkRulesParams parameters)
+        {
+            parameters.ThrowIfNotIntegral();
+
+            return Get()
+                .SetResourcePath(NetworkRulesPath)
+                .AddUrlSegment("access_token", parameters.Carrier.Token)
+                .AddUrlSegment("carrier_id", parameters.Carrier.Id)
+                .AddUrlSegmentIfNotNull("server", parameters.Server?.Address)
+                .AddUrlSegment("hash", parameters.Hash)
+                .AddUrlSegment("nocache", DateTime.Now.Ticks)
+                .Execute(GetNetworkRulesMapper);
         }
 
     }

@@ -1,7 +1,9 @@
 using System;
+using System.Net;
 using System.Text;
 using System.Threading.Tasks;
 using Hydra.Sdk.Backend.Extension;
+using Backend.UserApi.Responses;
 using Hydra.Sdk.Backend.Mapper;
 using Hydra.Sdk.Backend.Response;
 using Hydra.Sdk.Windows.Logger;
@@ -18,11 +20,13 @@ namespace Hydra.Sdk.Backend.Proxy
         protected readonly RestRequest RestRequest;
 
         private readonly string baseUri;
+        private readonly bool useProxy;
 
-        internal ProxyRequest(string baseUri, RestRequest restRequest)
+        internal ProxyRequest(string baseUri, RestRequest restRequest, bool useProxy)
         {
             this.baseUri = baseUri;
             RestRequest = restRequest;
+            this.useProxy = useProxy;
         }
 
         /// <summary>
@@ -57,15 +61,18 @@ namespace Hydra.Sdk.Backend.Proxy
         /// A new RestClient is made for every execution, so no client state is shared between
         /// calls.
         /// </summary>
-        internal virtual Task<T> Execute<T>(BaseResponseMapper<T> baseResponseMapper) where T : BaseApiResult
+        internal virtual Task<T> Execute<T>(BaseResponseMapper<T> baseResponseMapper) where T : BaseResponse
         {
             var restClient = new RestClient(baseUri);
+            // An empty proxy sends the request directly, past the system proxy.
+            if (!useProxy)
+                restClient.Proxy = new WebProxy();
 
             return ExecuteRequest(restClient, baseResponseMapper);
         }
 
         protected async Task<T> ExecuteRequest<T>(RestClient restClient, BaseResponseMapper<T> baseResponseMapper)
-            where T : BaseApiResult
+            where T : BaseResponse
         {
             // Every failure ends in a result object rather than an exception: transport errors and
             // thrown exceptions both become failed results.
@@ -103,7 +110,7 @@ namespace Hydra.Sdk.Backend.Proxy
         /// "[1]" or a plain-text body goes straight to the mapper unparsed.
         /// </summary>
         private T CreateResponseObject<T>(IRestResponse response,
-            BaseResponseMapper<T> baseResponseMapper) where T : BaseApiResult
+            BaseResponseMapper<T> baseResponseMapper) where T : BaseResponse
         {
             var responseParser = new ApiResponseParser<T>(baseResponseMapper);
 

@@ -1,6 +1,7 @@
 using System;
+using Backend.UserApi.Responses;
 using Hydra.Sdk.Backend.Mapper;
-using Hydra.Sdk.Backend.Misc;
+using Backend.UserApi.Model.Enums;
 using Hydra.Sdk.Backend.Parameter;
 using Hydra.Sdk.Windows.Logger;
 using Newtonsoft.Json;
@@ -12,7 +13,7 @@ namespace Hydra.Sdk.Backend.Response
     /// Turns a JSON reply into a typed result: reads "result", turns a non-null "error" into a
     /// failed result, and otherwise lets the mapper fill in the fields.
     /// </summary>
-    public class ApiResponseParser<T> where T : BaseApiResult
+    public class ApiResponseParser<T> where T : BaseResponse
     {
         private readonly BaseResponseMapper<T> baseResponseMapper;
 

@@ -1,10 +1,12 @@
+using Backend.UserApi.Responses;
+
 namespace Hydra.Sdk.Backend.Response
 {
     /// <summary>
     /// Typed result of a sign-in reply; every field stays a string, even the counts, because the
     /// mapper casts each JSON value to string.
     /// </summary>
-    public class PostLoginResponse : BaseApiResult
+    public class PostLoginResponse : BaseResponse
     {
         public string AccessToken { get; set; }
         public string Name { get; set; }

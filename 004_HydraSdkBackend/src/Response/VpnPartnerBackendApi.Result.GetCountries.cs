@@ -1,3 +1,4 @@
+using Backend.UserApi.Responses;
 using System.Collections.Generic;
 using Hydra.Sdk.Backend.Misc;
 using Newtonsoft.Json;
@@ -7,7 +8,7 @@ namespace Hydra.Sdk.Backend.Response
     /// <summary>
     /// Server countries; the list is null when the call failed.
     /// </summary>
-    public class GetCountriesResponse : BaseApiResult
+    public class GetCountriesResponse : BaseResponse
     {
         public List<VpnServerCountry> VpnCountries { get; set; }
     }

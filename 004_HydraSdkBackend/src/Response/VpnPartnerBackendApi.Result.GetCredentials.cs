@@ -1,3 +1,4 @@
+using Backend.UserApi.Responses;
 using Hydra.Sdk.Backend.Misc;
 using Newtonsoft.Json;
 
@@ -6,7 +7,7 @@ namespace Hydra.Sdk.Backend.Response
     /// <summary>
     /// VPN credentials; null when the call failed.
     /// </summary>
-    public class GetCredentialsResponse : BaseApiResult
+    public class GetCredentialsResponse : BaseResponse
     {
         public VpnCredentials VpnCredentials { get; set; }
     }

@@ -1,3 +1,4 @@
+using Backend.UserApi.Responses;
 using Newtonsoft.Json;
 
 namespace Hydra.Sdk.Backend.Response
@@ -5,7 +6,7 @@ namespace Hydra.Sdk.Backend.Response
     /// <summary>
     /// Connection flag; false both when not connected and when the call failed.
     /// </summary>
-    public class GetIsConnectedResponse : BaseApiResult
+    public class GetIsConnectedResponse : BaseResponse
     {
         public bool IsConnected { get; set; }
     }

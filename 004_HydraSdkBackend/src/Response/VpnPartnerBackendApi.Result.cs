@@ -1,3 +1,4 @@
+using Backend.UserApi.Responses;
 using Hydra.Sdk.Backend.Misc;
 using Newtonsoft.Json;
 
@@ -6,17 +7,7 @@ namespace Hydra.Sdk.Backend.Response
     /// <summary>
     /// No fields of its own: Verify reports only success and result state.
     /// </summary>
-    public class GetVerifyResponse : BaseApiResult
+    public class GetVerifyResponse : BaseResponse
     {
-    }
-
-    /// <summary>
-    /// Traffic counters Rx and Tx; both stay 0 on failure.
-    /// </summary>
-    public class GetCountersResponse : BaseApiResult
-    {
-        public long Rx { get; set; }
-
-        public long Tx { get; set; }
     }
 }

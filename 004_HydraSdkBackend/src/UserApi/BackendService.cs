@@ -1,41 +1,47 @@
 using System;
 using System.Threading.Tasks;
+using Backend.UserApi.Parameters;
+using Backend.UserApi.Responses;
 using Hydra.Sdk.Backend.Extension;
 using Hydra.Sdk.Backend.Misc;
 using Hydra.Sdk.Backend.Parameter;
 using Hydra.Sdk.Backend.Proxy;
 using Hydra.Sdk.Backend.Response;
 using Hydra.Sdk.Common.Extension;
-using Hydra.Sdk.Windows.IoC;
 
-namespace Hydra.Sdk.Backend.Service
+namespace Backend.UserApi
 {
     /// <summary>
     /// Facade over the partner backend proxy: checks request parameters up front and turns bad
     /// input into a failed result instead of throwing.
     /// </summary>
-    internal class PartnerBackendService : IPartnerBackendService
+    public class BackendService : IBackendService
     {
         private readonly PartnerBackendServiceProxy vpnPartnerBackendServiceProxy;
 
-        public PartnerBackendService()
+        public BackendService(Uri serverUri)
         {
-            // The proxy comes from the shared container, so its base URL is fixed by whatever was
-            // registered there before this service is built.
-            vpnPartnerBackendServiceProxy = HydraIoc.Container.Resolve<PartnerBackendServiceProxy>();
+            // Every request of this service goes to this base address.
+            vpnPartnerBackendServiceProxy = new PartnerBackendServiceProxy(serverUri.ToString());
+        }
+
+        public bool UseProxy
+        {
+            get => vpnPartnerBackendServiceProxy.UseProxy;
+            set => vpnPartnerBackendServiceProxy.UseProxy = value;
         }
 
         /// <summary>
         /// Logout
         /// </summary>
-        public Task<GetLogoutResponse> LogoutAsync(LogoutRequestParam parameters)
+        public Task<LogoutResponse> LogoutAsync(LogoutParams parameters)
         {
             // A parameter set that fails its integrity check never reaches the network; the caller
             // gets a completed task whose result carries the check's message.
             RequestParamsIntegrity integrity = parameters.IsIntegral();
             if (!integrity.IsIntegral)
             {
-                return CreateErrorTaskResult<GetLogoutResponse>(integrity.ErrorMessage);
+                return CreateErrorTaskResult<LogoutResponse>(integrity.ErrorMessage);
             }
 
             return vpnPartnerBackendServiceProxy.LogoutAsync(parameters);
@@ -44,7 +50,7 @@ namespace Hydra.Sdk.Backend.Service
         /// <summary>
         /// Is connected
         /// </summary>
-        public Task<GetIsConnectedResponse> IsConnectedAsync()
+        public Task<GetIsConnectedResponse> IsVpnAsync()
         {
             // No parameters to check, so the call goes straight to the proxy.
             return vpnPartnerBackendServiceProxy.IsConnectedAsync();
@@ -61,14 +67,14 @@ namespace Hydra.Sdk.Backend.Service
         /// <summary>
         /// Get traffic counters
         /// </summary>
-        public Task<GetCountersResponse> GetTrafficCountersAsync(GetCountersRequestParam parameters)
+        public Task<CountersResponse> CountersAsync(CountersParams parameters)
         {
             // Only this wrapper checks the counter parameters; the proxy method itself does not
             // check them again.
             RequestParamsIntegrity integrity = parameters.IsIntegral();
             if (!integrity.IsIntegral)
             {
-                return CreateErrorTaskResult<GetCountersResponse>(integrity.ErrorMessage);
+                return CreateErrorTaskResult<CountersResponse>(integrity.ErrorMessage);
             }
 
             return vpnPartnerBackendServiceProxy.GetCounters(parameters);
@@ -77,12 +83,12 @@ namespace Hydra.Sdk.Backend.Service
         /// <summary>
         /// Login
         /// </summary>
-        public Task<PostLoginResponse> LoginAsync(LoginParam parameters)
+        public Task<LoginResponse> LoginAsync(LoginParams parameters)
         {
             RequestParamsIntegrity integrity = parameters.IsIntegral();
             if (!integrity.IsIntegral)
             {
-                return CreateErrorTaskResult<PostLoginResponse>(integrity.ErrorMessage);
+                return CreateErrorTaskResult<LoginResponse>(integrity.ErrorMessage);
             }
 
             return vpnPartnerBackendServiceProxy.LoginAsync(parameters);
@@ -91,11 +97,25 @@ namespace Hydra.Sdk.Backend.Service
         /// <summary>
         /// Get countries
         /// </summary>
-        public Task<GetCountriesResponse> GetCountriesAsync(string accessToken = null)
+        public Task<NodesResponse> NodesAsync(NodesParams parameters)
         {
             // A null token is allowed here; the proxy then leaves the access_token query value out
             // entirely.
-            return vpnPartnerBackendServiceProxy.GetCountriesAsync(accessToken);
+            return vpnPartnerBackendServiceProxy.GetCountriesAsync(parameters.Carrier.Token);
+        }
+
+        /// <summary>
+        /// Get custom locations
+        /// </summary>
+        public Task<LocationsResponse> LocationsAsync(LocationsParams parameters)
+        {
+            RequestParamsIntegrity integrity = parameters.IsIntegral();
+            if (!integrity.IsIntegral)
+            {
+                return CreateErrorTaskResult<LocationsResponse>(integrity.ErrorMessage);
+            }
+
+            return vpnPartnerBackendServiceProxy.GetLocationsAsync(parameters);
         }
 
         /// <summary>
@@ -117,12 +137,12 @@ namespace Hydra.Sdk.Backend.Service
         /// </summary>
         /// <param name="parameters">Parameters for the request</param>
         /// <returns>Credentials about provide</returns>
-        public Task<GetProvideResponse> GetProvideAsync(GetCredentialsParam parameters)
+        public Task<ProvideResponse> ProvideAsync(ProvideParams parameters)
         {
             RequestParamsIntegrity integrity = parameters.IsIntegral();
             if (!integrity.IsIntegral)
             {
-                return CreateErrorTaskResult<GetProvideResponse>(integrity.ErrorMessage);
+                return CreateErrorTaskResult<ProvideResponse>(integrity.ErrorMessage);
             }
 
             return vpnPartnerBackendServiceProxy.GetProvideAsync(parameters);
@@ -131,7 +151,7 @@ namespace Hydra.Sdk.Backend.Service
         /// <summary>
         /// Get credentials
         /// </summary>
-        public Task<GetCredentialsResponse> GetCredentialsAsync(GetCredentialsParam parameters)
+        public Task<GetCredentialsResponse> GetCredentialsAsync(ProvideParams parameters)
         {
             RequestParamsIntegrity integrity = parameters.IsIntegral();
             if (!integrity.IsIntegral)
@@ -145,14 +165,14 @@ namespace Hydra.Sdk.Backend.Service
         /// <summary>
         /// Remaining traffic
         /// </summary>
-        public Task<GetRemainingTrafficResponse> GetRemainingTrafficAsync(GetRemaningTrafficParam parameters)
+        public Task<RemainingTrafficResponse> RemainingTrafficAsync(RemainingTrafficParams parameters)
         {
             // As with counters, only this wrapper checks the parameters; the proxy sends them as
             // given.
             RequestParamsIntegrity integrity = parameters.IsIntegral();
             if (!integrity.IsIntegral)
             {
-                return CreateErrorTaskResult<GetRemainingTrafficResponse>(integrity.ErrorMessage);
+                return CreateErrorTaskResult<RemainingTrafficResponse>(integrity.ErrorMessage);
             }
 
             return vpnPartnerBackendServiceProxy.GetRemainingTrafficAsync(parameters);
@@ -161,7 +181,7 @@ namespace Hydra.Sdk.Backend.Service
         /// <summary>
         /// Get remote config
         /// </summary>
-        public Task<GetRemoteConfigResponse> GetRemoteConfigAsync(RemoteConfigParam parameters)
+        public Task<RemoteConfigResponse> RemoteConfigAsync(RemoteConfigParams parameters)
         {
             // Remote config parameters are not checked here or in the proxy before the request is
             // built.
@@ -171,14 +191,14 @@ namespace Hydra.Sdk.Backend.Service
         /// <summary>
         /// Post purchase
         /// </summary>
-        public Task<PostPurchaseResponse> PostPurchaseAsync(PurchaseParam parameters)
+        public Task<PurchaseResponse> PurchaseAsync(PurchaseParams parameters)
         {
             // Purchase parameters are checked only here; the proxy method sends them without a
             // second check.
             RequestParamsIntegrity integrity = parameters.IsIntegral();
             if (!integrity.IsIntegral)
             {
-                return CreateErrorTaskResult<PostPurchaseResponse>(integrity.ErrorMessage);
+                return CreateErrorTaskResult<PurchaseResponse>(integrity.ErrorMessage);
             }
 
             return vpnPartnerBackendServiceProxy.PostPurchaseAsync(parameters);
@@ -188,28 +208,56 @@ namespace Hydra.Sdk.Backend.Service
         /// Get current user. Checks existing access token and returns if it's active along
         /// with currently logged in user's vpn usage details.
         /// </summary>
-        public Task<GetCurrentUserResponse> GetCurrentUserAsync(string accessToken)
+        public Task<CurrentResponse> CurrentAsync(CurrentParams parameters)
         {
             // The try turns the null-or-empty token exception, or any exception thrown while the
             // request is started, into a failed result, so callers never see a faulted task from
             // this method.
             try
             {
-                accessToken.ThrowIfNullOrEmpty(RequestParametersException.Create(nameof(accessToken)));
+                parameters.AccessToken.ThrowIfNullOrEmpty(RequestParametersException.Create(nameof(parameters.AccessToken)));
 
-                return vpnPartnerBackendServiceProxy.GetCurrentUserAsync(accessToken);
+                return vpnPartnerBackendServiceProxy.GetCurrentUserAsync(parameters.AccessToken);
             }
             catch (Exception e)
             {
-                return CreateErrorTaskResult<GetCurrentUserResponse>(e.Message);
+                return CreateErrorTaskResult<CurrentResponse>(e.Message);
             }
+        }
+
+        /// <summary>
+        /// Get the carrier's bypass domains
+        /// </summary>
+        public Task<BypassDomainsResponse> BypassDomainsAsync(BypassDomainsParams parameters)
+        {
+            RequestParamsIntegrity integrity = parameters.IsIntegral();
+            if (!integrity.IsIntegral)
+            {
+                return CreateErrorTaskResult<BypassDomainsResponse>(integrity.ErrorMessage);
+            }
+
+            return vpnPartnerBackendServiceProxy.GetBypassDomainsAsync(parameters);
+        }
+
+        /// <summary>
+        /// Get the carrier's network rules
+        /// </summary>
+        public Task<NetworkRulesResponse> NetworkRulesAsync(NetworkRulesParams parameters)
+        {
+            RequestParamsIntegrity integrity = parameters.IsIntegral();
+            if (!integrity.IsIntegral)
+            {
+                return CreateErrorTaskResult<NetworkRulesResponse>(integrity.ErrorMessage);
+            }
+
+            return vpnPartnerBackendServiceProxy.GetNetworkRulesAsync(parameters);
         }
 
         /// <summary>
         /// Builds an already-completed task holding a fresh result marked as failed. T needs a
         /// public parameterless constructor, or Activator throws.
         /// </summary>
-        private Task<T> CreateErrorTaskResult<T>(string message) where T : BaseApiResult
+        private Task<T> CreateErrorTaskResult<T>(string message) where T : BaseResponse
         {
             return Task.FromResult(Activator.CreateInstance<T>().SetErrorState(message));
         }

@@ -1,45 +1,58 @@
 using System.Threading.Tasks;
+using Backend.UserApi.Parameters;
+using Backend.UserApi.Responses;
 using Hydra.Sdk.Backend.Parameter;
 using Hydra.Sdk.Backend.Response;
 
-namespace Hydra.Sdk.Backend.Service
+namespace Backend.UserApi
 {
     /// <summary>
     /// Contract for the partner backend; each call returns a response object carrying a
     /// ResponseResult rather than throwing for backend errors.
     /// </summary>
-    public interface IPartnerBackendService
+    public interface IBackendService
     {
-        Task<PostLoginResponse> LoginAsync(LoginParam parameters);
+        /// <summary>
+        /// Whether requests go through the system proxy; true unless set otherwise.
+        /// </summary>
+        bool UseProxy { get; set; }
 
-        Task<GetCredentialsResponse> GetCredentialsAsync(GetCredentialsParam parameters);
+        Task<LoginResponse> LoginAsync(LoginParams parameters);
+
+        Task<GetCredentialsResponse> GetCredentialsAsync(ProvideParams parameters);
 
         /// <summary>
         /// Takes the same parameter type as GetCredentialsAsync.
         /// </summary>
-        Task<GetProvideResponse> GetProvideAsync(GetCredentialsParam parameters);
+        Task<ProvideResponse> ProvideAsync(ProvideParams parameters);
 
         /// <summary>
-        /// The access token is optional here but required for the current user.
+        /// The carrier's access token is optional here but required for the current user.
         /// </summary>
-        Task<GetCountriesResponse> GetCountriesAsync(string accessToken = null);
+        Task<NodesResponse> NodesAsync(NodesParams parameters);
+
+        Task<LocationsResponse> LocationsAsync(LocationsParams parameters);
 
         Task<GetVerifyResponse> VerifyAsync(VerifyParam parameters);
 
-        Task<GetLogoutResponse> LogoutAsync(LogoutRequestParam parameters);
+        Task<LogoutResponse> LogoutAsync(LogoutParams parameters);
 
-        Task<GetIsConnectedResponse> IsConnectedAsync();
+        Task<GetIsConnectedResponse> IsVpnAsync();
 
         Task<GetConfigResponse> GetConfigAsync();
 
-        Task<GetCountersResponse> GetTrafficCountersAsync(GetCountersRequestParam parameters);
+        Task<CountersResponse> CountersAsync(CountersParams parameters);
 
-        Task<GetRemainingTrafficResponse> GetRemainingTrafficAsync(GetRemaningTrafficParam parameters);
+        Task<RemainingTrafficResponse> RemainingTrafficAsync(RemainingTrafficParams parameters);
 
-        Task<GetRemoteConfigResponse> GetRemoteConfigAsync(RemoteConfigParam parameters);
+        Task<RemoteConfigResponse> RemoteConfigAsync(RemoteConfigParams parameters);
 
-        Task<PostPurchaseResponse> PostPurchaseAsync(PurchaseParam parameters);
+        Task<PurchaseResponse> PurchaseAsync(PurchaseParams parameters);
 
-        Task<GetCurrentUserResponse> GetCurrentUserAsync(string accessToken);
+        Task<CurrentResponse> CurrentAsync(CurrentParams parameters);
+
+        Task<BypassDomainsResponse> BypassDomainsAsync(BypassDomainsParams parameters);
+
+        Task<NetworkRulesResponse> NetworkRulesAsync(NetworkRulesParams parameters);
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using Backend.UserApi;
+using Hydra.Sdk.Backend.IoC;
 using Hydra.Sdk.Windows.Provider;
 
 namespace Hydra.Sdk.Windows.IoC

@@ -1,19 +1,19 @@
 using System;
 
-namespace Hydra.Sdk.Backend.Misc
+namespace Backend.UserApi.Misc
 {
     /// <summary>
     /// Named VPN protocol; only the two static instances below are defined here.
     /// </summary>
-    class VpnType
+    public class ProtocolType
     {
-        public VpnType(string vpnType){
+        public ProtocolType(string vpnType){
             Type = vpnType;
         }
 
         public virtual string Type { get; }
 
-        public static readonly VpnType HydraTcp = new VpnType("hydra-tcp");
-        public static readonly VpnType HydraUdp = new VpnType("hydra-udp");
+        public static readonly ProtocolType HydraTcp = new ProtocolType("hydra-tcp");
+        public static readonly ProtocolType HydraUdp = new ProtocolType("hydra-udp");
     }
 }

@@ -1,13 +1,14 @@
+using Hydra.Sdk.Backend.Parameter;
 using Hydra.Sdk.Common.Extension;
 
-namespace Hydra.Sdk.Backend.Parameter
+namespace Backend.UserApi.Parameters
 {
     /// <summary>
     /// Counters need both an access token and a username; empty strings are rejected like null.
     /// </summary>
-    public sealed class GetCountersRequestParam : BaseRequestParam
+    public sealed class CountersParams : BaseRequestParam
     {
-        public GetCountersRequestParam(string accessToken, string username)
+        public CountersParams(string accessToken, string username)
         {
             AccessToken = accessToken;
             Username = username;

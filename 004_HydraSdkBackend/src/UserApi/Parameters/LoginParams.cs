@@ -1,14 +1,16 @@
+using System;
 using Hydra.Sdk.Backend.Misc;
+using Hydra.Sdk.Backend.Parameter;
 using Hydra.Sdk.Common.Extension;
 
-namespace Hydra.Sdk.Backend.Parameter
+namespace Backend.UserApi.Parameters
 {
     /// <summary>
     /// Sign-in parameters; device data and a named method are required.
     /// </summary>
-    public sealed class LoginParam : BaseRequestParam
+    public sealed class LoginParams : BaseRequestParam
     {
-        public LoginParam(
+        public LoginParams(
             AuthenticationMethod authenticationMethod,
             string deviceId,
             string deviceName,
@@ -23,6 +25,19 @@ namespace Hydra.Sdk.Backend.Parameter
             ThrowIfNotIntegral();
         }
 
+        /// <summary>
+        /// Sign-in of this Windows machine, under its machine name, to the given carrier.
+        /// </summary>
+        public LoginParams(string carrierId, string deviceId, AuthenticationMethod authenticationMethod, string oauthAccessToken)
+            : this(authenticationMethod, deviceId, Environment.MachineName, DeviceType.WindowsExe, oauthAccessToken)
+        {
+            CarrierId = carrierId;
+        }
+
+        /// <summary>
+        /// Carrier to sign in to; when null, the configured carrier is used.
+        /// </summary>
+        public string CarrierId { get; }
         public string OAuthAccessToken { get;}
         public string DeviceId { get; }
         public string DeviceName { get; }

@@ -1,13 +1,14 @@
+using Hydra.Sdk.Backend.Parameter;
 using Hydra.Sdk.Common.Extension;
 
-namespace Hydra.Sdk.Backend.Parameter
+namespace Backend.UserApi.Parameters
 {
     /// <summary>
     /// Logout needs only a non-empty access token; the constructor throws otherwise.
     /// </summary>
-    public sealed class LogoutRequestParam : BaseRequestParam
+    public sealed class LogoutParams : BaseRequestParam
     {
-        public LogoutRequestParam(string accessToken)
+        public LogoutParams(string accessToken)
         {
             AccessToken = accessToken;
             ThrowIfNotIntegral();

@@ -1,13 +1,14 @@
+using Hydra.Sdk.Backend.Parameter;
 using Hydra.Sdk.Common.Extension;
 
-namespace Hydra.Sdk.Backend.Parameter
+namespace Backend.UserApi.Parameters
 {
     /// <summary>
     /// Token and type are required; the purchase token may be null.
     /// </summary>
-    public sealed class PurchaseParam : BaseRequestParam
+    public sealed class PurchaseParams : BaseRequestParam
     {
-        public PurchaseParam(string accessToken, string type, string token = null)
+        public PurchaseParams(string accessToken, string type, string token = null)
         {
             AccessToken = accessToken;
             Type = type;

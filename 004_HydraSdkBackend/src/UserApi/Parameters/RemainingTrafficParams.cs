@@ -1,13 +1,14 @@
+using Hydra.Sdk.Backend.Parameter;
 using Hydra.Sdk.Common.Extension;
 
-namespace Hydra.Sdk.Backend.Parameter
+namespace Backend.UserApi.Parameters
 {
     /// <summary>
     /// Username is optional; only the access token is checked.
     /// </summary>
-    public sealed class GetRemaningTrafficParam : BaseRequestParam
+    public sealed class RemainingTrafficParams : BaseRequestParam
     {
-        public GetRemaningTrafficParam(string accessToken, string username = null)
+        public RemainingTrafficParams(string accessToken, string username = null)
         {
             AccessToken = accessToken;
             Username = username;

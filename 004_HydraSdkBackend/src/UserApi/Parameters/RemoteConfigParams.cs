@@ -1,14 +1,15 @@
 using Hydra.Sdk.Backend.Misc;
+using Hydra.Sdk.Backend.Parameter;
 using Hydra.Sdk.Common.Extension;
 
-namespace Hydra.Sdk.Backend.Parameter
+namespace Backend.UserApi.Parameters
 {
     /// <summary>
     /// Token, device id and a real device type are required.
     /// </summary>
-    public sealed class RemoteConfigParam : BaseRequestParam
+    public sealed class RemoteConfigParams : BaseRequestParam
     {
-        public RemoteConfigParam(
+        public RemoteConfigParams(
             string accessToken,
             DeviceType deviceType,
             string deviceId) {
@@ -21,6 +22,19 @@ namespace Hydra.Sdk.Backend.Parameter
             ThrowIfNotIntegral();
         }
 
+        /// <summary>
+        /// Remote config of the given carrier for this Windows device.
+        /// </summary>
+        public RemoteConfigParams(string accessToken, string deviceId, string carrierId)
+            : this(accessToken, DeviceType.WindowsExe, deviceId)
+        {
+            CarrierId = carrierId;
+        }
+
+        /// <summary>
+        /// Carrier whose config is asked for; when null, the configured carrier is used.
+        /// </summary>
+        public string CarrierId { get; }
         public string AccessToken { get; }
         public string DeviceId { get; }
         public DeviceType DeviceType { get; }

@@ -1,14 +1,14 @@
-using Hydra.Sdk.Backend.Misc;
+using Backend.UserApi.Model.Enums;
 
-namespace Hydra.Sdk.Backend.Response
+namespace Backend.UserApi.Responses
 {
     /// <summary>
     /// Shared result state: it starts as success and stays so until SetError is called; it is never
     /// reset to success.
     /// </summary>
-    public abstract class BaseApiResult
+    public abstract class BaseResponse
     {
-        protected BaseApiResult()
+        protected BaseResponse()
         {
             IsSuccess = true;
         }
@@ -24,7 +24,7 @@ namespace Hydra.Sdk.Backend.Response
         /// <summary>
         /// Marks the result failed; a null message still counts as failure.
         /// </summary>
-        public BaseApiResult SetError(string errorMessage = null)
+        public BaseResponse SetError(string errorMessage = null)
         {
             IsSuccess = false;
             Error = errorMessage;
@@ -33,7 +33,7 @@ namespace Hydra.Sdk.Backend.Response
         }
 
 
-        public BaseApiResult SetResult(string rawResult, ResponseResult responseResult)
+        public BaseResponse SetResult(string rawResult, ResponseResult responseResult)
         {
             RawResult = rawResult;
             Result = responseResult;

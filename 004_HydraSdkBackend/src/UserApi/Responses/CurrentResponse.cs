@@ -1,13 +1,14 @@
+using Hydra.Sdk.Backend.Response.GetCurrentUser;
 using Newtonsoft.Json;
 
 
-namespace Hydra.Sdk.Backend.Response
+namespace Backend.UserApi.Responses
 {
     /// <summary>
     /// Current user's subscriber details; null when the call failed.
     /// </summary>
-    public class GetCurrentUserResponse : BaseApiResult
+    public class CurrentResponse : BaseResponse
     {
-        public GetCurrentUser.Subscriber Subscriber { get; set; }
+        public Subscriber Subscriber { get; set; }
     }
 }

@@ -1,9 +1,9 @@
-namespace Hydra.Sdk.Backend.Response
+namespace Backend.UserApi.Responses
 {
     /// <summary>
     /// Logout carries no payload; success or failure lives in the base result.
     /// </summary>
-    public class GetLogoutResponse : BaseApiResult
+    public class LogoutResponse : BaseResponse
     {
 
     }

@@ -1,9 +1,9 @@
-namespace Hydra.Sdk.Backend.Response
+namespace Backend.UserApi.Responses
 {
     /// <summary>
     /// Purchase outcome; false both when not purchased and when the call failed.
     /// </summary>
-    public class PostPurchaseResponse : BaseApiResult
+    public class PurchaseResponse : BaseResponse
     {
         public bool IsPurchased { get; set; }
     }

@@ -1,9 +1,9 @@
-namespace Hydra.Sdk.Backend.Response
+namespace Backend.UserApi.Responses
 {
     /// <summary>
     /// Traffic figures are only filled when the reply is neither unlimited nor unauthorized.
     /// </summary>
-    public class GetRemainingTrafficResponse : BaseApiResult
+    public class RemainingTrafficResponse : BaseResponse
     {
         public bool IsUnlimited { get; set; }
         public long TrafficStart { get; set; }

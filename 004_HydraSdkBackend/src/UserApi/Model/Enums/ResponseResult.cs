@@ -1,4 +1,4 @@
-namespace Hydra.Sdk.Backend.Misc
+namespace Backend.UserApi.Model.Enums
 {
     // ReSharper disable InconsistentNaming
 
@@ -24,6 +24,10 @@ namespace Hydra.Sdk.Backend.Misc
         Invalid = 11,
         NotFound = 12,
         TooManyRequests = 13,
-        InvalidResponse = 14
+        InvalidResponse = 14,
+        /// <summary>
+        /// Set by the SDK when a connect attempt failed for a reason no reply told.
+        /// </summary>
+        Unknown = 15
     }
 }

@@ -1,0 +1,25 @@
+using Hydra.Sdk.Backend.Parameter;
+using Hydra.Sdk.Common.Extension;
+
+namespace Backend.UserApi.Parameters
+{
+    /// <summary>
+    /// The current user is asked for with a non-empty access token; the constructor throws
+    /// otherwise.
+    /// </summary>
+    public sealed class CurrentParams : BaseRequestParam
+    {
+        public CurrentParams(string accessToken)
+        {
+            AccessToken = accessToken;
+            ThrowIfNotIntegral();
+        }
+
+        public string AccessToken { get; }
+
+        public override void ThrowIfNotIntegral()
+        {
+            AccessToken.ThrowIfNullOrEmpty(RequestParametersException.Create(nameof(AccessToken)));
+        }
+    }
+}

@@ -41,7 +41,7 @@ namespace Hydra.Sdk.Windows.Tests
     /// </summary>
     public class BackendServiceTests : IClassFixture<BackendFixture>
     {
-        private const string CarrierId = "touchvpn";
+        private const string CarrierId = "first";
 
         private readonly BackendFixture backend;
         private readonly BackendService service;

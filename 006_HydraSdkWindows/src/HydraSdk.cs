@@ -65,11 +65,17 @@ namespace Hydra.Sdk.Windows
         private string appVersion;
         private string assemblyVersion;
 
+        private string vpnAccessToken;
+
         public event EventHandler<ConnectionStateChangedEventArgs> VpnConnectionStateChanged;
         public event EventHandler<ShouldBeConnectAfterSuspendEventArgs> ShouldBeConnectAfterSuspend;
         public event EventHandler<UnsecureDomainBlockedEventArgs> UnsecureDomainBlocked;
         public event EventHandler<UnsafeResourceBlockedEventArgs> UnsafeResourceBlocked;
         public event EventHandler<VpnStatisticsChangedEventArgs> StatisticsChanged;
+        public event EventHandler<VpnConnectedChangedEventArgs> ConnectedChanged;
+        public event EventHandler<VpnCurrentServerChangedEventArgs> CurrentServerChanged;
+        public event EventHandler<VpnDisconnectedEventArgs> Disconnected;
+        public event EventHandler<VpnConnectedEventArgs> OnWakeUp;
 
         public string Ssid { get; set; }
 
@@ -95,6 +101,7 @@ namespace Hydra.Sdk.Windows
                     return;
 
                 currentServer = value;
+                CurrentServerChanged?.Invoke(this, new VpnCurrentServerChangedEventArgs(value));
             }
         }
 
@@ -120,6 +127,8 @@ namespace Hydra.Sdk.Windows
 
         public bool IsConnected => VpnConnectionService.IsConnected;
 
+        public bool IsLoggedIn => !string.IsNullOrEmpty(vpnAccessToken);
+
         public VpnStatistics Statistics => VpnConnectionService.Statistics;
 
         public IList<string> BypassDomainsList
@@ -142,6 +151,8 @@ namespace Hydra.Sdk.Windows
         protected ProvideResponse Provides { get; private set; }
         protected string InterfaceId { get; set; }
         protected ConnectionInfo Info { get; set; }
+
+        private Carrier CurrentCarrier => new Carrier(BackendConfigurationProvider.CarrierId, vpnAccessToken);
 
         public HydraSdk(
             IBackendService backendService,
@@ -280,10 +291,11 @@ namespace Hydra.Sdk.Windows
             var loginResponse = await SafeApiInvoke(() => backendService.LoginAsync(loginParams)).ConfigureAwait(false);
 
             // A successful login drops any cached provide, so the next connect requests a fresh
-            // one.
+            // one, and its token becomes the one later calls use.
             if (loginResponse.IsSuccess)
             {
                 ResetCredentials();
+                vpnAccessToken = loginResponse.AccessToken;
             }
 
             HydraLogger.Trace($"login response: {loginResponse}");
@@ -313,6 +325,49 @@ namespace Hydra.Sdk.Windows
             HydraLogger.Trace($"login response: {loginResponse}");
 
             return loginResponse;
+        }
+
+        /// <summary>
+        /// Logout the current carrier from server
+        /// </summary>
+        public async Task Logout()
+        {
+            if ((await Logout(CurrentCarrier).ConfigureAwait(false)).IsSuccess)
+            {
+                vpnAccessToken = null;
+            }
+        }
+
+        /// <summary>
+        /// Sets the carrier later calls use.
+        /// </summary>
+        public void UpdateCarrierId(string carrierId)
+        {
+            BackendConfigurationProvider.UpdateCarrierId(carrierId);
+        }
+
+        /// <summary>
+        /// Sets the access token later calls use.
+        /// </summary>
+        public void SetVpnAccessToken(string accessToken)
+        {
+            vpnAccessToken = accessToken;
+        }
+
+        /// <summary>
+        /// Gets the countries of the current carrier
+        /// </summary>
+        public async Task<NodesResponse> GetCountries()
+        {
+            return await GetNodes(CurrentCarrier).ConfigureAwait(false);
+        }
+
+        /// <summary>
+        /// Starts VPN to the country of the current carrier
+        /// </summary>
+        public async Task<ConnectionInfo> StartVpn(string country, bool enableHydraLogs)
+        {
+            return await StartVpn(new VpnNode(CurrentCarrier, country), enableHydraLogs, CancellationToken.None).ConfigureAwait(false);
         }
 
         /// <summary>
@@ -1018,6 +1073,15 @@ namespace Hydra.Sdk.Windows
         {
             VpnConnectionService.Connected += OnConnected;
             VpnConnectionService.Disconnected += OnDisconnected;
+            VpnConnectionService.Connected += (_, args) =>
+            {
+                ConnectedChanged?.Invoke(this, new VpnConnectedChangedEventArgs(true));
+            };
+            VpnConnectionService.Disconnected += (_, args) =>
+            {
+                ConnectedChanged?.Invoke(this, new VpnConnectedChangedEventArgs(false));
+                Disconnected?.Invoke(this, args);
+            };
             VpnConnectionService.StatisticsChanged += (_, args) =>
             {
                 StatisticsChanged?.Invoke(this, args);
@@ -1117,6 +1181,12 @@ namespace Hydra.Sdk.Windows
 
         private async void SystemEventsPowerModeChanged(object sender, Microsoft.Win32.PowerModeChangedEventArgs e)
         {
+            if (e.Mode == Microsoft.Win32.PowerModes.Resume && HydraConfigurationProvider.Configuration.ReconnectOnWakeUp)
+            {
+                OnWakeUp?.Invoke(this, new VpnConnectedEventArgs());
+                return;
+            }
+
             if (e.Mode != Microsoft.Win32.PowerModes.Suspend)
             {
                 return;
@@ -1174,7 +1244,7 @@ namespace Hydra.Sdk.Windows
             else
             {
                 var currentConfigPatch = ProvideConfigCache.GetCurrentProvideConfig();
-                Provides.Config = new Backend.UserApi.Model.Provide.Config
+                Provides.Config = new global::Backend.UserApi.Model.Provide.Config
                 {
                     Version = currentProvideConfigVersion,
                     Data = currentConfigPatch

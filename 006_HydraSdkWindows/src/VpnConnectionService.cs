@@ -150,7 +150,7 @@ namespace Hydra.Sdk.Windows
             }
             else
             {
-                HydraLogger.Trace("Hydra VPN connected");
+                HydraLogger.Trace("Hydra VPN connection failed");
                 ConnectedFailed?.Invoke(this, new VpnConnectedEventArgs { Info = new ConnectionInfo() });
 
                 RaiseDisconnectedEvent();

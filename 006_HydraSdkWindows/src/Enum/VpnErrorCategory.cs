@@ -1,4 +1,4 @@
-namespace Hydra.Sdk.Vpn2.Service.ErrorHandling
+namespace Hydra.Sdk.Windows.Enum
 {
     /// <summary>
     /// Broad classification of VPN failures for error reporting.

@@ -1,3 +1,4 @@
+using Hydra.Sdk.Backend.IoC;
 using Hydra.Sdk.Windows.Config;
 using Hydra.Sdk.Windows.Misc;
 using Hydra.Sdk.Windows.Network;

@@ -1,8 +1,9 @@
 using System;
 using System.Net;
-using Hydra.Sdk.Common.Enum;
+using Backend.UserApi.Model.Enums;
+using Hydra.Sdk.Windows.Enum;
 
-namespace Hydra.Sdk.Vpn2.Service
+namespace Hydra.Sdk.Windows.Misc
 {
     /// <summary>
     /// Result of a connect attempt; an empty instance means the launch started without error.
@@ -20,6 +21,11 @@ namespace Hydra.Sdk.Vpn2.Service
 
         public ServiceError? ServiceError { get; set; }
         public Exception ConnectionException { get; set; }
+
+        /// <summary>
+        /// The backend's result when the attempt ended at a backend call.
+        /// </summary>
+        public ResponseResult ResponseResult { get; set; }
 
         public IPAddress ConnectedServer { get; set; }
     }

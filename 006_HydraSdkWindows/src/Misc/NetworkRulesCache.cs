@@ -126,7 +126,7 @@ namespace Hydra.Sdk.Windows.Misc
                     {
                         // The type match ignores case, e.g. "wifi" matches Wifi; an unknown name
                         // throws ArgumentException here, outside TryParse.
-                        switch ((NetworkType)Enum.Parse(typeof(NetworkType), dev, true))
+                        switch ((NetworkType)System.Enum.Parse(typeof(NetworkType), dev, true))
                         {
                             case NetworkType.Default:
                                 break;

@@ -50,7 +50,7 @@ namespace Hydra.Sdk.Windows.Misc
         /// The version is written before the data; if the data write fails, the new version sits
         /// beside the old data.
         /// </summary>
-        internal static void SaveProvideConfig(Config provideConfig)
+        internal static void SaveProvideConfig(global::Backend.UserApi.Model.Provide.Config provideConfig)
         {
             if (provideConfig == null)
             {

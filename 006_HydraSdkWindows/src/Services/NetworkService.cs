@@ -113,19 +113,19 @@ namespace Hydra.Sdk.Windows.Services
             // connection.
             if (oldConnectionState && newConnectionState)
             {
-                NetworkChanged?.Invoke(this, EventArgs.Empty);
+                NetworkChanged?.Invoke(this, System.EventArgs.Empty);
                 return;
             }
 
             if (oldConnectionState)
             {
-                ConnectionStopped?.Invoke(this, EventArgs.Empty);
+                ConnectionStopped?.Invoke(this, System.EventArgs.Empty);
                 return;
             }
 
             if (newConnectionState)
             {
-                ConnectionStarted?.Invoke(this, EventArgs.Empty);
+                ConnectionStarted?.Invoke(this, System.EventArgs.Empty);
             }
         }
 

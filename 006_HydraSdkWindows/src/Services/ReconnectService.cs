@@ -46,7 +46,7 @@ namespace Hydra.Sdk.Windows.Services
 
         public void ForceReconnect()
         {
-            NetworkAppliedByRules?.Invoke(this, EventArgs.Empty);
+            NetworkAppliedByRules?.Invoke(this, System.EventArgs.Empty);
         }
         #endregion
 
@@ -60,11 +60,11 @@ namespace Hydra.Sdk.Windows.Services
                 {
                     if (rule.Value.ShouldConnect(currentNetwork))
                     {
-                        NetworkAppliedByRules?.Invoke(this, EventArgs.Empty);
+                        NetworkAppliedByRules?.Invoke(this, System.EventArgs.Empty);
                     }
                     else
                     {
-                        NetworkRejectedByRules?.Invoke(this, EventArgs.Empty);
+                        NetworkRejectedByRules?.Invoke(this, System.EventArgs.Empty);
                     }
 
                     // The first matching rule decides; later rules are never consulted.
@@ -100,7 +100,7 @@ namespace Hydra.Sdk.Windows.Services
                 var rules = GetSdkRules();
                 if (!rules.Any() || !CheckRules(rules))
                 {
-                    NetworkRejectedByRules?.Invoke(this, EventArgs.Empty);
+                    NetworkRejectedByRules?.Invoke(this, System.EventArgs.Empty);
                 }
             }
         }

@@ -5,7 +5,7 @@ namespace Hydra.Sdk.Windows.Vpn.VpnStateMediator
     /// <summary>
     /// Represents information about new VPN state
     /// </summary>
-    internal class VpnStateChangedEventArgs : EventArgs
+    internal class VpnStateChangedEventArgs : System.EventArgs
     {
         /// <summary>
         /// Initializes a new instance of the <see cref="VpnStateChangedEventArgs"/> class.

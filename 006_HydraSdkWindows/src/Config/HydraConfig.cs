@@ -3,61 +3,13 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Security.Cryptography.X509Certificates;
 using Hydra.Sdk.Common.Extension;
-using Hydra.Sdk.Common.IoC;
-using Hydra.Sdk.Vpn2.Config.Patching;
-using Hydra.Sdk.Vpn2.Utility;
+using Hydra.Sdk.Windows.Config.Patching;
+using Hydra.Sdk.Windows.IoC;
+using Hydra.Sdk.Windows.Misc;
 using Newtonsoft.Json;
 
-namespace Hydra.Sdk.Vpn2.Config
+namespace Hydra.Sdk.Windows.Config
 {
-   /// <summary>
-   /// Shape of one "port-range" entry in the bundled torrent ports file.
-   /// </summary>
-   internal class PortRange
-   {
-      [JsonProperty("low")]
-      public int Low
-      {
-         get;
-         set;
-      }
-
-      [JsonProperty("high")]
-      public int High
-      {
-         get;
-         set;
-      }
-   }
-
-   /// <summary>
-   /// Maps one entry of the bundled torrent ports JSON. Fields missing from the file come out as
-   /// null or 0 and are serialized back that way.
-   /// </summary>
-   internal class TorrentPort
-   {
-      [JsonProperty("port-range")]
-      public PortRange PortRange
-      {
-         get;
-         set;
-      }
-
-      [JsonProperty("port")]
-      public int Port
-      {
-         get;
-         set;
-      }
-
-      [JsonProperty("proto")]
-      public string Proto
-      {
-         get;
-         set;
-      }
-   }
-
    public class HydraConfig
    {
       /// <summary>
@@ -86,15 +38,15 @@ namespace Hydra.Sdk.Vpn2.Config
 
       private readonly string hydraConfigTemplate;
 
-      private readonly ResourceExtracter resourceExtracter;
+      private readonly ResourceExtractor resourceExtracter;
 
       /// <summary>
       /// The template is read once per instance. Resources are looked up as namespace + "." + file
       /// name.
       /// </summary>
-      internal HydraConfig()
+      public HydraConfig()
       {
-         resourceExtracter = HydraIoc.Container.Resolve<ResourceExtracter>();
+         resourceExtracter = HydraIoc.Container.Resolve<ResourceExtractor>();
          hydraConfigTemplate = GetHydraConfigTemplate();
       }
 
@@ -106,76 +58,78 @@ namespace Hydra.Sdk.Vpn2.Config
 
 
       /// <summary>
-      /// Each call appends the bypass rules to configParams.Patch, so reusing one params object
-      /// repeats the rules on every call.
+      /// The patch is built anew on each call from the provide and remote config patches, the
+      /// fireshield config and the bypass rules.
       /// </summary>
       public string GetHydraConfig(HydraConfigParams configParams)
       {
          var routesSection = FillRoutes(configParams);
 
-         // When no servers are given, Routes becomes an empty string. IsPkiOn is written as "2" or
-         // "0".
+         // When no servers are given, Routes becomes an empty string.
          var template = hydraConfigTemplate
-            .Replace(TemplateIp, configParams.DestinationIp)
-            .Replace(TemplatePort, configParams.DestinationPort.ToString())
-            .Replace(TemplateManagementPort, configParams.ManagementPort.ToString())
-            .Replace(TemplateAuthString, configParams.ConnectionString)
             .Replace(TemplateHash, configParams.UserHash)
-            .Replace(TemplateChannel, configParams.Channel)
-            .Replace(TemplateVersion, configParams.Version)
             .Replace(TemplateEventName, configParams.ExitEventName)
             .Replace(Routes, routesSection)
-            .Replace(Patterns, FillPorts())
-            .Replace(TemplateIsPkiOn, (configParams.IsPkiOn ? 2 : 0).ToString());
+            .Replace(Patterns, FillPorts());
 
-         // An empty non-null list adds nothing: with a blank Patch, the join yields "" and the
+         // The provide and remote config patches are JSON objects of "path": value pairs; the
+         // fireshield config goes in whole under "fireshield".
+         var patch = string.Join(",\r\n", new[]
+            {
+               ToPatchPairs(configParams.ProvideConfigPatch),
+               ToPatchPairs(configParams.ConfigPatch),
+               string.IsNullOrWhiteSpace(configParams.FireshieldPatch) ? string.Empty : "\"fireshield\": " + configParams.FireshieldPatch
+            }.Where(x => x.Length > 0));
+
+         // An empty non-null list adds nothing: with a blank patch, the join yields "" and the
          // patcher is skipped.
          if (configParams.BypassDomains != null)
          {
-            if (string.IsNullOrWhiteSpace(configParams.Patch))
+            if (string.IsNullOrWhiteSpace(patch))
             {
-               configParams.Patch = string.Empty;
+               patch = string.Empty;
             }
             else
             {
-               configParams.Patch += ",\r\n";
+               patch += ",\r\n";
             }
 
             // For "a.com" this adds: "modules.viper.dns-proxy.proxy-rules[]": {"type": "bypass",
             // "FQDN": "a.com"}.
-            configParams.Patch +=
+            patch +=
                string.Join(",\r\n",
                   configParams.BypassDomains.Select(
                      x => "\"modules.viper.dns-proxy.proxy-rules[]\": {\"type\": \"bypass\", \"FQDN\": \"" + x + "\"}"));
          }
 
-         return string.IsNullOrWhiteSpace(configParams.Patch)
+         return string.IsNullOrWhiteSpace(patch)
             ? template
-            : HydraConfigPatcher.PatchConfig(template, configParams.Patch);
+            : HydraConfigPatcher.PatchConfig(template, patch);
       }
 
       #region private methods
 
       /// <summary>
-      /// Uses the bundled torrent list when no IpAddresses are given. Returns "" when Servers is
-      /// null or empty, even if torrent IPs exist.
+      /// Strips the braces of a JSON object, e.g. {"a.b": 1} gives "a.b": 1; null, blank and {}
+      /// give "".
+      /// </summary>
+      private static string ToPatchPairs(string jsonObject)
+      {
+         var text = jsonObject?.Trim();
+         return string.IsNullOrEmpty(text) ? string.Empty : text.Substring(1, text.Length - 2).Trim();
+      }
+
+      /// <summary>
+      /// Uses the bundled torrent list. Returns "" when Servers is null or empty, even if torrent
+      /// IPs exist.
       /// </summary>
       private string FillRoutes(HydraConfigParams configParams)
       {
          IEnumerable<string> torrents;
 
-         if (configParams.IpAddresses == null || !configParams.IpAddresses.Any())
-         {
-            var templateTorrents = GetTorrents();
-            torrents = templateTorrents;
-         }
-         else
-         {
-            torrents = configParams.IpAddresses;
-         }
+         var templateTorrents = GetTorrents();
+         torrents = templateTorrents;
 
-         // A caller's string[] is reused rather than copied, so whatever Shuffle does to it
-         // reaches configParams.IpAddresses.
          var torrentsArray = torrents as string[] ?? torrents.ToArray();
 
          torrentsArray.Shuffle(new Random());

@@ -3,10 +3,10 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Hydra.Sdk.Common;
-using Hydra.Sdk.Common.Logger;
+using Hydra.Sdk.Windows.Logger;
 using Newtonsoft.Json;
 
-namespace Hydra.Sdk.Vpn2.Config.Patching
+namespace Hydra.Sdk.Windows.Config.Patching
 {
     /// <summary>
     /// Merges a patch into a JSON config by dotted key paths; any failure leaves the source config

@@ -57,7 +57,7 @@ namespace Hydra.Sdk.Windows.Config
 
                         foreach (var domain in domains)
                         {
-                            var domainRule = new CategoryRule.DomainRule
+                            var domainRule = new Model.CategoryRule.DomainRule
                             {
                                 Category = domain.Key,
                                 DomainAddresses = domain.Value.ToObject<System.Collections.Generic.List<string>>()

@@ -142,10 +142,10 @@ namespace Hydra.Sdk.Windows.Tests
                 .Where(x => x.StartsWith("Sending command to service: "))
                 .Select(x => JObject.Parse(x.Substring("Sending command to service: ".Length).TrimEnd('#')))
                 .Last(x => (string)x["command"] == "connect");
-            var config = (string)connect["config"];
-            Assert.Contains("127.0.0.1", config);
-            Assert.Contains("intranet.example", config);
-            JObject.Parse(config);
+            var config = JObject.Parse((string)connect["config"]);
+            Assert.Matches("^[0-9a-f]{32}$", (string)config["modules"]["tranceport"]["hash"]);
+            Assert.Equal(new[] { "127.0.0.1", "127.0.0.1" }, config["routes"]["default"]["sections"][0]["servers"][0]["ips"].Select(x => (string)x));
+            Assert.Contains(config["modules"]["viper"]["dns-proxy"]["proxy-rules"], rule => (string)rule["FQDN"] == "intranet.example");
         }
 
         [Fact]

@@ -7,7 +7,7 @@ using BrabeTia.Logic.Vpn.Networks;
 using BrabeTia.Logic.Vpn.Traffic;
 using BrabeTia.Logic.Vpn.VpnState;
 using Hydra.Sdk.Backend.Misc;
-using Hydra.Sdk.Common.Enum;
+using ServiceError = Hydra.Sdk.Windows.Enum.ServiceError;
 using Hydra.Sdk.Windows;
 using Hydra.Sdk.Windows.Misc;
 

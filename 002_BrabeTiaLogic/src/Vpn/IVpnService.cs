@@ -1,7 +1,7 @@
 using BrabeTia.Logic.Common;
 using BrabeTia.Logic.Vpn.Networks;
 using Hydra.Sdk.Backend.Misc;
-using Hydra.Sdk.Common.Enum;
+using Hydra.Sdk.Windows.Enum;
 using Hydra.Sdk.Windows.Misc;
 using System;
 using System.Collections.Generic;

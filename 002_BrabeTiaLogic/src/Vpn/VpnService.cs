@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Linq;
 using System.Threading.Tasks;
+using Backend.UserApi.Model.Enums;
 using BrabeTia.FirebaseAuthentication;
 using BrabeTia.Logic.Common;
 using BrabeTia.Logic.Configuration;
@@ -14,10 +15,10 @@ using BrabeTia.Logic.Vpn.Traffic;
 using BrabeTia.Logic.Vpn.VpnState;
 using Hydra.Sdk.Backend.Misc;
 using Hydra.Sdk.Backend.Response;
-using Hydra.Sdk.Common.Enum;
-using Hydra.Sdk.Common.IoC;
-using Hydra.Sdk.Common.Provider;
-using Hydra.Sdk.Vpn2.Service.EventsHandling;
+using ServiceError = Hydra.Sdk.Windows.Enum.ServiceError;
+using Hydra.Sdk.Windows.IoC;
+using Hydra.Sdk.Windows.Provider;
+using Hydra.Sdk.Windows.EventArgs;
 using Hydra.Sdk.Windows;
 using Hydra.Sdk.Windows.Exceptions;
 using Hydra.Sdk.Windows.Misc;
@@ -378,7 +379,7 @@ namespace BrabeTia.Logic.Vpn
             {
                 var countriesResponse = await hydraSdk.GetCountries().ConfigureAwait(false);
 
-                if (countriesResponse.IsSuccess && countriesResponse.Result == ResponseResult.Succeeded)
+                if (countriesResponse.IsSuccess && countriesResponse.Result == ResponseResult.Ok)
                 {
                     Logger.Trace($"Fetched {countriesResponse.VpnCountries.Count} countries");
 

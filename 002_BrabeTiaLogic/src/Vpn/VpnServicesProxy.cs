@@ -8,7 +8,7 @@ using BrabeTia.Logic.Vpn.Notifications;
 using BrabeTia.Logic.Vpn.Traffic;
 using BrabeTia.Logic.Vpn.VpnState;
 using Hydra.Sdk.Backend.Misc;
-using Hydra.Sdk.Common.Enum;
+using ServiceError = Hydra.Sdk.Windows.Enum.ServiceError;
 using Hydra.Sdk.Windows.Exceptions;
 using Hydra.Sdk.Windows.Misc;
 

@@ -5,7 +5,7 @@ using BrabeTia.Logic.Common;
 using BrabeTia.Logic.Vpn.Networks;
 using SimpleWifi;
 using SimpleWifi.Win32;
-using Hydra.Sdk.Common.Logger;
+using Hydra.Sdk.Windows.Logger;
 
 namespace BrabeTia.Logic.Vpn.Helpers
 {

@@ -6,7 +6,7 @@ using BrabeTia.Logic.Common;
 using BrabeTia.Logic.Helper;
 using SimpleWifi;
 using SimpleWifi.Win32;
-using Hydra.Sdk.Common.Logger;
+using Hydra.Sdk.Windows.Logger;
 using NetworkInterface = System.Net.NetworkInformation.NetworkInterface;
 
 namespace BrabeTia.Logic.Vpn.Networks
@@ -122,7 +122,7 @@ namespace BrabeTia.Logic.Vpn.Networks
                 var activeWifi = new Wifi().GetAccessPoints().FirstOrDefault(x => x.IsConnected);
                 return new ExtendedNetworkName(true, activeWifi == null ? string.Empty : activeWifi.Name);
             }
-            catch (Exception ex)
+            catch (System.Exception ex)
             {
                 HydraLogger.Error("Cannot get default network name", ex);
                 return new ExtendedNetworkName(false, string.Empty);
@@ -143,7 +143,7 @@ namespace BrabeTia.Logic.Vpn.Networks
 
                 return GetWiFiName();
             }
-            catch (Exception ex)
+            catch (System.Exception ex)
             {
                 HydraLogger.Error("Cannot get default network name", ex);
                 return new ExtendedNetworkName(false, string.Empty);

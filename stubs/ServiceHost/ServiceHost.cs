@@ -67,9 +67,9 @@ namespace ServiceHost
             foreach (var service in services)
             {
                 typeof(ServiceBase).GetField("stop_event", Instance).SetValue(service, stopRequested);
-                Console.WriteLine($"Starting {service.ServiceName} with [{string.Join(", ", startArguments)}]");
+                Report($"Starting {service.ServiceName} with [{string.Join(", ", startArguments)}]");
                 typeof(ServiceBase).GetMethod("OnStart", Instance).Invoke(service, new object[] { startArguments });
-                Console.WriteLine($"Running {service.ServiceName}");
+                Report($"Running {service.ServiceName}");
             }
 
             new Thread(() =>
@@ -81,8 +81,22 @@ namespace ServiceHost
             stopRequested.WaitOne();
             foreach (var service in services)
             {
-                Console.WriteLine($"Stopping {service.ServiceName}");
+                Report($"Stopping {service.ServiceName}");
                 typeof(ServiceBase).GetMethod("OnStop", Instance).Invoke(service, null);
+            }
+        }
+
+        /// <summary>
+        /// The program that started the host may be gone, and its end of the output with it.
+        /// </summary>
+        private static void Report(string line)
+        {
+            try
+            {
+                Console.WriteLine(line);
+            }
+            catch (IOException)
+            {
             }
         }
     }

@@ -3,7 +3,8 @@
 // built against this one on non-Windows builds. A service counts as installed when the host
 // application's appSettings name its executable under the key "service:<service name>" (a path
 // relative to the application's directory, or absolute); Start runs that executable under the SCM
-// stand-in ServiceHost.exe, which lies beside this assembly, and Stop asks the host to stop it.
+// stand-in ServiceHost.exe, which lies in the application's directory, and Stop asks the host to
+// stop it.
 // Services started here are known to this process only.
 
 using System.Collections.Generic;
@@ -71,7 +72,7 @@ namespace System.ServiceProcess
                 throw new InvalidOperationException($"Service {name} is already running.");
             }
 
-            var host = Path.Combine(Path.GetDirectoryName(typeof(ServiceController).Assembly.Location), "ServiceHost.exe");
+            var host = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ServiceHost.exe");
             var arguments = new[] { host, ExecutablePath }.Concat(args).Select(x => "\"" + x + "\"");
             var process = Process.Start(new ProcessStartInfo
             {

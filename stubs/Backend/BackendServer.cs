@@ -8,12 +8,11 @@ using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
-using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using StandIns;
 
 namespace BackendStandIn
 {
@@ -22,7 +21,7 @@ namespace BackendStandIn
     /// take (missing or unknown parameters) also carry an "error" text. Unknown paths get a plain
     /// text 404.
     /// </summary>
-    public class BackendServer : IDisposable
+    public class BackendServer : LoopbackHttpServer
     {
         private static readonly TimeSpan CredentialsLifetime = TimeSpan.FromHours(1);
 
@@ -31,7 +30,6 @@ namespace BackendStandIn
         private readonly Dictionary<string, Session> sessions = new Dictionary<string, Session>();
         private readonly Dictionary<string, Subscriber> subscribers = new Dictionary<string, Subscriber>();
         private readonly Dictionary<string, IssuedCredentials> credentials = new Dictionary<string, IssuedCredentials>();
-        private HttpListener listener;
         private long lastSubscriberId;
 
         public BackendServer(string dataFile)
@@ -46,58 +44,7 @@ namespace BackendStandIn
         {
         }
 
-        public int Port { get; private set; }
-
-        /// <summary>
-        /// Port 0 takes a free loopback port, read back from <see cref="Port"/>.
-        /// </summary>
-        public void Start(int port = 0)
-        {
-            Port = port == 0 ? FreeLoopbackPort() : port;
-            listener = new HttpListener();
-            listener.Prefixes.Add($"http://127.0.0.1:{Port}/");
-            listener.Start();
-            Task.Run(AcceptLoop);
-        }
-
-        public void Stop()
-        {
-            listener?.Close();
-        }
-
-        public void Dispose()
-        {
-            Stop();
-        }
-
-        private static int FreeLoopbackPort()
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return port;
-        }
-
-        private async Task AcceptLoop()
-        {
-            while (true)
-            {
-                HttpListenerContext context;
-                try
-                {
-                    context = await listener.GetContextAsync().ConfigureAwait(false);
-                }
-                catch (Exception e) when (e is HttpListenerException || e is ObjectDisposedException)
-                {
-                    return;
-                }
-
-                var _ = Task.Run(() => Handle(context));
-            }
-        }
-
-        private void Handle(HttpListenerContext context)
+        protected override void Handle(HttpListenerContext context)
         {
             HttpListenerRequest request = context.Request;
             JObject reply;

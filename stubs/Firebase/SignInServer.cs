@@ -7,11 +7,10 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
-using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using StandIns;
 
 namespace FirebaseStandIn
 {
@@ -21,14 +20,13 @@ namespace FirebaseStandIn
     /// GET storage/BUCKET/users/LOCAL_ID/projects with "Authorization: Bearer ID_TOKEN" gives {"projects":[...]}.
     /// Refusals carry {"error":{"message":"CODE"}} with a 4xx status; unknown paths get a plain text 404.
     /// </summary>
-    public class SignInServer : IDisposable
+    public class SignInServer : LoopbackHttpServer
     {
         private static readonly TimeSpan TokenLifetime = TimeSpan.FromHours(1);
 
         private readonly SignInData data;
         private readonly object syncObject = new object();
         private readonly Dictionary<string, IssuedToken> tokens = new Dictionary<string, IssuedToken>();
-        private HttpListener listener;
 
         public SignInServer(string dataFile)
         {
@@ -42,58 +40,7 @@ namespace FirebaseStandIn
         {
         }
 
-        public int Port { get; private set; }
-
-        /// <summary>
-        /// Port 0 takes a free loopback port, read back from <see cref="Port"/>.
-        /// </summary>
-        public void Start(int port = 0)
-        {
-            Port = port == 0 ? FreeLoopbackPort() : port;
-            listener = new HttpListener();
-            listener.Prefixes.Add($"http://127.0.0.1:{Port}/");
-            listener.Start();
-            Task.Run(AcceptLoop);
-        }
-
-        public void Stop()
-        {
-            listener?.Close();
-        }
-
-        public void Dispose()
-        {
-            Stop();
-        }
-
-        private static int FreeLoopbackPort()
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return port;
-        }
-
-        private async Task AcceptLoop()
-        {
-            while (true)
-            {
-                HttpListenerContext context;
-                try
-                {
-                    context = await listener.GetContextAsync().ConfigureAwait(false);
-                }
-                catch (Exception e) when (e is HttpListenerException || e is ObjectDisposedException)
-                {
-                    return;
-                }
-
-                var _ = Task.Run(() => Handle(context));
-            }
-        }
-
-        private void Handle(HttpListenerContext context)
+        protected override void Handle(HttpListenerContext context)
         {
             HttpListenerRequest request = context.Request;
             Reply reply;

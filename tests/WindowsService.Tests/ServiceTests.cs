@@ -45,8 +45,9 @@ namespace WindowsService.Tests
         }
 
         /// <summary>
-        /// The engine cannot run here, so connect fails; the kill switch asked for stays on until
-        /// disconnect, and the service goes on serving.
+        /// The configuration arrives whole (backslashes, quotes and "#" in it). The engine cannot
+        /// run here, so connect fails; the kill switch asked for stays on until disconnect, and
+        /// the service goes on serving.
         /// </summary>
         [Fact]
         public void FailedConnectKeepsKillSwitchUntilDisconnect()
@@ -55,7 +56,7 @@ namespace WindowsService.Tests
             {
                 Assert.True(Send(service, new { command = "initNetFilter", driverName = "netfilter2" }));
 
-                var config = new JObject { ["path"] = @"C:\ProgramData\hydra", ["quote"] = "\"" }.ToString();
+                var config = new JObject { ["path"] = @"C:\ProgramData\hydra", ["quote"] = "\"", ["alertPage"] = "#blocked" }.ToString();
                 var reply = service.Send(new { command = "connect", config, enableLogging = false, killSwitchEnabled = true });
 
                 Assert.False((bool)reply["isSuccess"]);

@@ -46,25 +46,40 @@ namespace WindowsService.Management
 
         /// <summary>
         /// Reads commands from one client until it closes the connection; each command ends with
-        /// "#", which is not passed on.
+        /// "#" outside its strings, which is not passed on.
         /// </summary>
         private void ProcessClient(TcpClient client)
         {
             var reader = new StreamReader(client.GetStream(), Encoding.UTF8);
             var data = new StringBuilder();
+            var inString = false;
+            var escaped = false;
             try
             {
                 int symbol;
                 while ((symbol = reader.Read()) >= 0)
                 {
-                    if (symbol != '#')
+                    // Inside a JSON string, such as the engine configuration, "#" is text.
+                    if (symbol == '#' && !inString)
                     {
-                        data.Append((char)symbol);
+                        DataReceived?.Invoke(this, new DataReceivedEventArgs(data.ToString(), client));
+                        data.Clear();
                         continue;
                     }
 
-                    DataReceived?.Invoke(this, new DataReceivedEventArgs(data.ToString(), client));
-                    data.Clear();
+                    data.Append((char)symbol);
+                    if (escaped)
+                    {
+                        escaped = false;
+                    }
+                    else if (symbol == '\\')
+                    {
+                        escaped = inString;
+                    }
+                    else if (symbol == '"')
+                    {
+                        inString = !inString;
+                    }
                 }
             }
             catch

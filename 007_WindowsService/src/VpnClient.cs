@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using System.Threading.Tasks;
 using Hydra.Sdk.Windows.Logger;
 using WindowsService.Foundation.Common;
@@ -49,13 +50,15 @@ namespace WindowsService
         public event EventHandler<ValueEventArgs<UnsafeBlockedResource>> FireshieldUnsafeResourceBlocked;
 
         /// <summary>
-        /// Launches the engine and starts the tunnel with the given configuration. The kill switch,
-        /// when asked for, is switched on first, so it stays on if the launch fails. Any failure
-        /// after launch stops the engine again before the exception leaves.
+        /// Launches the engine and starts the tunnel with the given configuration, after stopping
+        /// an engine still running. The kill switch, when asked for, is switched on first, so it
+        /// stays on if the launch fails. Any failure after launch stops the engine again before the
+        /// exception leaves.
         /// </summary>
         public async Task Connect(string config, bool enableLogging, bool killSwitchEnabled)
         {
             HydraLogger.Trace("Connect request, kill switch: {0}", killSwitchEnabled);
+            await Disconnect().ConfigureAwait(false);
 
             if (killSwitchEnabled)
             {
@@ -64,22 +67,22 @@ namespace WindowsService
 
             try
             {
-                melraDor = await MelraDor.Connect(launcher, TimeSpan.Zero, enableLogging).ConfigureAwait(false);
+                var engine = melraDor = await MelraDor.Connect(launcher, TimeSpan.Zero, enableLogging).ConfigureAwait(false);
                 state = OperationalState.Idle;
                 lastError = OperationalError.None;
-                melraDor.StateChanged += MelraDorOnStateChanged;
-                melraDor.ErrorOccurred += MelraDorOnErrorOccurred;
-                melraDor.Exited += MelraDorOnExited;
-                melraDor.TrafficChanged += (sender, e) => StatisticsChanged?.Invoke(this, e);
-                melraDor.FireshieldDomainBlocked += (sender, e) => FireshieldDomainBlocked?.Invoke(this, e);
-                melraDor.FireshieldUnsafeResourceBlocked += (sender, e) => FireshieldUnsafeResourceBlocked?.Invoke(this, e);
+                engine.StateChanged += MelraDorOnStateChanged;
+                engine.ErrorOccurred += MelraDorOnErrorOccurred;
+                engine.Exited += MelraDorOnExited;
+                engine.TrafficChanged += (sender, e) => StatisticsChanged?.Invoke(this, e);
+                engine.FireshieldDomainBlocked += (sender, e) => FireshieldDomainBlocked?.Invoke(this, e);
+                engine.FireshieldUnsafeResourceBlocked += (sender, e) => FireshieldUnsafeResourceBlocked?.Invoke(this, e);
 
-                melraDor.AssignIsolatedStoragePath(launcher.GetIsolatedStoragePath());
-                melraDor.AssignConfiguration(config);
-                melraDor.InitNetworkDevice(NetworkDevice.TunTap, SupportedAdapters);
-                melraDor.EnableAuditTraffic(true);
-                melraDor.EnableFireshieldDomainBlocked(true);
-                melraDor.Start();
+                engine.AssignIsolatedStoragePath(launcher.GetIsolatedStoragePath());
+                engine.AssignConfiguration(config);
+                engine.InitNetworkDevice(NetworkDevice.TunTap, SupportedAdapters);
+                engine.EnableAuditTraffic(true);
+                engine.EnableFireshieldDomainBlocked(true);
+                engine.Start();
             }
             catch (Exception ex)
             {
@@ -90,12 +93,12 @@ namespace WindowsService
         }
 
         /// <summary>
-        /// Stops the engine if one is running; otherwise does nothing.
+        /// Stops the engine if one is running; otherwise does nothing. Of two calls at once, only
+        /// one gets the engine.
         /// </summary>
         public async Task Disconnect()
         {
-            var engine = melraDor;
-            melraDor = null;
+            var engine = Interlocked.Exchange(ref melraDor, null);
             if (engine == null)
             {
                 return;

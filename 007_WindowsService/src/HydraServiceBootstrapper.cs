@@ -3,14 +3,7 @@ using WindowsService.Foundation.Firewall.Modules;
 using WindowsService.Foundation.Firewall.NetFilter;
 using WindowsService.Foundation.Firewall.Rules;
 using WindowsService.Foundation.Firewall;
-using WindowsService.Foundation.Vpn.Firewall;
-using WindowsService.Foundation.Networking;
-using WindowsService.Foundation.Networking.DomainName;
-using WindowsService.Foundation.Networking.Routing;
-using WindowsService.Foundation.Networking.Vpn;
-using WindowsService.Foundation.Vpn;
 using WindowsService.Foundation.Vpn.Hydra;
-using WindowsService.Foundation.Vpn.Networking;
 using Hydra.Sdk.Windows.IoC;
 using WindowsService.Foundation.ExtProc.Hydra;
 using WindowsService.Foundation.Sdk;
@@ -18,7 +11,7 @@ using WindowsService.Foundation.Sdk;
 namespace WindowsService
 {
     /// <summary>
-    /// Registers every firewall, routing, DNS and tunnel component as a singleton in the shared
+    /// Registers the firewall, engine and VPN client components as singletons in the shared
     /// container, so each interface resolves to one instance for the life of the process.
     /// </summary>
     internal class HydraServiceBootstrapper : HydraBootstrapper
@@ -29,8 +22,8 @@ namespace WindowsService
         /// </summary>
         internal static void Bootstrap()
         {
-            // Assigned first because every registration below goes into this container; calling
-            // Bootstrap again replaces it and drops earlier registrations.
+            // Assigned first because every registration below goes into this container; the
+            // container can be set once, so calling Bootstrap again throws.
             HydraIoc.Container = new HydraIocContainer();
 
             HydraIoc.Container.RegisterSingleton<IFilteringRuleConsumer, NetFilterSdkFilteringRuleConsumer>();

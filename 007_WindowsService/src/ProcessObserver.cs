@@ -18,8 +18,8 @@ namespace WindowsService
         }
 
         /// <summary>
-        /// Process.GetProcessById throws when no process has this id, so Start fails before any
-        /// waiting task is started.
+        /// Process.GetProcessById throws when no process has this id, so Start fails before the
+        /// exit is watched.
         /// </summary>
         public void Start(int processId)
         {

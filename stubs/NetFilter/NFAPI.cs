@@ -1,11 +1,11 @@
 // Stands in for NFAPI, the NetFilter SDK's managed wrapper of nfapi.dll (the user-mode API of the
 // NetFilter network filtering driver). This machine has no such driver: this class plays its part
-// by keeping what the service hands it - the driver name and callback tables given at start, the
-// filtering rule table (nf_setRulesEx / nf_deleteRules) and the binding rule table
-// (nf_addBindingRule / nf_deleteBindingRules) - and exposes them read-only. No traffic passes
-// through it, so it never calls the callbacks itself. So that a run can read them from outside the
-// process, every change of the driver name or the tables is also written to the file
-// netfilter-driver.json in the service's working directory.
+// by keeping what the service hands it: the driver name given at start, the filtering rule table
+// (nf_setRulesEx / nf_deleteRules) and the binding rule table (nf_addBindingRule /
+// nf_deleteBindingRules). No traffic passes through it, so it never calls the callbacks it is
+// given. So that a run can read the tables from outside the process, every change of the driver
+// name or the tables is written to the file netfilter-driver.json in the service's working
+// directory.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -25,30 +25,10 @@ namespace WindowsService.Foundation.Firewall.NetFilter
         /// <summary>
         /// Name of the driver the API was started with; null while it is not started.
         /// </summary>
-        internal static string DriverName { get; private set; }
-
-        internal static uint HandlerThreads { get; private set; }
-
-        internal static NF_EventHandlerInternal EventHandler { get; private set; }
-
-        internal static NF_IPEventHandlerInternal IPEventHandler { get; private set; }
-
-        /// <summary>
-        /// Copy of the filtering rule table, in the order the driver matches it.
-        /// </summary>
-        internal static IReadOnlyList<NF_RULE_EX> Rules
-        {
-            get { lock (locker) return rules.ToArray(); }
-        }
-
-        internal static IReadOnlyList<NF_BINDING_RULE> BindingRules
-        {
-            get { lock (locker) return bindingRules.ToArray(); }
-        }
+        private static string DriverName { get; set; }
 
         internal static void nf_setOptions(uint nThreads, uint flags)
         {
-            HandlerThreads = nThreads;
         }
 
         /// <summary>
@@ -63,7 +43,6 @@ namespace WindowsService.Foundation.Firewall.NetFilter
 
             lock (locker)
             {
-                EventHandler = pHandler;
                 DriverName = driverName;
                 Publish();
             }
@@ -73,7 +52,6 @@ namespace WindowsService.Foundation.Firewall.NetFilter
 
         internal static void nf_setIPEventHandler(ref NF_IPEventHandlerInternal pHandler)
         {
-            IPEventHandler = pHandler;
         }
 
         /// <summary>
@@ -84,8 +62,6 @@ namespace WindowsService.Foundation.Firewall.NetFilter
             lock (locker)
             {
                 DriverName = null;
-                EventHandler = default(NF_EventHandlerInternal);
-                IPEventHandler = default(NF_IPEventHandlerInternal);
                 rules.Clear();
                 bindingRules.Clear();
                 Publish();

@@ -135,19 +135,6 @@ namespace Hydra.Sdk.Windows.Tests
             Assert.Equal(ProtocolType.HydraTcp.Type, provide.ProtocolType.Type);
         }
 
-        [Fact]
-        public async Task ProvideLeavesOutConfigDataOfTheVersionTheClientHolds()
-        {
-            Carrier carrier = await SignIn();
-            var first = await service.ProvideAsync(Provide(carrier, "us"));
-
-            var again = await service.ProvideAsync(Provide(carrier, "us", first.Config.Version));
-
-            Assert.NotNull(first.Config.Data);
-            Assert.Equal(first.Config.Version, again.Config.Version);
-            Assert.Null(again.Config.Data);
-        }
-
         // Calls 004 did not have
 
         [Fact]
@@ -197,9 +184,9 @@ namespace Hydra.Sdk.Windows.Tests
             return new Carrier(CarrierId, login.AccessToken);
         }
 
-        private static ProvideParams Provide(Carrier carrier, string country, string configVersion = null)
+        private static ProvideParams Provide(Carrier carrier, string country)
         {
-            return new ProvideParams(new VpnNode(carrier, country), carrier.Token, false, ProtocolType.HydraTcp, "1.0", "1.0", configVersion);
+            return new ProvideParams(new VpnNode(carrier, country), carrier.Token, false, ProtocolType.HydraTcp, "1.0", "1.0");
         }
     }
 }

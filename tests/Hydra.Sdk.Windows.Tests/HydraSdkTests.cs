@@ -120,7 +120,8 @@ namespace Hydra.Sdk.Windows.Tests
 
         /// <summary>
         /// Provide and remote config are fetched and the engine configuration is built from them;
-        /// no service answers here, so the attempt ends with the service error and Disconnected.
+        /// no service answers here, so the attempt ends with the service error and Disconnected,
+        /// after which StopVpn has nothing to stop.
         /// </summary>
         [Fact]
         public async Task StartVpnBuildsTheConfigurationAndEndsWithTheServiceError()
@@ -132,6 +133,7 @@ namespace Hydra.Sdk.Windows.Tests
             sdk.Disconnected += handler;
 
             var info = await sdk.StartVpn("us", false);
+            await sdk.StopVpn();
             sdk.Disconnected -= handler;
 
             Assert.Equal(ServiceError.ServiceTcpClientNotConnected, info.ServiceError);
@@ -157,14 +159,6 @@ namespace Hydra.Sdk.Windows.Tests
             var info = await sdk.StartVpn("us", false);
 
             Assert.Equal(ServiceError.TokenRejected, info.ServiceError);
-        }
-
-        [Fact]
-        public async Task StopVpnWhenNotConnectedReturns()
-        {
-            await sdk.StopVpn();
-
-            Assert.False(sdk.IsConnected);
         }
 
         private async Task<string> LoginAs(string carrierId)

@@ -53,8 +53,6 @@ namespace WindowsService.Tests
 
         public string WorkingDirectory { get; }
 
-        public bool HasExited => host.HasExited;
-
         /// <summary>
         /// The tables the NetFilter stand-in keeps, as it last wrote them.
         /// </summary>

@@ -11,11 +11,7 @@ namespace BrabeTia.Logic.Helper
     /// </summary>
     public class WifiHelper : IWifiHelper
     {
-        public bool WifiConnected => new Wifi().GetAccessPoints().Any(accessPoint => accessPoint.IsConnected);
-
-        public bool PublicWifiConnected => WifiConnected && SecurityEnabled(false);
-
-        public bool PrivateWifiConnected => WifiConnected && SecurityEnabled(true);
+        public bool PublicWifiConnected => new Wifi().GetAccessPoints().Any(accessPoint => accessPoint.IsConnected) && SecurityEnabled(false);
 
         /// <summary>
         /// Whether a Wi-Fi interface's current connection has the given security. The WLAN API fails

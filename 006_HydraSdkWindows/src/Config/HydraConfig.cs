@@ -16,15 +16,9 @@ namespace Hydra.Sdk.Windows.Config
       /// Each placeholder must match the bundled template text exactly. A placeholder absent from
       /// the template is simply not replaced.
       /// </summary>
-      private const string TemplateAuthString = "$templateAuthString$";
-      private const string TemplateChannel = "$templateChannel$";
       private const string TemplateEventName = "$templateEventName$";
       private const string TemplateFilename = "hydra.cfg";
       private const string TemplateHash = "$templateHash$";
-      private const string TemplateIp = "$templateIp$";
-      private const string TemplateManagementPort = "$templateManagementPort$";
-      private const string TemplatePort = "$templatePort$";
-      private const string TemplateVersion = "$templateVersion$";
 
       private const string Routes = "$ROUTES$";
 
@@ -33,8 +27,6 @@ namespace Hydra.Sdk.Windows.Config
       private const string TorrentsFilename = "torrents.txt";
 
       private const string PortsFilename = "hydra_torrent_ports.json";
-
-      private const string TemplateIsPkiOn = "$isPkiOnTemplate$";
 
       private readonly string hydraConfigTemplate;
 

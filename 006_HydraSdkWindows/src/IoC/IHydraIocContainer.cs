@@ -15,14 +15,6 @@ namespace Hydra.Sdk.Windows.IoC
 
         void RegisterSingleton<TInterface, TImplementation>() where TImplementation : TInterface;
 
-        void Register<TInterface, TImplementation>(Func<object> factoryFunc) where TImplementation : TInterface;
-
-        void Register<T>();
-
-        void Register<T>(Func<object> factoryFunc);
-
-        void Register<TInterface, TImplementation>() where TImplementation : TInterface;
-
         T Resolve<T>();
     }
 }

@@ -12,7 +12,7 @@ namespace VpnClientExample
     /// <summary>
     /// Starts the app's logic without its UI: signs in when no token is kept, lists the countries,
     /// then connects to the country named on the command line, prints states and traffic, and
-    /// disconnects.
+    /// disconnects a connection that came up.
     ///
     /// Usage: mono VpnClientExample.exe [country code]
     /// </summary>
@@ -65,10 +65,15 @@ namespace VpnClientExample
                 Console.WriteLine($"Traffic: {formatter.Format(e.Data.BytesReceived)} received, {formatter.Format(e.Data.BytesSent)} sent");
 
             var error = await vpnServices.Connect(target);
-            Console.WriteLine(error == null ? "Connected" : $"Not connected: {error}");
+            if (error != null)
+            {
+                Console.WriteLine($"Not connected: {error}");
+                return 1;
+            }
 
+            Console.WriteLine("Connected");
             await vpnServices.Disconnect();
-            return error == null ? 0 : 1;
+            return 0;
         }
     }
 }

@@ -3,6 +3,7 @@ using WindowsService.Foundation.Firewall.Modules;
 using WindowsService.Foundation.Firewall.NetFilter;
 using WindowsService.Foundation.Firewall.Rules;
 using WindowsService.Foundation.Firewall;
+using WindowsService.Foundation.Networking;
 using WindowsService.Foundation.Vpn.Hydra;
 using Hydra.Sdk.Windows.IoC;
 using WindowsService.Foundation.ExtProc.Hydra;
@@ -49,6 +50,8 @@ namespace WindowsService
             HydraIoc.Container.RegisterSingleton<IFilteringRuleBuilderFactory, DefaultRuleBuilderFactory>();
             HydraIoc.Container.RegisterSingleton<IFilteringRuleBuilder, Foundation.Firewall.Rules.FilteringRuleBuilder>();
             HydraIoc.Container.RegisterSingleton<IBindingRuleBuilderFactory, DefaultRuleBuilderFactory>();
+            HydraIoc.Container.RegisterSingleton<INetworkInterfaceCatalog, NetworkInterfaceCatalog>();
+            HydraIoc.Container.RegisterSingleton<IHydraConsumeFirewallRules, HydraFirewallModule>();
             HydraIoc.Container.RegisterSingleton<IHydraLauncher, DefaultHydraLauncher>();
             // Registered by its concrete type, so consumers must resolve
             // HydraExecutablePathProvider itself rather than an interface.

@@ -4,15 +4,18 @@ using System.Threading.Tasks;
 using Hydra.Sdk.Windows.Logger;
 using WindowsService.Foundation.Common;
 using WindowsService.Foundation.Common.Interop;
+using WindowsService.Foundation.Common.Networking;
 using WindowsService.Foundation.ExtProc.Hydra;
 using WindowsService.Foundation.Firewall;
 using WindowsService.Foundation.Firewall.Modules;
+using WindowsService.Foundation.Vpn.Hydra;
 
 namespace WindowsService
 {
     /// <summary>
     /// Runs one tunnel at a time in the engine process and relays the engine's state, traffic and
-    /// fireshield callbacks as events; also switches the kill switch on the packet filter.
+    /// fireshield callbacks as events; also switches the kill switch on the packet filter and, for
+    /// the session, permits the tunnel's virtual adapter through it.
     /// </summary>
     internal class VpnClient
     {
@@ -24,16 +27,20 @@ namespace WindowsService
         private readonly IHydraLauncher launcher;
         private readonly IFirewall firewall;
         private readonly IKillSwitchFirewallModule killSwitchModule;
+        private readonly IHydraConsumeFirewallRules firewallRules;
 
         private MelraDor melraDor;
+        private IDisposable adapterPermit;
         private OperationalState state;
         private OperationalError lastError;
 
-        public VpnClient(IHydraLauncher launcher, IFirewall firewall, IKillSwitchFirewallModule killSwitchModule)
+        public VpnClient(IHydraLauncher launcher, IFirewall firewall, IKillSwitchFirewallModule killSwitchModule,
+                         IHydraConsumeFirewallRules firewallRules)
         {
             this.launcher = launcher;
             this.firewall = firewall;
             this.killSwitchModule = killSwitchModule;
+            this.firewallRules = firewallRules;
         }
 
         public event EventHandler Connected;
@@ -79,7 +86,12 @@ namespace WindowsService
 
                 engine.AssignIsolatedStoragePath(launcher.GetIsolatedStoragePath());
                 engine.AssignConfiguration(config);
-                engine.InitNetworkDevice(NetworkDevice.TunTap, SupportedAdapters);
+                var device = engine.InitNetworkDevice(NetworkDevice.TunTap, SupportedAdapters);
+                if (device.VirtualAdapterIndex.HasValue)
+                {
+                    adapterPermit = firewallRules.PermitNetworkAdapter(new NetworkInterfaceIndex(device.VirtualAdapterIndex.Value));
+                }
+
                 engine.EnableAuditTraffic(true);
                 engine.EnableFireshieldDomainBlocked(true);
                 engine.Start();
@@ -93,8 +105,8 @@ namespace WindowsService
         }
 
         /// <summary>
-        /// Stops the engine if one is running; otherwise does nothing. Of two calls at once, only
-        /// one gets the engine.
+        /// Stops the engine if one is running, then withdraws the permit of its adapter; otherwise
+        /// does nothing. Of two calls at once, only one gets the engine.
         /// </summary>
         public async Task Disconnect()
         {
@@ -107,6 +119,7 @@ namespace WindowsService
             HydraLogger.Trace("Stopping the engine");
             await engine.Stop(0).ConfigureAwait(false);
             engine.Dispose();
+            Interlocked.Exchange(ref adapterPermit, null)?.Dispose();
         }
 
         /// <summary>

@@ -28,7 +28,7 @@ namespace WindowsService.Tests
             Port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
 
-            var bin = AppDomain.CurrentDomain.BaseDirectory;
+            var bin = Path.GetDirectoryName(typeof(ServiceProcess).Assembly.Location);
             host = Process.Start(new ProcessStartInfo
             {
                 FileName = "mono",

@@ -3,6 +3,7 @@ using System.Linq;
 using WindowsService.Foundation.Firewall.Modules;
 using WindowsService.Foundation.Firewall.NetFilter;
 using WindowsService.Foundation.Firewall.Rules;
+using WindowsService.Foundation.Vpn.Hydra;
 
 namespace WindowsService.Foundation.Firewall
 {
@@ -22,13 +23,16 @@ namespace WindowsService.Foundation.Firewall
                         INetFilterSdkService netFilterSdkService,
                         IFilteringRuleConsumer filteringRuleConsumer,
                         IBindingRuleConsumer bindingRuleConsumer,
+                        IHydraConsumeFirewallRules hydraFirewallModule,
                         IKillSwitchFirewallModule killSwitchFirewallModule)
         {
             this.context = context;
             this.netFilterSdkService = netFilterSdkService;
             this.filteringRuleConsumer = filteringRuleConsumer;
             this.bindingRuleConsumer = bindingRuleConsumer;
-            modules = new IFirewallModule[] { killSwitchFirewallModule };
+            // The driver takes the first rule that matches, so the permits come ahead of the kill
+            // switch's block rule.
+            modules = new IFirewallModule[] { hydraFirewallModule, killSwitchFirewallModule };
 
             foreach (var module in modules)
             {

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Net.NetworkInformation;
 using Hydra.Sdk.Windows.IoC;
@@ -35,7 +34,7 @@ namespace WindowsService.Tests
                 .PermitNetworkAdapter(new NetworkInterfaceIndex(adapter.GetIPProperties().GetIPv4Properties().Index));
             vpnClient.EnableKillSwitch();
 
-            var rules = Tables()["rules"].ToList();
+            var rules = ServiceProcess.ReadNetFilterDriver(Environment.CurrentDirectory)["rules"].ToList();
             var allowed = rules.Where(x => x["localIpAddress"].Type != JTokenType.Null).ToList();
             Assert.Equal(addresses, allowed.Select(x => (string)x["localIpAddress"]).OrderBy(x => x));
             Assert.All(allowed, x => Assert.Equal(Allow, (int)x["filteringFlag"]));
@@ -44,15 +43,10 @@ namespace WindowsService.Tests
 
             permit.Dispose();
 
-            rules = Tables()["rules"].ToList();
+            rules = ServiceProcess.ReadNetFilterDriver(Environment.CurrentDirectory)["rules"].ToList();
             Assert.DoesNotContain(rules, x => x["localIpAddress"].Type != JTokenType.Null);
             Assert.Equal(Block, (int)rules.Last()["filteringFlag"]);
             Assert.Equal(4, rules.Count);
-        }
-
-        private static JObject Tables()
-        {
-            return JObject.Parse(File.ReadAllText("netfilter-driver.json"));
         }
     }
 }

@@ -56,7 +56,15 @@ namespace WindowsService.Tests
         /// <summary>
         /// The tables the NetFilter stand-in keeps, as it last wrote them.
         /// </summary>
-        public JObject NetFilterDriver => JObject.Parse(File.ReadAllText(Path.Combine(WorkingDirectory, "netfilter-driver.json")));
+        public JObject NetFilterDriver => ReadNetFilterDriver(WorkingDirectory);
+
+        /// <summary>
+        /// The tables the NetFilter stand-in last wrote in the given working directory.
+        /// </summary>
+        public static JObject ReadNetFilterDriver(string workingDirectory)
+        {
+            return JObject.Parse(File.ReadAllText(Path.Combine(workingDirectory, "netfilter-driver.json")));
+        }
 
         public static ServiceProcess Start(int clientProcessId)
         {

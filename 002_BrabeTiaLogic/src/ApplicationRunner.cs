@@ -31,9 +31,16 @@ namespace BrabeTia.Logic
             // can claim the exclusive port, so a later instance gets false here and keeps running.
             var result = UriHandler.Register(customProtocol);
             Logger.Trace(CultureInfo.InvariantCulture, result);
-            // The link command is handled before the instance check, so a second instance launched
-            // by a link still passes the command on before it exits.
-            HandleUrlProtocol(args.Args);
+            // The link command is handled before the instance check: the first instance handles it
+            // itself, and a second instance launched by a link passes it on before it exits.
+            if (result)
+            {
+                HandleUrlProtocol(args.Args);
+            }
+            else
+            {
+                UriHandler.Forward(customProtocol, args.Args);
+            }
 
             // A zero timeout makes this a non-blocking check: true means this process now owns the
             // mutex and is the only instance.
@@ -117,7 +124,7 @@ namespace BrabeTia.Logic
             }
         }
 
-        private static void HandleUrlProtocol(string[] args)
+        internal static void HandleUrlProtocol(string[] args)
         {
             // An empty argument list means a normal launch with no link command.
             if (args.Length == 0)

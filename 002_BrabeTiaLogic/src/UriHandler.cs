@@ -67,6 +67,37 @@ namespace BrabeTia.Logic
             }
         }
 
+        /// <summary>
+        /// Passes a second instance's link command over the channel to the instance that
+        /// registered it.
+        /// </summary>
+        public static void Forward(string name, string[] args)
+        {
+            if (args.Length == 0)
+            {
+                return;
+            }
+
+            try
+            {
+                System.Runtime.Remoting.Channels.ChannelServices.RegisterChannel(new System.Runtime.Remoting.Channels.Ipc.IpcClientChannel(), true);
+                var handler = (UriHandler)Activator.GetObject(typeof(UriHandler), $"ipc://{name}/UriHandler");
+                handler.HandleArgs(args);
+            }
+            catch (System.Exception ex)
+            {
+                Logger.Warn(ex);
+            }
+        }
+
+        /// <summary>
+        /// Called over the channel: handles the link command in the instance that runs.
+        /// </summary>
+        public void HandleArgs(string[] args)
+        {
+            ApplicationRunner.HandleUrlProtocol(args);
+        }
+
         public static void HandleUri(Uri uri)
         {
             if (uri == null)

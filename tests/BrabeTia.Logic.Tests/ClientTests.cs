@@ -78,6 +78,11 @@ namespace BrabeTia.Logic.Tests
             Assert.Equal(ServiceControllerStatus.Running, new ServiceController(ClientFixture.ServiceName).Status);
             Assert.Equal(new[] { VpnConnectionState.Connecting, VpnConnectionState.Disconnected }, states.Take(2).ToArray());
             Assert.False(fixture.Container.Resolve<ILastConnectedCountryProvider>().Exists);
+
+            // A connect that throws (no country yet, as an automatic reconnect before any connect
+            // asks for) ends as well.
+            Assert.Equal(ServiceError.NotLogged, await vpnServices.Connect(null));
+            Assert.Equal(VpnConnectionState.Disconnected, vpnServices.CurrentConnectionState);
         }
 
         /// <summary>
@@ -115,6 +120,9 @@ namespace BrabeTia.Logic.Tests
             Assert.False(await NetworkBack());
 
             await vpnServices.Connect(vpnServices.Countries.First(x => x.Country == "us"));
+            // The network is back already: one more up event does not ask again (a reconnect
+            // asks after its 3 seconds' wait).
+            await Assert.ThrowsAsync<TimeoutException>(() => NetworkBack(false, TimeSpan.FromSeconds(6)));
             supportedNetworks.OtherNetworks = true;
             var states = RecordStates();
             var attemptEnded = new TaskCompletionSource<bool>();
@@ -219,21 +227,31 @@ namespace BrabeTia.Logic.Tests
         }
 
         /// <summary>
-        /// Reports the network down, then back, and gives what AutoConnection decided.
+        /// Reports the network down (unless it is not), then back, and gives what AutoConnection
+        /// decided.
         /// </summary>
-        private async Task<bool> NetworkBack()
+        private async Task<bool> NetworkBack(bool down = true, TimeSpan? timeout = null)
         {
             var autoConnection = fixture.Container.Resolve<IAutoConnection>();
             var trying = new TaskCompletionSource<bool>();
             EventHandler<EventArgs<bool>> handler = (sender, e) => trying.TrySetResult(e.Data);
             autoConnection.TryingConnect += handler;
 
-            fixture.Network.Report(false);
+            if (down)
+            {
+                fixture.Network.Report(false);
+            }
+
             fixture.Network.Report(true);
 
-            var canConnect = await trying.Task.WithTimeout(Timeout);
-            autoConnection.TryingConnect -= handler;
-            return canConnect;
+            try
+            {
+                return await trying.Task.WithTimeout(timeout ?? Timeout);
+            }
+            finally
+            {
+                autoConnection.TryingConnect -= handler;
+            }
         }
 
         /// <summary>

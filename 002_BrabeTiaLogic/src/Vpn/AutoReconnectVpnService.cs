@@ -83,17 +83,24 @@ namespace BrabeTia.Logic.Vpn
             // other event just records the new state.
             if (!args.Data || connectRequested || recentConnectionState)
             {
-                // Because recentConnectionState is not updated on the reconnect path, it stays
-                // false until the next event arrives.
                 recentConnectionState = args.Data;
                 return;
             }
 
+            // The network is up again, so a later up event does not reconnect once more.
+            recentConnectionState = true;
+
             // Handlers run async void, so any exception from RequestConnect escapes to the
-            // synchronization context instead of being returned.
+            // synchronization context instead of being returned; the attempt has ended all the same.
             connectRequested = true;
-            await RequestConnect();
-            connectRequested = false;
+            try
+            {
+                await RequestConnect();
+            }
+            finally
+            {
+                connectRequested = false;
+            }
         }
 
         private async Task RequestConnect()

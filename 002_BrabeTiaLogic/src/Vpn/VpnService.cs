@@ -164,7 +164,8 @@ namespace BrabeTia.Logic.Vpn
             catch (System.Exception ex)
             {
                 Logger.Error(ex);
-                // Any exception while starting is reported as NotLogged.
+                // Any exception while starting is reported as NotLogged, and the attempt has ended.
+                VpnStateMediator.CurrentConnectionState = VpnConnectionState.Disconnected;
                 return ServiceError.NotLogged;
             }
         }
@@ -248,8 +249,8 @@ namespace BrabeTia.Logic.Vpn
                 await SaveCarriersAccessTokens(projects, authMethod);
 
                 // This counts every stored token, including ones from earlier sign-ins, so old
-                // tokens can end the loop with true; a null collection throws here.
-                if (accessTokensProvider.CarrierAccessTokens.Count > 0)
+                // tokens can end the loop with true; no collection stored yet counts as none.
+                if (accessTokensProvider.CarrierAccessTokens?.Count > 0)
                 {
                     return true;
                 }
@@ -392,13 +393,17 @@ namespace BrabeTia.Logic.Vpn
                     else
                     {
                         // Copies are tagged with the carrier id so the regrouping in
-                        // FetchCountries can find them.
-                        vpnCountriesStorage.Countries.AddRange(countries.Select(x => new VpnServerCountry
+                        // FetchCountries can find them. The carriers' fetches end on pool threads
+                        // at the same time, so they add to the shared list one at a time.
+                        lock (vpnCountriesStorage.Countries)
                         {
-                            CarrierId = carrier,
-                            Country = x.Country,
-                            Servers = x.Servers
-                        }));
+                            vpnCountriesStorage.Countries.AddRange(countries.Select(x => new VpnServerCountry
+                            {
+                                CarrierId = carrier,
+                                Country = x.Country,
+                                Servers = x.Servers
+                            }));
+                        }
                     }
                 }
             });

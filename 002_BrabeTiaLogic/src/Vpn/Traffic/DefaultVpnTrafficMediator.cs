@@ -18,11 +18,9 @@ namespace BrabeTia.Logic.Vpn.Traffic
 	            if (Equals(currentTraffic, value))
 	                return;
 
-	            // Handlers run before the field is updated, so reading CurrentTraffic inside a
-	            // handler still returns the previous value.
-	            TrafficChanged?.Invoke(this, new EventArgs<VpnTraffic>(value));
-
 	            currentTraffic = value;
+
+	            TrafficChanged?.Invoke(this, new EventArgs<VpnTraffic>(value));
 	        }
 	    }
     }

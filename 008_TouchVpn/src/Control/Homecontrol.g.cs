@@ -75,6 +75,9 @@ namespace TouchVpn.Control {
 
                 HomeControlViewModel.TypeAboutControl = typeof (AboutControl);
                 HomeControlViewModel.TypeNavigateControl = typeof(FeedbackControl);
+
+                // The container sets the view model after the constructor, so its state is shown here.
+                SetCurrentState();
             }
         }
 

@@ -95,7 +95,7 @@ namespace Hydra.Sdk.Vpn2.Common
             var clientVersion = (uint)(
                 Math.Max(version.Major, 0) * 10000 +
                 Math.Max(version.Minor, 0) * 100 +
-                Math.Max(version.Revision, 0));
+                Math.Max(version.Build, 0));
             ClientVersionCodec.WriteTagAndValue(_codedOutputStream, clientVersion);
 
             PlatformCodec.WriteTagAndValue(_codedOutputStream, (int)Platform.Windows);

@@ -84,9 +84,8 @@ namespace Hydra.Sdk.Vpn2.HydraExecutable
                 .RequestedCountry("XX")
                 .ToString();
 
-            // This throws if auth_string is absent, because Value is called on null; an empty
-            // value gets the built string.
-            if (string.IsNullOrEmpty(transport["auth_string"].Value<string>()))
+            // An absent or empty auth_string gets the built string.
+            if (string.IsNullOrEmpty((string)transport["auth_string"]))
             {
                 transport["auth_string"] = authStr;
             }
@@ -113,7 +112,10 @@ namespace Hydra.Sdk.Vpn2.HydraExecutable
 
         private void CalculateTraffic()
         {
-            // The loop polls once a second until Disconnect clears IsStarted.
+            // The loop polls once a second until Disconnect clears IsStarted; an engine that
+            // connects again keeps the loop that runs.
+            if (IsStarted)
+                return;
             IsStarted = true;
             Task.Run(async () =>
             {

@@ -121,7 +121,8 @@ namespace Hydra.Sdk.Vpn2.Server
                                 if (pair.Length != 2)
                                     break;
                                 var command = pair[0];
-                                var data = pair[1].Split(new[] {','}, StringSplitOptions.RemoveEmptyEntries);
+                                // Empty fields keep their places.
+                                var data = pair[1].Split(new[] {','}, StringSplitOptions.None);
 
                                 ProcessCommand(command, data);
                             }
@@ -147,12 +148,11 @@ namespace Hydra.Sdk.Vpn2.Server
             switch (name)
             {
                 case "STATE":
-                    // The first field is read as seconds and added to the current UTC time, so 5
-                    // gives now plus five seconds.
+                    // The first field is the report's time in seconds since 1970, UTC.
                     var date = long.Parse(data[0]);
                     var state = data[1];
                     var message = data[2];
-                    var dt = DateTime.UtcNow.AddSeconds(date);
+                    var dt = DateTimeOffset.FromUnixTimeSeconds(date).UtcDateTime;
                     StateChanged?.Invoke(this, new StateChangedEventArgs(dt, state));
 
                     break;

@@ -62,8 +62,9 @@ namespace Hydra.Sdk.Vpn2.Service
             HydraLogger.Trace($"Attempting to connect to {parameters.DestinationIp}:{(parameters.DestinationPort > 0 ? parameters.DestinationPort : 443)}");
             try
             {
-                // Subscribing on every Connect adds handlers again unless Disconnect ran before
-                // it.
+                // Handlers of an earlier Connect that no Disconnect removed are not added twice.
+                hydraExecutor.Connected -= HydraExecutorOnConnected;
+                hydraExecutor.Disconnected -= HydraExecutorOnDisconnected;
                 hydraExecutor.Connected += HydraExecutorOnConnected;
                 hydraExecutor.Disconnected += HydraExecutorOnDisconnected;
 
@@ -88,6 +89,10 @@ namespace Hydra.Sdk.Vpn2.Service
             catch (Exception exception)
             {
                 HydraLogger.Error("Exception while launching hydra", exception);
+
+                hydraExecutor.Connected -= HydraExecutorOnConnected;
+                hydraExecutor.Disconnected -= HydraExecutorOnDisconnected;
+                hydraServer.Stop();
 
                 Disconnected?.Invoke(
                     this,
@@ -152,8 +157,7 @@ namespace Hydra.Sdk.Vpn2.Service
         {
             hydraServer.StateChanged += async (sender, args) =>
             {
-                // An unknown state throws inside an async void handler, so it cannot be caught by
-                // the code that raised it.
+                // Other states (the engine's steps before it connects) are only traced.
                 switch (args.State.ToLowerInvariant())
                 {
                     case "connected":
@@ -175,7 +179,8 @@ namespace Hydra.Sdk.Vpn2.Service
                         }));
                         break;
                     default:
-                        throw new ArgumentOutOfRangeException(nameof(args.State), args.State);
+                        HydraLogger.Trace($"Hydra VPN state {args.State}");
+                        break;
                 }
             };
         }

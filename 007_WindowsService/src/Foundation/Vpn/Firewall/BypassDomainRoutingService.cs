@@ -36,9 +36,10 @@ namespace WindowsService.Foundation.Vpn.Firewall
         /// <returns><code>true</code>, if the bypass is enabled for the domain, otherwise <code>false</code>.</returns>
         public bool TryAddBypassRoutes(string domain, IEnumerable<IPAddress> addresses)
         {
-            // Suffix match: with "example.com" listed, "cdn.example.com" also bypasses. It also
-            // matches "badexample.com", since no dot boundary is checked.
-            if (currentDomainsToBypass.Any(domainToBypass => domain.EndsWith(domainToBypass, StringComparison.OrdinalIgnoreCase)))
+            // The listed domain itself or a subdomain: with "example.com" listed, "cdn.example.com"
+            // also bypasses, "badexample.com" does not.
+            if (currentDomainsToBypass.Any(domainToBypass => domain.Equals(domainToBypass, StringComparison.OrdinalIgnoreCase)
+                || domain.EndsWith("." + domainToBypass, StringComparison.OrdinalIgnoreCase)))
             {
                 foreach (IPAddress address in addresses)
                 {

@@ -10,7 +10,8 @@ namespace WindowsService.Foundation.Common.Networking
     {
         /// <summary>
         /// Follows higher-to-lower links in the interface stack table until no row names the
-        /// current index as its higher layer; an index with no lower layer comes back unchanged.
+        /// current index as its higher layer over a lower one (index zero marks the bottom of a
+        /// stack); an index with no lower layer comes back unchanged.
         /// </summary>
         internal static NetworkInterfaceIndex GetTheLowestInterfaceInStack(this NetworkInterfaceIndex index)
         {
@@ -24,7 +25,7 @@ namespace WindowsService.Foundation.Common.Networking
                 found = false;
                 foreach (var row in stackTable)
                 {
-                    if (row.HigherLayerInterfaceIndex == (int)lowest)
+                    if (row.HigherLayerInterfaceIndex == (int)lowest && row.LowerLayerInterfaceIndex != 0)
                     {
                         lowest = new NetworkInterfaceIndex((int)row.LowerLayerInterfaceIndex);
                         found = true;

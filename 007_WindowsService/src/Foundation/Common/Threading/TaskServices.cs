@@ -377,7 +377,7 @@ namespace WindowsService.Foundation.Common.Threading
             }
             finally
             {
-                registeredWaitHandle.Unregister(waitHandle);
+                registeredWaitHandle.Unregister(null);
             }
         }
     }

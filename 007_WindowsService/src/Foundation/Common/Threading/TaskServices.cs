@@ -236,7 +236,7 @@ namespace WindowsService.Foundation.Common.Threading
         {
             var tcs = new TaskCompletionSource<object>();
 
-            var registration = cancellationToken.Register(tcs.SetCanceled);
+            var registration = cancellationToken.Register(() => tcs.TrySetCanceled());
 
             void OnEvent(object sender, EventArgs e)
             {
@@ -274,7 +274,7 @@ namespace WindowsService.Foundation.Common.Threading
         {
             var tcs = new TaskCompletionSource<TArgs>();
 
-            var registration = cancellationToken.Register(tcs.SetCanceled);
+            var registration = cancellationToken.Register(() => tcs.TrySetCanceled());
 
             void OnEvent(object sender, TArgs e)
             {

@@ -1,5 +1,9 @@
+using System;
 using System.Collections.Generic;
 using System.Net;
+using System.Threading;
+using System.Threading.Tasks;
+using WindowsService.Foundation.Common.Threading;
 using WindowsService.Foundation.Vpn.Firewall;
 using Xunit;
 
@@ -22,6 +26,25 @@ namespace WindowsService.Tests
             Assert.False(service.TryAddBypassRoutes("badexample.com", new[] { IPAddress.Parse("192.0.2.3") }));
 
             Assert.Equal(new[] { IPAddress.Parse("192.0.2.1"), IPAddress.Parse("192.0.2.2") }, routes.Added);
+        }
+
+        [Fact]
+        public async Task WaitUntilStopsPollingOnceTimedOut()
+        {
+            var polls = 0;
+            var polledAgain = new ManualResetEventSlim();
+            Func<bool> never = () =>
+            {
+                if (Interlocked.Increment(ref polls) > 1)
+                {
+                    polledAgain.Set();
+                }
+
+                return false;
+            };
+
+            Assert.False(await never.WaitUntil(TimeSpan.FromMilliseconds(50), TimeSpan.FromMilliseconds(500)));
+            Assert.False(polledAgain.Wait(1000));
         }
 
         private sealed class BypassRoutes : IBypassRouteService

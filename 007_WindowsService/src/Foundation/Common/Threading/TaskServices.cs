@@ -75,10 +75,20 @@ namespace WindowsService.Foundation.Common.Threading
 
             token.ThrowIfCancellationRequested();
 
-            // Unwrap gives the first finished task's result or rethrows its exception. The other
-            // task is not stopped: after a timeout, polling goes on until operation returns true
-            // or the token is cancelled.
-            return await Task.WhenAny(GetTasks()).Unwrap().ConfigureAwait(false);
+            // Unwrap gives the first finished task's result or rethrows its exception. The local
+            // functions read token, so they take the linked one, which stops the other task.
+            using (var stop = CancellationTokenSource.CreateLinkedTokenSource(token))
+            {
+                token = stop.Token;
+                try
+                {
+                    return await Task.WhenAny(GetTasks()).Unwrap().ConfigureAwait(false);
+                }
+                finally
+                {
+                    stop.Cancel();
+                }
+            }
         }
 
         /// <summary>

@@ -198,9 +198,10 @@ namespace WindowsService.Foundation.ExtProc.Hydra
                             catch (InvalidCastException ex)
                             {
                                 vpn.Dispose();
-                                // Always throws unless the query succeeds; in that case control
-                                // falls through, so Initialize still runs.
+                                // Throws the translated error, or the cast error itself when the
+                                // query succeeds.
                                 TranslateInvalidCastException(rpcObj, ex);
+                                throw;
                             }
                             catch (ExternalException ex)
                             {
@@ -386,9 +387,10 @@ namespace WindowsService.Foundation.ExtProc.Hydra
                                 catch (InvalidCastException ex)
                                 {
                                     vpn.Dispose();
-                                    // Unless the query succeeds this always throws; otherwise the
-                                    // method goes on to Initialize.
+                                    // Throws the translated error, or the cast error itself when
+                                    // the query succeeds.
                                     TranslateInvalidCastException(rpcObj, ex);
+                                    throw;
                                 }
                                 catch (ExternalException ex)
                                 {

@@ -146,6 +146,7 @@ namespace WindowsService.Foundation.ExtProc.Hydra
                     {
                         if (objectHandle.WaitOne(0))
                         {
+                            objectHandle.Dispose();
                             throw new ExtProcException("Failed to communicate with the process because it has terminated.", ex);
                         }
                     }
@@ -345,6 +346,7 @@ namespace WindowsService.Foundation.ExtProc.Hydra
                         {
                             if (objectHandle.WaitOne(0))
                             {
+                                objectHandle.Dispose();
                                 throw new ExtProcException("Failed to communicate with the process because it has terminated.", ex);
                             }
                         }

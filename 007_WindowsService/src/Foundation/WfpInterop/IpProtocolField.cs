@@ -19,8 +19,8 @@ namespace WindowsService.Foundation.WfpInterop
         /// </summary>
         public static Condition operator ==(IpProtocolField field, ProtocolType value)
         {
-            // Rejects numbers that are not named ProtocolType members before the value is narrowed
-            // to a byte.
+            // Rejects numbers that are not named ProtocolType members, or do not fit a byte, before
+            // the value is narrowed to a byte.
             VerifyValue(value);
 
             // The value is narrowed to a byte, which is the width of the IP protocol number.
@@ -41,8 +41,8 @@ namespace WindowsService.Foundation.WfpInterop
         internal static void VerifyValue(ProtocolType value)
         {
             // Enum.IsDefined also rejects a combination of values that matches no single named
-            // member.
-            if (!Enum.IsDefined(typeof(ProtocolType), value))
+            // member; named members outside 0-255 (Unknown, IPX, Spx) fit no IP protocol byte.
+            if (!Enum.IsDefined(typeof(ProtocolType), value) || (int)value < 0 || (int)value > byte.MaxValue)
             {
                 throw new ArgumentOutOfRangeException("value", ErrorMessages.ProtocolTypeMustBeValidKnownProtocolType);
             }

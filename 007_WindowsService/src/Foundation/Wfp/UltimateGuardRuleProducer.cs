@@ -24,9 +24,7 @@ namespace WindowsService.Foundation.Wfp
             // Value throws if the device has no virtual adapter index, so construction fails
             // before any process rule is added.
             this.disposables.Add(this.firewallRules.PermitNetworkAdapter(networkDevice.VirtualAdapterIndex.Value));
-            // Unlike the adapter rule, this result is not kept, so Dispose never removes the
-            // process permit.
-            this.firewallRules.PermitProcess(host.FullImageName);
+            this.disposables.Add(this.firewallRules.PermitProcess(host.FullImageName));
         }
 
         public void Dispose()

@@ -96,10 +96,11 @@ namespace WindowsService
 					writer.Write(config);
 					writer.Write("#");
 
-					// start worker process
+					// start worker process; the configuration goes in as a JSON string, so backslashes
+					// are escaped before quotes
 					// ReSharper disable once UseStringInterpolation
 					var runCommand = string.Format("{{\"cmd\":{{\"name\":\"start_hydra\",\"json_config\":\"{0}\"}}}}",
-						config.Replace("\"", "\\\""));
+						config.Replace("\\", "\\\\").Replace("\"", "\\\""));
 					writer.Write(runCommand);
 					writer.Write("#");
 

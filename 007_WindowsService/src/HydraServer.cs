@@ -12,6 +12,7 @@ namespace WindowsService
 		private readonly IPAddress address;
 		private readonly object isRunningLocker = new object();
 		private volatile bool isRunning;
+		private TcpListener listener;
 
 		internal HydraServer()
 		{
@@ -52,7 +53,7 @@ namespace WindowsService
 		{
 			// Port 0 lets the OS pick a free loopback port, which is read back into Port after
 			// Start.
-			var listener = new TcpListener(address, 0);
+			listener = new TcpListener(address, 0);
 			listener.Start();
 
 			Port = ((IPEndPoint) listener.LocalEndpoint).Port;
@@ -66,8 +67,10 @@ namespace WindowsService
 				}
 				catch (Exception)
 				{
-					// Any failure reports "exiting" and stops the accept loop.
-					StateChanged?.Invoke(this, new StateChangedEventArgs(DateTime.Now, "exiting"));
+					// Any failure reports "exiting" and stops the accept loop; Stop ending the
+					// pending accept is no failure.
+					if (isRunning)
+						StateChanged?.Invoke(this, new StateChangedEventArgs(DateTime.Now, "exiting"));
 					Stop();
 				}
 		}
@@ -75,6 +78,7 @@ namespace WindowsService
 		public void Stop()
 		{
 			IsRunning = false;
+			listener?.Stop();
 		}
 
 		private async Task Process(TcpClient client)

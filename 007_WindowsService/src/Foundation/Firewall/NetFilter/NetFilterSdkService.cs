@@ -74,14 +74,12 @@ namespace WindowsService.Foundation.Firewall.NetFilter
                 return builder.ToString().Trim('.');
             }
 
-            // The delete runs outside the lock, so another thread can add rules between the delete
-            // and the adds below.
-            DeleteBindingRules();
-
-            // The lock serialises the adds against DeleteBindingRules, so a concurrent clear
-            // cannot interleave with the adds.
+            // The lock serialises the delete and the adds against other calls, so a concurrent
+            // clear or set cannot interleave with them.
             lock (bindingRulesLocker)
             {
+                DeleteBindingRules();
+
                 foreach (var rule in rules)
                 {
                     // The trace string has no separators between fields. Ports appear in network

@@ -146,6 +146,7 @@ namespace WindowsService.Foundation.ExtProc.Hydra
                     {
                         if (objectHandle.WaitOne(0))
                         {
+                            objectHandle.Dispose();
                             throw new ExtProcException("Failed to communicate with the process because it has terminated.", ex);
                         }
                     }
@@ -198,9 +199,10 @@ namespace WindowsService.Foundation.ExtProc.Hydra
                             catch (InvalidCastException ex)
                             {
                                 vpn.Dispose();
-                                // Always throws unless the query succeeds; in that case control
-                                // falls through, so Initialize still runs.
+                                // Throws the translated error, or the cast error itself when the
+                                // query succeeds.
                                 TranslateInvalidCastException(rpcObj, ex);
+                                throw;
                             }
                             catch (ExternalException ex)
                             {
@@ -344,6 +346,7 @@ namespace WindowsService.Foundation.ExtProc.Hydra
                         {
                             if (objectHandle.WaitOne(0))
                             {
+                                objectHandle.Dispose();
                                 throw new ExtProcException("Failed to communicate with the process because it has terminated.", ex);
                             }
                         }
@@ -386,9 +389,10 @@ namespace WindowsService.Foundation.ExtProc.Hydra
                                 catch (InvalidCastException ex)
                                 {
                                     vpn.Dispose();
-                                    // Unless the query succeeds this always throws; otherwise the
-                                    // method goes on to Initialize.
+                                    // Throws the translated error, or the cast error itself when
+                                    // the query succeeds.
                                     TranslateInvalidCastException(rpcObj, ex);
+                                    throw;
                                 }
                                 catch (ExternalException ex)
                                 {

@@ -10,6 +10,7 @@ using System.Linq;
 using System.Net;
 using System.Security.Cryptography;
 using System.Text;
+using System.Web;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using StandIns;
@@ -50,7 +51,15 @@ namespace BackendStandIn
             JObject reply;
             try
             {
-                reply = Answer(request.HttpMethod + " " + request.Url.AbsolutePath, request.QueryString,
+                // Values of a form body count as the query's own.
+                NameValueCollection query = new NameValueCollection(request.QueryString);
+                if (request.HasEntityBody)
+                {
+                    using (var reader = new StreamReader(request.InputStream, request.ContentEncoding))
+                        query.Add(HttpUtility.ParseQueryString(reader.ReadToEnd()));
+                }
+
+                reply = Answer(request.HttpMethod + " " + request.Url.AbsolutePath, query,
                     request.RemoteEndPoint.Address.ToString());
             }
             catch (Exception e)
@@ -85,7 +94,7 @@ namespace BackendStandIn
             {
                 case "POST /user/login": return Login(query);
                 case "GET /user/logout": return Logout(query);
-                case "GET /user/verify": return Verify(query);
+                case "POST /user/verify": return Verify(query);
                 case "GET /user/credentials": return Credentials(query, clientAddress, false);
                 case "GET /user/provide": return Credentials(query, clientAddress, true);
                 case "GET /user/countries": return Countries(query);

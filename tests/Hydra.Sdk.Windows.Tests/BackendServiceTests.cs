@@ -9,6 +9,7 @@ using Backend.UserApi.Model.Nodes;
 using Backend.UserApi.Parameters;
 using BackendStandIn;
 using Hydra.Sdk.Backend.Misc;
+using Hydra.Sdk.Backend.Parameter;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -133,6 +134,18 @@ namespace Hydra.Sdk.Windows.Tests
             Assert.False(string.IsNullOrEmpty(provide.Password));
             Assert.Equal(new[] { "4431", "4432" }, provide.ProvidedServers.Select(server => server.Port));
             Assert.Equal(ProtocolType.HydraTcp.Type, provide.ProtocolType.Type);
+        }
+
+        [Fact]
+        public async Task VerifyAcceptsTheCredentialsProvideHandedOut()
+        {
+            Carrier carrier = await SignIn();
+            var provide = await service.ProvideAsync(Provide(carrier, "us"));
+
+            var verify = await service.VerifyAsync(new VerifyParam(provide.UserName, provide.Password));
+
+            Assert.True(verify.IsSuccess, verify.Error);
+            Assert.Equal(ResponseResult.Ok, verify.Result);
         }
 
         // Calls 004 did not have

@@ -134,11 +134,10 @@ namespace Hydra.Sdk.Backend.Proxy
         {
             parameters.ThrowIfNotIntegral();
 
-            // Username and password go in the query string of a GET request.
-            return Get()
+            // Username and password go in the form body of a POST request, out of the URL.
+            return Post()
                 .SetResourcePath(Verify)
-                .AddUrlSegment("username", parameters.Username)
-                .AddUrlSegment("password", parameters.Password)
+                .SetBody(new { username = parameters.Username, password = parameters.Password })
                 .AddUrlSegment("nocache", DateTime.Now.Ticks)
                 .Execute(GetVerifyMapper);
         }

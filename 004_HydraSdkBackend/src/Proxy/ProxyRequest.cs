@@ -52,7 +52,7 @@ namespace Hydra.Sdk.Backend.Proxy
 
         internal ProxyRequest SetBody(string queryString)
         {
-            RestRequest.AddObject(queryString);
+            RestRequest.AddParameter("application/x-www-form-urlencoded", queryString, ParameterType.RequestBody);
             return this;
         }
         

@@ -337,7 +337,7 @@ namespace BackendStandIn
 
         /// <summary>
         /// The carrier's config sections with its support addresses and the hashes of its bypass
-        /// list ("bpl") and network rules ("cnl").
+        /// list ("bpl", only when it has one) and network rules ("cnl").
         /// </summary>
         private JObject RemoteConfig(NameValueCollection query)
         {
@@ -348,11 +348,9 @@ namespace BackendStandIn
             var reply = (JObject)session.Carrier.RemoteConfig.DeepClone();
             reply["result"] = "OK";
             reply["application"] = new JObject { ["support"] = new JArray(session.Carrier.Support) };
-            reply["files"] = new JObject
-            {
-                ["bpl"] = Hash(new JArray(session.Carrier.BypassDomains)),
-                ["cnl"] = Hash(session.Carrier.NetworkRules)
-            };
+            reply["files"] = new JObject { ["cnl"] = Hash(session.Carrier.NetworkRules) };
+            if (session.Carrier.BypassDomains.Any())
+                reply["files"]["bpl"] = Hash(new JArray(session.Carrier.BypassDomains));
             return reply;
         }
 

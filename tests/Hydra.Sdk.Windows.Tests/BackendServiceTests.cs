@@ -148,6 +148,18 @@ namespace Hydra.Sdk.Windows.Tests
             Assert.Equal(ResponseResult.Ok, verify.Result);
         }
 
+        [Fact]
+        public async Task RemoteConfigWithoutABypassListLeavesItsHashUnset()
+        {
+            Carrier carrier = await SignIn("second");
+
+            var remoteConfig = await service.RemoteConfigAsync(new RemoteConfigParams(carrier.Token, "device", "second"));
+
+            Assert.True(remoteConfig.IsSuccess, remoteConfig.Error);
+            Assert.Null(remoteConfig.ByPassHash);
+            Assert.NotNull(remoteConfig.ClientNetworksListHash);
+        }
+
         // Calls 004 did not have
 
         [Fact]
@@ -189,12 +201,12 @@ namespace Hydra.Sdk.Windows.Tests
             Assert.Equal(new[] { "wifi", "lan" }, JArray.Parse(rules.Rules).Select(rule => (string)rule["type"]));
         }
 
-        private async Task<Carrier> SignIn()
+        private async Task<Carrier> SignIn(string carrierId = CarrierId)
         {
             var login = await service.LoginAsync(
-                new LoginParams(CarrierId, Guid.NewGuid().ToString("N"), AuthenticationMethod.Anonymous, string.Empty));
+                new LoginParams(carrierId, Guid.NewGuid().ToString("N"), AuthenticationMethod.Anonymous, string.Empty));
             Assert.True(login.IsSuccess, login.Error);
-            return new Carrier(CarrierId, login.AccessToken);
+            return new Carrier(carrierId, login.AccessToken);
         }
 
         private static ProvideParams Provide(Carrier carrier, string country)

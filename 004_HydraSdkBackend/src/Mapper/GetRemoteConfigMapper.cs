@@ -64,7 +64,7 @@ namespace Hydra.Sdk.Backend.Mapper
             try
             {
                 var files = o["files"];
-                configRes.ByPassHash = files["bpl"].Value<string>();
+                configRes.ByPassHash = (string)files["bpl"];
             }
             catch (NullReferenceException)
             {

@@ -12,10 +12,10 @@ namespace Hydra.Sdk.Backend.Extension
             var index = responseData.IndexOf(start, StringComparison.Ordinal);
             if (index < 0)
                 return null;
-            // Everything after the first "code=" is kept, so later parameters stay attached; only
-            // trailing ampersands are trimmed.
+            // The code runs from the first "code=" up to the next '&', which starts the following
+            // parameter.
             return responseData.Substring(index + start.Length)
-                .TrimEnd(new[] { '&' });
+                .Split('&')[0];
         }
 
         internal static bool Contains(this string stringData, string containedString, StringComparison comparisonType)

@@ -89,7 +89,7 @@ namespace Hydra.Sdk.Backend.Proxy
                         (object)restResponse.ResponseUri?.GetLeftPart(UriPartial.Path) ?? restClient.BaseUrl,
                         restResponse.ErrorMessage ?? string.Empty,
                         restResponse.StatusDescription ?? string.Empty);
-                    return Activator.CreateInstance<T>().SetNotRespondingErrorState(restResponse.StatusDescription);
+                    return Activator.CreateInstance<T>().SetNotRespondingErrorState(restResponse.ErrorMessage);
                 }
 
                 // Logs base URL and resource path only, so query values such as tokens stay out of

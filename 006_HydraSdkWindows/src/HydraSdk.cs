@@ -967,9 +967,8 @@ namespace Hydra.Sdk.Windows
 
             await UpdateRemoteConfig(node.Carrier).ConfigureAwait(false);
 
-            // Provides must be set by this point, either by UpdateProvide or by the StartVpn
-            // overloads that take a response. If UpdateProvide failed it leaves Provides
-            // unchanged, so a null or stale value reaches this check.
+            // Provides must be set by this point, either by UpdateProvide (also when the provide
+            // failed) or by the StartVpn overloads that take a response.
             if (IsProvidesResponseNonSuccess())
             {
                 return DisconnectAndReturnConnectionInfo();
@@ -1217,15 +1216,15 @@ namespace Hydra.Sdk.Windows
 
             var provideResponse = await Provide(node, isUseCertificate, ProtocolType.HydraTcp, appVersion, currentProvideConfigVersion).ConfigureAwait(false);
 
-            // On failure, Provides keeps its previous value, possibly null, and no exception is
-            // raised; the caller discovers this only later through IsProvidesResponseNonSuccess.
+            // A failed provide replaces Provides too, so the caller's IsProvidesResponseNonSuccess
+            // sees the failure rather than no provide or an earlier one.
+            Provides = provideResponse;
+
             if (!provideResponse.IsSuccess)
             {
                 HydraLogger.Error("Provide failed!");
                 return;
             }
-
-            Provides = provideResponse;
 
             // CurrentServer is replaced only when both fields are present; otherwise the previous
             // server info is kept.
@@ -1287,7 +1286,7 @@ namespace Hydra.Sdk.Windows
             return new ConnectionInfo
             {
                 ResponseResult = Provides.Result,
-                ServiceError = Provides.RawResult.Contains("NOT_AUTHORIZED")
+                ServiceError = Provides.RawResult?.Contains("NOT_AUTHORIZED") == true
                     ? ServiceError.TokenRejected
                     : ServiceError.ApiRequestFailure
             };
@@ -1295,11 +1294,11 @@ namespace Hydra.Sdk.Windows
 
         private bool IsProvidesResponseNonSuccess()
         {
-            // Treats the provide response as failed when its raw text contains any
-            // NonSuccessResponses code anywhere; a match is by substring, so the codes can appear
-            // in any field of the raw result. Provides must be non-null here, otherwise this
-            // throws.
-            return NonSuccessResponses.Any(x => Provides.RawResult.Contains(x));
+            // Treats the provide response as failed when the request failed or its raw text
+            // contains any NonSuccessResponses code anywhere; a match is by substring, so the
+            // codes can appear in any field of the raw result. Provides must be non-null here,
+            // otherwise this throws.
+            return !Provides.IsSuccess || NonSuccessResponses.Any(x => Provides.RawResult.Contains(x));
         }
 
         private string GetAssemblyVersion()

@@ -204,6 +204,8 @@ namespace BackendStandIn
             CountryData country = countryCode == null
                 ? session.Carrier.Countries.FirstOrDefault(c => c.Servers.Any())
                 : session.Carrier.Countries.FirstOrDefault(c => c.Country == countryCode);
+            if (country == null && countryCode != null)
+                return Error("NOT_FOUND", $"Unknown country {countryCode}");
             if (country == null || !country.Servers.Any())
                 return Result("SERVER_UNAVAILABLE");
 

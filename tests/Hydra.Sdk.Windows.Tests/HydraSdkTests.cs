@@ -161,6 +161,19 @@ namespace Hydra.Sdk.Windows.Tests
             Assert.Equal(ServiceError.TokenRejected, info.ServiceError);
         }
 
+        /// <summary>
+        /// Login drops the earlier provide, so the failed one is what the attempt reports.
+        /// </summary>
+        [Fact]
+        public async Task FailedProvideAfterLoginIsAnApiRequestFailure()
+        {
+            sdk.SetVpnAccessToken(await LoginAs(SdkFixture.CarrierId));
+
+            var info = await sdk.StartVpn("xx", false);
+
+            Assert.Equal(ServiceError.ApiRequestFailure, info.ServiceError);
+        }
+
         private async Task<string> LoginAs(string carrierId)
         {
             sdk.UpdateCarrierId(carrierId);

@@ -931,6 +931,11 @@ namespace Hydra.Sdk.Windows
 
             cancellationToken?.ThrowIfCancellationRequested();
 
+            // Set before the provide request, so the guard above also covers that first await.
+            // Every exit path after this line but a cancellation resets it to false: the end of
+            // this method, DisconnectAndReturnConnectionInfo, or the public catch blocks.
+            connectStarted = true;
+
             // Connecting is raised before the provide request, so a failure there is reported
             // through the caller's catch as Disconnected with error code 2.
             InvokeVpnConnectionStateChanged(VpnConnectionState.Connecting);
@@ -943,11 +948,6 @@ namespace Hydra.Sdk.Windows
             cancellationToken?.ThrowIfCancellationRequested();
 
             BackendConfigurationProvider.UpdateCarrierId(node?.Carrier?.Id);
-
-            // Set only after the provide request, so the PreviousConnectionNotFinished guard does
-            // not cover that first await. Every exit path after this line resets it to false: the
-            // end of this method, DisconnectAndReturnConnectionInfo, or the public catch blocks.
-            connectStarted = true;
 
             // Stopped for the duration of the connect attempt; restarted below only when Connect
             // fails, and otherwise by StopVpn once the tunnel is torn down.

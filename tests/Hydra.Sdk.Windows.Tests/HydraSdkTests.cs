@@ -121,7 +121,7 @@ namespace Hydra.Sdk.Windows.Tests
         /// <summary>
         /// Provide and remote config are fetched and the engine configuration is built from them;
         /// no service answers here, so the attempt ends with the service error and Disconnected,
-        /// after which StopVpn has nothing to stop.
+        /// after which StopVpn has nothing to stop. A second start during the first is refused.
         /// </summary>
         [Fact]
         public async Task StartVpnBuildsTheConfigurationAndEndsWithTheServiceError()
@@ -132,11 +132,14 @@ namespace Hydra.Sdk.Windows.Tests
             EventHandler<VpnDisconnectedEventArgs> handler = (sender, args) => disconnected.TrySetResult(args);
             sdk.Disconnected += handler;
 
-            var info = await sdk.StartVpn("us", false);
+            var starting = sdk.StartVpn("us", false);
+            var second = await sdk.StartVpn("us", false);
+            var info = await starting;
             await sdk.StopVpn();
             sdk.Disconnected -= handler;
 
             Assert.Equal(ServiceError.ServiceTcpClientNotConnected, info.ServiceError);
+            Assert.Equal(ServiceError.PreviousConnectionNotFinished, second.ServiceError);
             Assert.True(disconnected.Task.IsCompleted);
             Assert.False(sdk.IsConnected);
 

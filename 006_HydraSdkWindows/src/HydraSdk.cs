@@ -547,6 +547,7 @@ namespace Hydra.Sdk.Windows
             catch (Exception ex)
             {
                 connectStarted = false;
+                networkService.StartService();
 
                 // Error code 2 marks a failed attempt, as opposed to 0 for a normal state change.
                 InvokeVpnConnectionStateChanged(VpnConnectionState.Disconnected, 2);
@@ -600,6 +601,7 @@ namespace Hydra.Sdk.Windows
             catch (Exception ex)
             {
                 connectStarted = false;
+                networkService.StartService();
 
                 InvokeVpnConnectionStateChanged(VpnConnectionState.Disconnected, 2);
 
@@ -650,6 +652,7 @@ namespace Hydra.Sdk.Windows
             catch (Exception ex)
             {
                 connectStarted = false;
+                networkService.StartService();
 
                 InvokeVpnConnectionStateChanged(VpnConnectionState.Disconnected, 2);
 
@@ -699,6 +702,7 @@ namespace Hydra.Sdk.Windows
             catch (Exception ex)
             {
                 connectStarted = false;
+                networkService.StartService();
 
                 InvokeVpnConnectionStateChanged(VpnConnectionState.Disconnected, 2);
 
@@ -950,7 +954,8 @@ namespace Hydra.Sdk.Windows
             BackendConfigurationProvider.UpdateCarrierId(node?.Carrier?.Id);
 
             // Stopped for the duration of the connect attempt; restarted below only when Connect
-            // fails, and otherwise by StopVpn once the tunnel is torn down.
+            // fails or by the public catch blocks when the attempt throws, and otherwise by StopVpn
+            // once the tunnel is torn down.
             networkService.StopService();
 
             // The DefaultNode setter dereferences value.Carrier, so node must be non-null here.

@@ -186,3 +186,20 @@ namespace Hydra.Sdk.Windows.Tests
         }
     }
 }
+
+namespace Hydra.Sdk.Windows.Tests
+{
+    public class HydraIocContainerTests
+    {
+        [Fact]
+        public void RegisterWithoutSingletonGivesANewInstanceOnEveryResolve()
+        {
+            var container = new HydraIocContainer();
+            container.Register<TraceLog>();
+            container.Register<ConcurrentQueue<string>>(() => new ConcurrentQueue<string>());
+
+            Assert.NotSame(container.Resolve<TraceLog>(), container.Resolve<TraceLog>());
+            Assert.NotSame(container.Resolve<ConcurrentQueue<string>>(), container.Resolve<ConcurrentQueue<string>>());
+        }
+    }
+}

@@ -80,10 +80,8 @@ namespace Hydra.Sdk.Windows.IoC
         /// <param name="factoryFunc">Factory function for create instance.</param>
         public void Register<TInterface, TImplementation>(Func<object> factoryFunc) where TImplementation : TInterface
         {
-            // The Lazy wrapper means this factory runs only once, so every resolve returns the
-            // same object despite IsSingleton being false.
-            Lazy<object> lazyResult = new Lazy<object>(factoryFunc);
-            RegisterInternal<TInterface>(() => lazyResult.Value);
+            // The factory runs on every resolve, so each returns a new object.
+            RegisterInternal<TInterface>(factoryFunc);
         }
 
         /// <summary>
@@ -95,7 +93,7 @@ namespace Hydra.Sdk.Windows.IoC
             var info = new Registration
             {
                 Fabric = () => CreateInstance(typeof(T)),
-                IsSingleton = true
+                IsSingleton = false
             };
 
             registrations.Add(typeof(T), info);
@@ -108,10 +106,8 @@ namespace Hydra.Sdk.Windows.IoC
         /// <param name="factoryFunc">Factory function for create instance.</param>
         public void Register<T>(Func<object> factoryFunc)
         {
-            // As in the two-type overload, the Lazy wrapper makes every resolve return one shared
-            // object.
-            Lazy<object> lazyResult = new Lazy<object>(factoryFunc);
-            RegisterInternal<T>(() => lazyResult.Value);
+            // As in the two-type overload, every resolve runs the factory.
+            RegisterInternal<T>(factoryFunc);
         }
 
         /// <summary>
@@ -201,8 +197,7 @@ namespace Hydra.Sdk.Windows.IoC
                 return newInstance;
             }
 
-            // Reflection-built registrations with IsSingleton false create a new object on every
-            // call.
+            // Registrations with IsSingleton false create a new object on every call.
             return info.Fabric();
         }
 

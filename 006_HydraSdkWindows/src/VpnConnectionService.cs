@@ -236,27 +236,34 @@ namespace Hydra.Sdk.Windows
         }
 
         /// <summary>
-        /// Splits one received buffer into JSON events. Trailing zero bytes from the fixed-size
-        /// buffer are dropped first. Each event ends at the next "}", so events must be flat
-        /// objects: a nested object or array of objects would be split early. Example:
-        /// `{"a":1}{"b":2}` gives two entries.
+        /// Splits one received buffer, after the incomplete event left from the previous one, into
+        /// JSON events. Trailing zero bytes from the fixed-size buffer are dropped first. Each
+        /// event ends at the next "}", so events must be flat objects: a nested object or array of
+        /// objects would be split early. Example: `{"a":1}{"b":2}{"c"` gives two entries and
+        /// leaves `{"c"` in rest.
         /// </summary>
-        private static IEnumerable<string> GetEvents(byte[] data)
+        private static IEnumerable<string> GetEvents(byte[] data, ref string rest)
         {
             // FindLastIndex returns -1 for an all-zero buffer, giving length 0 and an empty list.
             var len = Array.FindLastIndex(data, x => x != 0) + 1;
             Array.Resize(ref data, len);
             var lst = new List<string>();
-            var json = System.Text.Encoding.UTF8.GetString(data);
+            var json = rest + System.Text.Encoding.UTF8.GetString(data);
             while (json.Length > 0)
             {
                 var index = json.IndexOf("}", StringComparison.Ordinal);
+                if (index < 0)
+                {
+                    break;
+                }
+
                 var entry = json.Substring(0, index + 1);
                 lst.Add(entry);
 
                 json = json.Remove(0, index + 1);
             }
 
+            rest = json;
             return lst;
         }
 
@@ -342,16 +349,22 @@ namespace Hydra.Sdk.Windows
                         return;
                     }
 
+                    var rest = string.Empty;
                     while (true)
                     {
                         try
                         {
                             var data = new byte[client.ReceiveBufferSize];
-                            // The byte count from Read is not used; GetEvents trims trailing zeros
-                            // instead. A read that returns 0 bytes leaves an all-zero buffer,
-                            // which yields no events.
-                            stream.Read(data, 0, data.Length);
-                            foreach (var currentEvent in GetEvents(data))
+                            // The byte count from Read is used only to see the service close the
+                            // connection; GetEvents trims trailing zeros instead.
+                            if (stream.Read(data, 0, data.Length) == 0)
+                            {
+                                IsConnected = false;
+                                RaiseDisconnectedEvent();
+                                return;
+                            }
+
+                            foreach (var currentEvent in GetEvents(data, ref rest))
                             {
                                 ProcessEvent(currentEvent);
                             }

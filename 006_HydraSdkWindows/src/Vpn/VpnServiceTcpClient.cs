@@ -219,6 +219,7 @@ namespace Hydra.Sdk.Windows.Vpn
 
             HydraLogger.Trace("Sending command to service: {0}", command);
             string resultString;
+            JObject reply;
 
             try
             {
@@ -235,18 +236,21 @@ namespace Hydra.Sdk.Windows.Vpn
                     var result = await ReadAsync(cts.Token).ConfigureAwait(false);
 
                     // Keeps text up to the first "}" so trailing zero bytes from the fixed buffer
-                    // and any extra data are dropped; replies must be flat objects.
+                    // and any extra data are dropped; replies must be flat objects. A reply with
+                    // no "}" is cut to "", which fails to parse and takes the failure path.
                     resultString = result.Remove(result.IndexOf("}", StringComparison.Ordinal) + 1);
+                    reply = JObject.Parse(resultString);
                 }
             }
             catch (Exception ex)
             {
                 HydraLogger.Error("Error while reading from service: {0}", ex);
                 resultString = "{ \"isSuccess\" : false}";
+                reply = JObject.Parse(resultString);
             }
 
             HydraLogger.Trace("Got response from service: {0}", resultString);
-            return JObject.Parse(resultString);
+            return reply;
         }
 
         private async Task<VpnConnectionResult> Connect(string commandString, int attempts, int delay)

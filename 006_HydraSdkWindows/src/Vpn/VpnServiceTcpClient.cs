@@ -299,6 +299,7 @@ namespace Hydra.Sdk.Windows.Vpn
                 HydraLogger.Error("Recreating tcp client", e);
                 // A TcpClient cannot reconnect after a failed attempt, so a fresh one is made for
                 // the next command.
+                tcpClient.Dispose();
                 tcpClient = new TcpClient();
             }
         }

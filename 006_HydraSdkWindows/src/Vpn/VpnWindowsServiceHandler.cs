@@ -126,8 +126,9 @@ namespace Hydra.Sdk.Windows.Vpn
                         processId
                     });
 
-                    // The wait is bounded at 1500 minutes; a timeout throws into the catch below.
-                    serviceController.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromMinutes(1500));
+                    // The wait is bounded at 30 seconds, the time the service control manager
+                    // itself gives a service to start; a timeout throws into the catch below.
+                    serviceController.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(30));
 
                     if (serviceController.Status == ServiceControllerStatus.Running)
                     {

@@ -123,13 +123,14 @@ namespace Hydra.Sdk.Windows.Misc
                         // those arrive in the catch rather than in these cases.
                         switch (response.StatusCode)
                         {
-                            // The first OK ends the probe and counts as a pass. Any other status
-                            // moves on to the next page.
-                            case HttpStatusCode.OK:
+                            // The first No Content (what the check pages answer on an open
+                            // network) ends the probe and counts as a pass. Any other status,
+                            // such as a portal's login page with OK, moves on to the next page.
+                            case HttpStatusCode.NoContent:
                                 result.Result = "ok";
                                 PassedTestCount++;
                                 return result;
-                            case HttpStatusCode.NoContent:
+                            case HttpStatusCode.OK:
                                 result.Result = "wall";
                                 break;
                             case HttpStatusCode.RequestTimeout:

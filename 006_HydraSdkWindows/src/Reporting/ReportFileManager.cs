@@ -69,25 +69,31 @@ namespace Hydra.Sdk.Windows.Reporting
                 return;
             }
 
-            ReadEventsFromFile();
-            // Removal relies on ReportMessageComparer equality, so only messages it treats as
-            // equal are dropped.
-            List<ReportMessage> remainingReportMessages =
-                reportingEvents.Except(reportMessages, new ReportMessageComparer()).ToList();
+            lock (FileLock)
+            {
+                ReadEventsFromFile();
+                // Removal relies on ReportMessageComparer equality, so only messages it treats as
+                // equal are dropped.
+                List<ReportMessage> remainingReportMessages =
+                    reportingEvents.Except(reportMessages, new ReportMessageComparer()).ToList();
 
-            SaveEventsToFile(remainingReportMessages);
+                SaveEventsToFile(remainingReportMessages);
+            }
         }
 
         /// <summary>
         /// The file is read back before appending so events written by other instances are not
-        /// lost. The read and the write are not under one lock.
+        /// lost. The read and the write are under one lock.
         /// </summary>
         private void SerializeToFile(ReportMessage connectionReportingEvent)
         {
-            ReadEventsFromFile();
-            reportingEvents.Add(connectionReportingEvent);
+            lock (FileLock)
+            {
+                ReadEventsFromFile();
+                reportingEvents.Add(connectionReportingEvent);
 
-            SaveEventsToFile(reportingEvents);
+                SaveEventsToFile(reportingEvents);
+            }
         }
 
         private void SaveEventsToFile(List<ReportMessage> events)

@@ -1,5 +1,6 @@
 using System;
 using System.Net.NetworkInformation;
+using System.Threading;
 using System.Threading.Tasks;
 using Backend.UserApi;
 using Hydra.Sdk.Windows.Logger;
@@ -12,11 +13,12 @@ namespace Hydra.Sdk.Windows.Services
         private readonly IBackendService backendService;
         private readonly IBackendConfigurationProvider backendConfiguration;
         /// <summary>
-        /// Volatile flags are read and written from timer and event threads without locks.
+        /// Volatile flags are read and written from timer and event threads without locks;
+        /// checkStarted is taken atomically.
         /// </summary>
         private volatile bool connected;
         private volatile bool skipConnectionEvents;
-        private volatile bool checkStarted;
+        private int checkStarted;
         private volatile short eventCount;
 
         public event EventHandler ConnectionStarted;
@@ -81,12 +83,11 @@ namespace Hydra.Sdk.Windows.Services
             }
 
             // Only one check at a time; address changes during a running check are dropped.
-            if (checkStarted)
+            if (Interlocked.Exchange(ref checkStarted, 1) == 1)
             {
                 return;
             }
 
-            checkStarted = true;
             bool previousConnectionStatus = connected;
             // The 1 s delay lets the network settle before probing.
             await Task.Delay(1000).ConfigureAwait(false);
@@ -94,7 +95,7 @@ namespace Hydra.Sdk.Windows.Services
             // The status read before the delay is compared with the new probe result to pick which
             // event to raise.
             RaiseConnectionEvent(previousConnectionStatus, connected);
-            checkStarted = false;
+            Interlocked.Exchange(ref checkStarted, 0);
         }
 
         /// <summary>

@@ -53,7 +53,10 @@ namespace Hydra.Sdk.Windows.Reporting.Events
             Properties.HydraVersion = protocolVersion;
             // MainModule can throw for processes with restricted access, and FileVersion is null
             // when the binary has no version resource.
-            Properties.AppVersion = Process.GetCurrentProcess().MainModule?.FileVersionInfo.FileVersion;
+            using (var process = Process.GetCurrentProcess())
+            {
+                Properties.AppVersion = process.MainModule?.FileVersionInfo.FileVersion;
+            }
             Properties.Protocol = ProtocolType.HydraTcp.Type;
             // Touching SystemInfoAggregator here triggers its static constructor on first use, so
             // the first event pays for the WMI queries.

@@ -185,10 +185,7 @@ namespace Hydra.Sdk.Windows.Tests
             return login.AccessToken;
         }
     }
-}
 
-namespace Hydra.Sdk.Windows.Tests
-{
     public class HydraIocContainerTests
     {
         [Fact]

@@ -547,6 +547,7 @@ namespace Hydra.Sdk.Windows
             catch (Exception ex)
             {
                 connectStarted = false;
+                networkService.StartService();
 
                 // Error code 2 marks a failed attempt, as opposed to 0 for a normal state change.
                 InvokeVpnConnectionStateChanged(VpnConnectionState.Disconnected, 2);
@@ -600,6 +601,7 @@ namespace Hydra.Sdk.Windows
             catch (Exception ex)
             {
                 connectStarted = false;
+                networkService.StartService();
 
                 InvokeVpnConnectionStateChanged(VpnConnectionState.Disconnected, 2);
 
@@ -650,6 +652,7 @@ namespace Hydra.Sdk.Windows
             catch (Exception ex)
             {
                 connectStarted = false;
+                networkService.StartService();
 
                 InvokeVpnConnectionStateChanged(VpnConnectionState.Disconnected, 2);
 
@@ -699,6 +702,7 @@ namespace Hydra.Sdk.Windows
             catch (Exception ex)
             {
                 connectStarted = false;
+                networkService.StartService();
 
                 InvokeVpnConnectionStateChanged(VpnConnectionState.Disconnected, 2);
 
@@ -931,6 +935,11 @@ namespace Hydra.Sdk.Windows
 
             cancellationToken?.ThrowIfCancellationRequested();
 
+            // Set before the provide request, so the guard above also covers that first await.
+            // Every exit path after this line but a cancellation resets it to false: the end of
+            // this method, DisconnectAndReturnConnectionInfo, or the public catch blocks.
+            connectStarted = true;
+
             // Connecting is raised before the provide request, so a failure there is reported
             // through the caller's catch as Disconnected with error code 2.
             InvokeVpnConnectionStateChanged(VpnConnectionState.Connecting);
@@ -944,13 +953,9 @@ namespace Hydra.Sdk.Windows
 
             BackendConfigurationProvider.UpdateCarrierId(node?.Carrier?.Id);
 
-            // Set only after the provide request, so the PreviousConnectionNotFinished guard does
-            // not cover that first await. Every exit path after this line resets it to false: the
-            // end of this method, DisconnectAndReturnConnectionInfo, or the public catch blocks.
-            connectStarted = true;
-
             // Stopped for the duration of the connect attempt; restarted below only when Connect
-            // fails, and otherwise by StopVpn once the tunnel is torn down.
+            // fails or by the public catch blocks when the attempt throws, and otherwise by StopVpn
+            // once the tunnel is torn down.
             networkService.StopService();
 
             // The DefaultNode setter dereferences value.Carrier, so node must be non-null here.
@@ -967,9 +972,8 @@ namespace Hydra.Sdk.Windows
 
             await UpdateRemoteConfig(node.Carrier).ConfigureAwait(false);
 
-            // Provides must be set by this point, either by UpdateProvide or by the StartVpn
-            // overloads that take a response. If UpdateProvide failed it leaves Provides
-            // unchanged, so a null or stale value reaches this check.
+            // Provides must be set by this point, either by UpdateProvide (also when the provide
+            // failed) or by the StartVpn overloads that take a response.
             if (IsProvidesResponseNonSuccess())
             {
                 return DisconnectAndReturnConnectionInfo();
@@ -1217,15 +1221,15 @@ namespace Hydra.Sdk.Windows
 
             var provideResponse = await Provide(node, isUseCertificate, ProtocolType.HydraTcp, appVersion, currentProvideConfigVersion).ConfigureAwait(false);
 
-            // On failure, Provides keeps its previous value, possibly null, and no exception is
-            // raised; the caller discovers this only later through IsProvidesResponseNonSuccess.
+            // A failed provide replaces Provides too, so the caller's IsProvidesResponseNonSuccess
+            // sees the failure rather than no provide or an earlier one.
+            Provides = provideResponse;
+
             if (!provideResponse.IsSuccess)
             {
                 HydraLogger.Error("Provide failed!");
                 return;
             }
-
-            Provides = provideResponse;
 
             // CurrentServer is replaced only when both fields are present; otherwise the previous
             // server info is kept.
@@ -1287,7 +1291,7 @@ namespace Hydra.Sdk.Windows
             return new ConnectionInfo
             {
                 ResponseResult = Provides.Result,
-                ServiceError = Provides.RawResult.Contains("NOT_AUTHORIZED")
+                ServiceError = Provides.RawResult?.Contains("NOT_AUTHORIZED") == true
                     ? ServiceError.TokenRejected
                     : ServiceError.ApiRequestFailure
             };
@@ -1295,11 +1299,11 @@ namespace Hydra.Sdk.Windows
 
         private bool IsProvidesResponseNonSuccess()
         {
-            // Treats the provide response as failed when its raw text contains any
-            // NonSuccessResponses code anywhere; a match is by substring, so the codes can appear
-            // in any field of the raw result. Provides must be non-null here, otherwise this
-            // throws.
-            return NonSuccessResponses.Any(x => Provides.RawResult.Contains(x));
+            // Treats the provide response as failed when the request failed or its raw text
+            // contains any NonSuccessResponses code anywhere; a match is by substring, so the
+            // codes can appear in any field of the raw result. Provides must be non-null here,
+            // otherwise this throws.
+            return !Provides.IsSuccess || NonSuccessResponses.Any(x => Provides.RawResult.Contains(x));
         }
 
         private string GetAssemblyVersion()

@@ -10,6 +10,7 @@ using System.Linq;
 using System.Net;
 using System.Security.Cryptography;
 using System.Text;
+using System.Web;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using StandIns;
@@ -50,7 +51,15 @@ namespace BackendStandIn
             JObject reply;
             try
             {
-                reply = Answer(request.HttpMethod + " " + request.Url.AbsolutePath, request.QueryString,
+                // Values of a form body count as the query's own.
+                NameValueCollection query = new NameValueCollection(request.QueryString);
+                if (request.HasEntityBody)
+                {
+                    using (var reader = new StreamReader(request.InputStream, request.ContentEncoding))
+                        query.Add(HttpUtility.ParseQueryString(reader.ReadToEnd()));
+                }
+
+                reply = Answer(request.HttpMethod + " " + request.Url.AbsolutePath, query,
                     request.RemoteEndPoint.Address.ToString());
             }
             catch (Exception e)
@@ -85,7 +94,7 @@ namespace BackendStandIn
             {
                 case "POST /user/login": return Login(query);
                 case "GET /user/logout": return Logout(query);
-                case "GET /user/verify": return Verify(query);
+                case "POST /user/verify": return Verify(query);
                 case "GET /user/credentials": return Credentials(query, clientAddress, false);
                 case "GET /user/provide": return Credentials(query, clientAddress, true);
                 case "GET /user/countries": return Countries(query);
@@ -195,6 +204,8 @@ namespace BackendStandIn
             CountryData country = countryCode == null
                 ? session.Carrier.Countries.FirstOrDefault(c => c.Servers.Any())
                 : session.Carrier.Countries.FirstOrDefault(c => c.Country == countryCode);
+            if (country == null && countryCode != null)
+                return Error("NOT_FOUND", $"Unknown country {countryCode}");
             if (country == null || !country.Servers.Any())
                 return Result("SERVER_UNAVAILABLE");
 
@@ -328,7 +339,7 @@ namespace BackendStandIn
 
         /// <summary>
         /// The carrier's config sections with its support addresses and the hashes of its bypass
-        /// list ("bpl") and network rules ("cnl").
+        /// list ("bpl", only when it has one) and network rules ("cnl").
         /// </summary>
         private JObject RemoteConfig(NameValueCollection query)
         {
@@ -339,11 +350,9 @@ namespace BackendStandIn
             var reply = (JObject)session.Carrier.RemoteConfig.DeepClone();
             reply["result"] = "OK";
             reply["application"] = new JObject { ["support"] = new JArray(session.Carrier.Support) };
-            reply["files"] = new JObject
-            {
-                ["bpl"] = Hash(new JArray(session.Carrier.BypassDomains)),
-                ["cnl"] = Hash(session.Carrier.NetworkRules)
-            };
+            reply["files"] = new JObject { ["cnl"] = Hash(session.Carrier.NetworkRules) };
+            if (session.Carrier.BypassDomains.Any())
+                reply["files"]["bpl"] = Hash(new JArray(session.Carrier.BypassDomains));
             return reply;
         }
 

@@ -9,6 +9,7 @@ using Backend.UserApi.Model.Nodes;
 using Backend.UserApi.Parameters;
 using BackendStandIn;
 using Hydra.Sdk.Backend.Misc;
+using Hydra.Sdk.Backend.Parameter;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -135,6 +136,30 @@ namespace Hydra.Sdk.Windows.Tests
             Assert.Equal(ProtocolType.HydraTcp.Type, provide.ProtocolType.Type);
         }
 
+        [Fact]
+        public async Task VerifyAcceptsTheCredentialsProvideHandedOut()
+        {
+            Carrier carrier = await SignIn();
+            var provide = await service.ProvideAsync(Provide(carrier, "us"));
+
+            var verify = await service.VerifyAsync(new VerifyParam(provide.UserName, provide.Password));
+
+            Assert.True(verify.IsSuccess, verify.Error);
+            Assert.Equal(ResponseResult.Ok, verify.Result);
+        }
+
+        [Fact]
+        public async Task RemoteConfigWithoutABypassListLeavesItsHashUnset()
+        {
+            Carrier carrier = await SignIn("second");
+
+            var remoteConfig = await service.RemoteConfigAsync(new RemoteConfigParams(carrier.Token, "device", "second"));
+
+            Assert.True(remoteConfig.IsSuccess, remoteConfig.Error);
+            Assert.Null(remoteConfig.ByPassHash);
+            Assert.NotNull(remoteConfig.ClientNetworksListHash);
+        }
+
         // Calls 004 did not have
 
         [Fact]
@@ -176,12 +201,12 @@ namespace Hydra.Sdk.Windows.Tests
             Assert.Equal(new[] { "wifi", "lan" }, JArray.Parse(rules.Rules).Select(rule => (string)rule["type"]));
         }
 
-        private async Task<Carrier> SignIn()
+        private async Task<Carrier> SignIn(string carrierId = CarrierId)
         {
             var login = await service.LoginAsync(
-                new LoginParams(CarrierId, Guid.NewGuid().ToString("N"), AuthenticationMethod.Anonymous, string.Empty));
+                new LoginParams(carrierId, Guid.NewGuid().ToString("N"), AuthenticationMethod.Anonymous, string.Empty));
             Assert.True(login.IsSuccess, login.Error);
-            return new Carrier(CarrierId, login.AccessToken);
+            return new Carrier(carrierId, login.AccessToken);
         }
 
         private static ProvideParams Provide(Carrier carrier, string country)

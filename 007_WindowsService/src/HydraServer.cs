@@ -126,7 +126,8 @@ namespace WindowsService
 							break;
 
 						var name = command[0];
-						var data = command[1].Split(new[] {','}, StringSplitOptions.RemoveEmptyEntries);
+						// Empty fields keep their places.
+						var data = command[1].Split(new[] {','}, StringSplitOptions.None);
 
 						ProcessCommand(name, data);
 					}

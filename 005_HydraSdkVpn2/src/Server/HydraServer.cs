@@ -15,6 +15,7 @@ namespace Hydra.Sdk.Vpn2.Server
         private readonly IPAddress ipAddress;
         private readonly object isRunningLocker = new object();
         private bool isRunning;
+        private TcpListener listener;
 
         internal HydraServer()
         {
@@ -51,7 +52,7 @@ namespace Hydra.Sdk.Vpn2.Server
         /// </summary>
         public async void Run()
         {
-            var listener = new TcpListener(ipAddress, 0);
+            listener = new TcpListener(ipAddress, 0);
             listener.Start();
             Port = ((IPEndPoint) listener.LocalEndpoint).Port;
             IsRunning = true;
@@ -66,8 +67,9 @@ namespace Hydra.Sdk.Vpn2.Server
                 catch (Exception)
                 {
                     // Any accept or processing failure is reported as "exiting", which the client
-                    // treats as a disconnect.
-                    StateChanged.Invoke(this, new StateChangedEventArgs(DateTime.Now, "exiting"));
+                    // treats as a disconnect; Stop ending the pending accept is no failure.
+                    if (IsRunning)
+                        StateChanged.Invoke(this, new StateChangedEventArgs(DateTime.Now, "exiting"));
                     Stop();
                 }
         }
@@ -75,6 +77,7 @@ namespace Hydra.Sdk.Vpn2.Server
         public void Stop()
         {
             IsRunning = false;
+            listener?.Stop();
         }
 
         private async Task Process(TcpClient client)

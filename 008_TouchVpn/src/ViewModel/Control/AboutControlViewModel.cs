@@ -76,7 +76,7 @@ namespace TouchVpn.ViewModel.Control
         {
             get
             {
-                return navigatePrivacyCommand ?? (navigatePrivacyCommand = new DelegateCommand(PrivacyFeedback));
+                return navigatePrivacyCommand ?? (navigatePrivacyCommand = new DelegateCommand(NavigatePrivacy));
             }
         }
 
@@ -89,7 +89,7 @@ namespace TouchVpn.ViewModel.Control
         /// <summary>
         /// Sends the Privacy Policy click event before navigating to the privacy page.
         /// </summary>
-        private void PrivacyFeedback()
+        private void NavigatePrivacy()
         {
             analyticsSender.TrackEvent("Setting", "Click Button", "Privacy Policy");
             regionManager.Navigate(typeof(PrivacyControl));

@@ -1,6 +1,7 @@
 using System.Threading.Tasks;
 using BrabeTia.FirebaseAuthentication;
 using BrabeTia.Logic.Common;
+using BrabeTia.Logic.Vpn.Constants;
 using BrabeTia.Logic.Vpn.Countries;
 using BrabeTia.Logic.Vpn.Helpers;
 using BrabeTia.Logic.Vpn.Networks;
@@ -114,7 +115,7 @@ namespace BrabeTia.Logic.Vpn
 
             // Waits 3 seconds for the new network to settle, then checks again that the network is
             // still up.
-            await Task.Delay(3000);
+            await Task.Delay(Timeouts.AutomaticConnectDelay);
 
             var current = NetworkState.Connected;
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using BrabeTia.Logic.Common;
 using BrabeTia.Logic.Model;
+using BrabeTia.Logic.Vpn.Constants;
 using BrabeTia.Logic.Vpn.Countries;
 using BrabeTia.Logic.Vpn.Notifications;
 using BrabeTia.Logic.Vpn.Traffic;
@@ -113,7 +114,7 @@ namespace BrabeTia.Logic.Vpn
             // repeated call does not notify twice.
             CurrentConnectionState = VpnConnectionState.Disconnecting;
 
-            await Task.Delay(1000);
+            await Task.Delay(Timeouts.Disconnecting);
 
             await Service.Disconnect();
         });

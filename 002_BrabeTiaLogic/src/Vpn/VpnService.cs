@@ -461,7 +461,6 @@ namespace BrabeTia.Logic.Vpn
                     }
 
                     accessTokensProvider.CarrierAccessTokens = tokensDictionary;
-                    loginResponse = null;
                 }
             }
         }

@@ -4,13 +4,13 @@ namespace Hydra.Sdk.Backend.Extension
 {
     internal static class ProxyRequestExtension
     {
-        internal static ProxyRequest AddUrlSegmentIfNotNull(this ProxyRequest proxyRequest, string name, string value)
+        internal static ProxyRequest AddQueryParameterIfNotNull(this ProxyRequest proxyRequest, string name, string value)
         {
-            // Null and empty values both skip the segment; the request is returned unchanged for
+            // Null and empty values both skip the parameter; the request is returned unchanged for
             // chaining.
             return string.IsNullOrEmpty(value)
                 ? proxyRequest
-                : proxyRequest.AddUrlSegment(name, value);
+                : proxyRequest.AddQueryParameter(name, value);
         }
     }
 }

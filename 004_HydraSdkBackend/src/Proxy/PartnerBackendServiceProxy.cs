@@ -106,16 +106,16 @@ namespace Hydra.Sdk.Backend.Proxy
             var systemInfo = new SystemInfo();
             return Post()
                 .SetResourcePath(LoginPath)
-                .AddUrlSegment("access_token", loginParam.OAuthAccessToken)
-                .AddUrlSegment("device_id", deviceIdBase64)
-                .AddUrlSegment("device_type", loginParam.DeviceType.GetDescription())
-                .AddUrlSegment("carrier_id", carrierId)
-                .AddUrlSegment("auth_method", loginParam.AuthenticationMethod.Method)
-                .AddUrlSegment("device_name", loginParam.DeviceName)
-                .AddUrlSegment("nocache", DateTime.Now.Ticks)
-                .AddUrlSegment("language", systemInfo.Language)
-                .AddUrlSegment("country", systemInfo.Country)
-                .AddUrlSegment("tz", systemInfo.Timezone)
+                .AddQueryParameter("access_token", loginParam.OAuthAccessToken)
+                .AddQueryParameter("device_id", deviceIdBase64)
+                .AddQueryParameter("device_type", loginParam.DeviceType.GetDescription())
+                .AddQueryParameter("carrier_id", carrierId)
+                .AddQueryParameter("auth_method", loginParam.AuthenticationMethod.Method)
+                .AddQueryParameter("device_name", loginParam.DeviceName)
+                .AddQueryParameter("nocache", DateTime.Now.Ticks)
+                .AddQueryParameter("language", systemInfo.Language)
+                .AddQueryParameter("country", systemInfo.Country)
+                .AddQueryParameter("tz", systemInfo.Timezone)
                 .Execute(PostLoginMapper);
         }
 
@@ -125,8 +125,8 @@ namespace Hydra.Sdk.Backend.Proxy
 
             return Get()
                 .SetResourcePath(LogoutPath)
-                .AddUrlSegment("access_token", parameters.AccessToken)
-                .AddUrlSegment("nocache", DateTime.Now.Ticks)
+                .AddQueryParameter("access_token", parameters.AccessToken)
+                .AddQueryParameter("nocache", DateTime.Now.Ticks)
                 .Execute(GetLogoutMapper);
         }
 
@@ -138,7 +138,7 @@ namespace Hydra.Sdk.Backend.Proxy
             return Post()
                 .SetResourcePath(Verify)
                 .SetBody(new { username = parameters.Username, password = parameters.Password })
-                .AddUrlSegment("nocache", DateTime.Now.Ticks)
+                .AddQueryParameter("nocache", DateTime.Now.Ticks)
                 .Execute(GetVerifyMapper);
         }
 
@@ -149,11 +149,11 @@ namespace Hydra.Sdk.Backend.Proxy
             // Country is added only when it is set; the type goes in lower case.
             return Get()
                 .SetResourcePath(CredentialsPath)
-                .AddUrlSegment("access_token", parameters.AccessToken)
-                .AddUrlSegment("cert", parameters.WithCertificate)
-                .AddUrlSegmentIfNotNull("country", parameters.CountryCode)
-                .AddUrlSegment("type", parameters.VpnType.Type.ToLowerString())
-                .AddUrlSegment("nocache", DateTime.Now.Ticks)
+                .AddQueryParameter("access_token", parameters.AccessToken)
+                .AddQueryParameter("cert", parameters.WithCertificate)
+                .AddQueryParameterIfNotNull("country", parameters.CountryCode)
+                .AddQueryParameter("type", parameters.VpnType.Type.ToLowerString())
+                .AddQueryParameter("nocache", DateTime.Now.Ticks)
                 .Execute(GetCredentialsMapper);
         }
 
@@ -166,14 +166,14 @@ namespace Hydra.Sdk.Backend.Proxy
 
             return Get()
                 .SetResourcePath(ProvidePath)
-                .AddUrlSegment("access_token", parameters.AccessToken)
-                .AddUrlSegment("cert", parameters.WithCertificate)
-                .AddUrlSegmentIfNotNull("country", parameters.CountryCode)
-                .AddUrlSegment("type", parameters.VpnType.Type.ToLowerString())
-                .AddUrlSegmentIfNotNull("sdk_version", parameters.SdkVersion)
-                .AddUrlSegmentIfNotNull("app_version", parameters.AppVersion)
-                .AddUrlSegmentIfNotNull("config_version", parameters.ConfigVersion)
-                .AddUrlSegment("nocache", DateTime.Now.Ticks)
+                .AddQueryParameter("access_token", parameters.AccessToken)
+                .AddQueryParameter("cert", parameters.WithCertificate)
+                .AddQueryParameterIfNotNull("country", parameters.CountryCode)
+                .AddQueryParameter("type", parameters.VpnType.Type.ToLowerString())
+                .AddQueryParameterIfNotNull("sdk_version", parameters.SdkVersion)
+                .AddQueryParameterIfNotNull("app_version", parameters.AppVersion)
+                .AddQueryParameterIfNotNull("config_version", parameters.ConfigVersion)
+                .AddQueryParameter("nocache", DateTime.Now.Ticks)
                 .Execute(GetProvideMapper);
         }
 
@@ -182,9 +182,9 @@ namespace Hydra.Sdk.Backend.Proxy
             // The type is always "hydra-tcp" for the country list.
             return Get()
                 .SetResourcePath(CountriesPath)
-                .AddUrlSegmentIfNotNull("access_token", accessToken)
-                .AddUrlSegment("type", "hydra-tcp")
-                .AddUrlSegment("nocache", DateTime.Now.Ticks)
+                .AddQueryParameterIfNotNull("access_token", accessToken)
+                .AddQueryParameter("type", "hydra-tcp")
+                .AddQueryParameter("nocache", DateTime.Now.Ticks)
                 .Execute(GetCountriesMapper);
         }
 
@@ -192,9 +192,9 @@ namespace Hydra.Sdk.Backend.Proxy
         {
             return Get()
                 .SetResourcePath(CountersPath)
-                .AddUrlSegment("access_token", parameters.AccessToken)
-                .AddUrlSegment("username", parameters.Username)
-                .AddUrlSegment("nocache", DateTime.Now.Ticks)
+                .AddQueryParameter("access_token", parameters.AccessToken)
+                .AddQueryParameter("username", parameters.Username)
+                .AddQueryParameter("nocache", DateTime.Now.Ticks)
                 .Execute(GetCountersMapper);
         }
 
@@ -202,7 +202,7 @@ namespace Hydra.Sdk.Backend.Proxy
         {
             return Get()
                 .SetResourcePath(IsConenctedPath)
-                .AddUrlSegment("nocache", DateTime.Now.Ticks)
+                .AddQueryParameter("nocache", DateTime.Now.Ticks)
                 .Execute(GetIsConnectedMapper);
         }
 
@@ -210,7 +210,7 @@ namespace Hydra.Sdk.Backend.Proxy
         {
             return Get()
                 .SetResourcePath(ConfigPath)
-                .AddUrlSegment("nocache", DateTime.Now.Ticks)
+                .AddQueryParameter("nocache", DateTime.Now.Ticks)
                 .Execute(GetConfigMapper);
         }
 
@@ -218,8 +218,8 @@ namespace Hydra.Sdk.Backend.Proxy
         {
             return Get()
                 .SetResourcePath(RemainingTrafficPath)
-                .AddUrlSegment("access_token", parameters.AccessToken)
-                .AddUrlSegment("nocache", DateTime.Now.Ticks)
+                .AddQueryParameter("access_token", parameters.AccessToken)
+                .AddQueryParameter("nocache", DateTime.Now.Ticks)
                 .Execute(GetRemainingTrafficMapper);
         }
 
@@ -246,11 +246,11 @@ namespace Hydra.Sdk.Backend.Proxy
 
             return Get()
                 .SetResourcePath(RemoteConfigPath)
-                .AddUrlSegment("nocache", DateTime.Now.Ticks)
-                .AddUrlSegment("carrier_id", carrierId)
-                .AddUrlSegment("access_token", parameters.AccessToken)
-                .AddUrlSegment("device_type", deviceType)
-                .AddUrlSegment("device_id", deviceIdBase64)
+                .AddQueryParameter("nocache", DateTime.Now.Ticks)
+                .AddQueryParameter("carrier_id", carrierId)
+                .AddQueryParameter("access_token", parameters.AccessToken)
+                .AddQueryParameter("device_type", deviceType)
+                .AddQueryParameter("device_id", deviceIdBase64)
                 .Execute(GetRemoteConfigMapper);
         }
 
@@ -259,10 +259,10 @@ namespace Hydra.Sdk.Backend.Proxy
             // POST, but all values still go in the query string; no body is set.
             return Post()
                 .SetResourcePath(PurchasePath)
-                .AddUrlSegment("access_token", parameters.AccessToken)
-                .AddUrlSegment("type", parameters.Type)
-                .AddUrlSegment("token", parameters.Token)
-                .AddUrlSegment("nocache", DateTime.Now.Ticks)
+                .AddQueryParameter("access_token", parameters.AccessToken)
+                .AddQueryParameter("type", parameters.Type)
+                .AddQueryParameter("token", parameters.Token)
+                .AddQueryParameter("nocache", DateTime.Now.Ticks)
                 .Execute(PostPurchaseMapper);
         }
         
@@ -270,8 +270,8 @@ namespace Hydra.Sdk.Backend.Proxy
         {
             return Get()
                 .SetResourcePath(CurrentPath)
-                .AddUrlSegment("access_token", accessToken)
-                .AddUrlSegment("nocache", DateTime.Now.Ticks)
+                .AddQueryParameter("access_token", accessToken)
+                .AddQueryParameter("nocache", DateTime.Now.Ticks)
                 .Execute(GetCurrentUserMapper);
         }
 
@@ -281,9 +281,9 @@ namespace Hydra.Sdk.Backend.Proxy
 
             return Get()
                 .SetResourcePath(LocationsPath)
-                .AddUrlSegment("access_token", parameters.Carrier.Token)
-                .AddUrlSegment("type", parameters.ProtocolType.Type)
-                .AddUrlSegment("nocache", DateTime.Now.Ticks)
+                .AddQueryParameter("access_token", parameters.Carrier.Token)
+                .AddQueryParameter("type", parameters.ProtocolType.Type)
+                .AddQueryParameter("nocache", DateTime.Now.Ticks)
                 .Execute(GetLocationsMapper);
         }
 
@@ -296,11 +296,11 @@ namespace Hydra.Sdk.Backend.Proxy
 
             return Get()
                 .SetResourcePath(BypassDomainsPath)
-                .AddUrlSegment("access_token", parameters.Carrier.Token)
-                .AddUrlSegment("carrier_id", parameters.Carrier.Id)
-                .AddUrlSegmentIfNotNull("server", parameters.Server?.Address)
-                .AddUrlSegment("hash", parameters.Hash)
-                .AddUrlSegment("nocache", DateTime.Now.Ticks)
+                .AddQueryParameter("access_token", parameters.Carrier.Token)
+                .AddQueryParameter("carrier_id", parameters.Carrier.Id)
+                .AddQueryParameterIfNotNull("server", parameters.Server?.Address)
+                .AddQueryParameter("hash", parameters.Hash)
+                .AddQueryParameter("nocache", DateTime.Now.Ticks)
                 .Execute(GetBypassDomainsMapper);
         }
 
@@ -313,11 +313,11 @@ namespace Hydra.Sdk.Backend.Proxy
 
             return Get()
                 .SetResourcePath(NetworkRulesPath)
-                .AddUrlSegment("access_token", parameters.Carrier.Token)
-                .AddUrlSegment("carrier_id", parameters.Carrier.Id)
-                .AddUrlSegmentIfNotNull("server", parameters.Server?.Address)
-                .AddUrlSegment("hash", parameters.Hash)
-                .AddUrlSegment("nocache", DateTime.Now.Ticks)
+                .AddQueryParameter("access_token", parameters.Carrier.Token)
+                .AddQueryParameter("carrier_id", parameters.Carrier.Id)
+                .AddQueryParameterIfNotNull("server", parameters.Server?.Address)
+                .AddQueryParameter("hash", parameters.Hash)
+                .AddQueryParameter("nocache", DateTime.Now.Ticks)
                 .Execute(GetNetworkRulesMapper);
         }
 

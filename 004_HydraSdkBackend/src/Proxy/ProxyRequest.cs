@@ -30,9 +30,9 @@ namespace Hydra.Sdk.Backend.Proxy
         }
 
         /// <summary>
-        /// Despite the name, the value goes into the query string, not into a URL path segment.
+        /// Adds the value to the query string.
         /// </summary>
-        internal ProxyRequest AddUrlSegment(string name, object value)
+        internal ProxyRequest AddQueryParameter(string name, object value)
         {
             RestRequest.AddParameter(name, value, ParameterType.QueryString);
             return this;

@@ -12,10 +12,10 @@ namespace Hydra.Sdk.Backend.Mapper
     {
         internal override RemoteConfigResponse FromResponse(string data)
         {
-            JObject o = JObject.Parse(data);
+            JObject json = JObject.Parse(data);
 
             // Unlike the later sections, "application.support" is required; a missing path throws.
-            var supportEmailsTokens = o["application"]["support"];
+            var supportEmailsTokens = json["application"]["support"];
 
             var supportEmails = new List<string>();
             foreach (var email in supportEmailsTokens.AsJEnumerable())
@@ -28,10 +28,10 @@ namespace Hydra.Sdk.Backend.Mapper
             // than failing.
             try
             {
-                var iplist = o["sd"]["sd"]["routes"]["torrent"]["sections"];
-                foreach (var servers in iplist)
+                var sections = json["sd"]["sd"]["routes"]["torrent"]["sections"];
+                foreach (var section in sections)
                 {
-                    foreach (var server in servers["servers"])
+                    foreach (var server in section["servers"])
                     {
                         // Each server entry is walked down two levels, and the first child of each
                         // innermost item is read as an address string.
@@ -58,12 +58,12 @@ namespace Hydra.Sdk.Backend.Mapper
             };
 
             // Missing "files" or "cnl" leaves ClientNetworksListHash unset.
-            configRes.ClientNetworksListHash = (string)o["files"]?["cnl"];
+            configRes.ClientNetworksListHash = (string)json["files"]?["cnl"];
 
             // Missing "files" or "bpl" leaves ByPassHash unset.
             try
             {
-                var files = o["files"];
+                var files = json["files"];
                 configRes.ByPassHash = (string)files["bpl"];
             }
             catch (NullReferenceException)

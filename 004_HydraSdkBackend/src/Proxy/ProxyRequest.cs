@@ -115,11 +115,11 @@ namespace Hydra.Sdk.Backend.Proxy
             var responseParser = new ApiResponseParser<T>(baseResponseMapper);
 
             // RawBytes is decoded as UTF-8 whatever charset the server declares.
-            string parsedResponse = Encoding.UTF8.GetString(response.RawBytes, 0, response.RawBytes.Length);
-            if (parsedResponse.StartsWith("{") && parsedResponse.EndsWith("}"))
-                return responseParser.Parse(parsedResponse);
+            string responseText = Encoding.UTF8.GetString(response.RawBytes, 0, response.RawBytes.Length);
+            if (responseText.StartsWith("{") && responseText.EndsWith("}"))
+                return responseParser.Parse(responseText);
 
-            return baseResponseMapper.FromResponse(parsedResponse);
+            return baseResponseMapper.FromResponse(responseText);
         }
     }
 }

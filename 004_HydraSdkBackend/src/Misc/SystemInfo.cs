@@ -22,8 +22,8 @@ namespace Hydra.Sdk.Backend.Misc
             string[] cutData = CultureInfo.InstalledUICulture.Name.Split('-');
             Language = cutData[0];
             Country = cutData.Last().ToLower();
-            TimeSpan timeZone = TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now);
-            string eastWest = timeZone.ToString();
+            TimeSpan utcOffset = TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now);
+            string eastWest = utcOffset.ToString();
             // Drops the seconds: an offset "05:30:00" becomes "05:30", so Timezone reads
             // "GMT+05:30", and "-03:00:00" gives "GMT-03:00".
             eastWest = eastWest.Substring(0, eastWest.Length - 3);

@@ -30,9 +30,9 @@ namespace Hydra.Sdk.Backend.Proxy
         }
 
         /// <summary>
-        /// Despite the name, the value goes into the query string, not into a URL path segment.
+        /// Adds the value to the query string.
         /// </summary>
-        internal ProxyRequest AddUrlSegment(string name, object value)
+        internal ProxyRequest AddQueryParameter(string name, object value)
         {
             RestRequest.AddParameter(name, value, ParameterType.QueryString);
             return this;
@@ -115,11 +115,11 @@ namespace Hydra.Sdk.Backend.Proxy
             var responseParser = new ApiResponseParser<T>(baseResponseMapper);
 
             // RawBytes is decoded as UTF-8 whatever charset the server declares.
-            string parsedResponse = Encoding.UTF8.GetString(response.RawBytes, 0, response.RawBytes.Length);
-            if (parsedResponse.StartsWith("{") && parsedResponse.EndsWith("}"))
-                return responseParser.Parse(parsedResponse);
+            string responseText = Encoding.UTF8.GetString(response.RawBytes, 0, response.RawBytes.Length);
+            if (responseText.StartsWith("{") && responseText.EndsWith("}"))
+                return responseParser.Parse(responseText);
 
-            return baseResponseMapper.FromResponse(parsedResponse);
+            return baseResponseMapper.FromResponse(responseText);
         }
     }
 }

@@ -40,7 +40,7 @@ namespace Hydra.Sdk.Vpn2.HydraExecutable
 
         public Task InitializeAndStartAsync(string config, HydraConfigParams parameters)
         {
-            var task = Task.Run(() =>
+            return Task.Run(() =>
             {
                 var dir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
                 // Picks the engine binary by OS bitness, not by process bitness.
@@ -56,8 +56,6 @@ namespace Hydra.Sdk.Vpn2.HydraExecutable
                 }
                 ConfigureAndStart(config);
             });
-
-            return task;
         }
 
         public void ConfigureAndStart(string configFile)

@@ -44,8 +44,8 @@ namespace Hydra.Sdk.Vpn2.HydraExecutable
             {
                 var dir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
                 // Picks the engine binary by OS bitness, not by process bitness.
-                var exp = Path.Combine("HydraExecutable", Environment.Is64BitOperatingSystem ? "x64bit" : "x32bit");
-                dir = Path.Combine(dir, exp, HydraExecutable);
+                var executableFolder = Path.Combine("HydraExecutable", Environment.Is64BitOperatingSystem ? "x64bit" : "x32bit");
+                dir = Path.Combine(dir, executableFolder, HydraExecutable);
                 Logger.Info("Hydra path = {0}", dir);
                 // Blocks this pool thread until the engine connection is ready.
                 Melrador = MelraDor.Connect(dir).Result;

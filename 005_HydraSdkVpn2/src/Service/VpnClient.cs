@@ -71,16 +71,15 @@ namespace Hydra.Sdk.Vpn2.Service
                 // Run must come before Port is read, because the port is assigned as it starts.
                 hydraServer.Run();
                 var managementPort = hydraServer.Port;
-                var hydraConfigParams = parameters;
 
                 // The same parameters object is changed, so the caller sees the new
                 // ManagementPort.
-                hydraConfigParams.ManagementPort = managementPort;
+                parameters.ManagementPort = managementPort;
                     
-                var configuration = hydraConfig.GetHydraConfig(hydraConfigParams);
+                var configuration = hydraConfig.GetHydraConfig(parameters);
                 hydraServer.Configuration = configuration;
 
-                await hydraExecutor.InitializeAndStartAsync(configuration, hydraConfigParams).ConfigureAwait(false);
+                await hydraExecutor.InitializeAndStartAsync(configuration, parameters).ConfigureAwait(false);
 
                 // Returning here means only that the engine was started; the connection is
                 // reported later by the Connected event.

@@ -40,12 +40,12 @@ namespace Hydra.Sdk.Vpn2.HydraExecutable
 
         public Task InitializeAndStartAsync(string config, HydraConfigParams parameters)
         {
-            var task = Task.Run(() =>
+            return Task.Run(() =>
             {
                 var dir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
                 // Picks the engine binary by OS bitness, not by process bitness.
-                var exp = Path.Combine("HydraExecutable", Environment.Is64BitOperatingSystem ? "x64bit" : "x32bit");
-                dir = Path.Combine(dir, exp, HydraExecutable);
+                var executableFolder = Path.Combine("HydraExecutable", Environment.Is64BitOperatingSystem ? "x64bit" : "x32bit");
+                dir = Path.Combine(dir, executableFolder, HydraExecutable);
                 Logger.Info("Hydra path = {0}", dir);
                 // Blocks this pool thread until the engine connection is ready.
                 Melrador = MelraDor.Connect(dir).Result;
@@ -56,8 +56,6 @@ namespace Hydra.Sdk.Vpn2.HydraExecutable
                 }
                 ConfigureAndStart(config);
             });
-
-            return task;
         }
 
         public void ConfigureAndStart(string configFile)

@@ -78,10 +78,10 @@ namespace Hydra.Sdk.Windows.Vpn
             {
                 try
                 {
-                    TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-                    l.Start();
-                    int free = ((IPEndPoint) l.LocalEndpoint).Port;
-                    l.Stop();
+                    TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+                    listener.Start();
+                    int free = ((IPEndPoint) listener.LocalEndpoint).Port;
+                    listener.Stop();
                     return free;
                 }
                 catch

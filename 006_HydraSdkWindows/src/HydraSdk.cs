@@ -869,11 +869,11 @@ namespace Hydra.Sdk.Windows
             VpnConnectionStateChanged?.Invoke(this, new ConnectionStateChangedEventArgs(connectionState, 0));
         }
 
-        protected void InvokeVpnConnectionStateChanged(VpnConnectionState connectionState, int isError)
+        protected void InvokeVpnConnectionStateChanged(VpnConnectionState connectionState, int errorCode)
         {
             VpnConnectionState = connectionState;
 
-            VpnConnectionStateChanged?.Invoke(this, new ConnectionStateChangedEventArgs(connectionState, isError));
+            VpnConnectionStateChanged?.Invoke(this, new ConnectionStateChangedEventArgs(connectionState, errorCode));
         }
 
         private static async Task<TResult> SafeApiInvoke<TResult>(Func<Task<TResult>> method) where TResult : BaseResponse

@@ -31,7 +31,7 @@ namespace Hydra.Sdk.Windows.Config.Patching
                 foreach (string keyPath in patchConfigDictionary.Keys)
                 {
                     var objectToUpdate = sourceConfigDictionary;
-                    var keys = ((string)keyPath).Split(new[] {'.'});
+                    var keys = keyPath.Split(new[] {'.'});
                     // Walks every segment but the last; a segment like "servers[2]" selects
                     // element 2 of the "servers" array.
                     for (var i = 0; i < keys.Length - 1; i++)

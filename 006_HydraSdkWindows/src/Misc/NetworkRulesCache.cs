@@ -122,11 +122,11 @@ namespace Hydra.Sdk.Windows.Misc
                 if (TryParse(rule, ActionSection, out action))
                 {
                     var actionVal = action == EnableActionValue;
-                    if (TryParse(rule, TypeSection, out string dev))
+                    if (TryParse(rule, TypeSection, out string typeName))
                     {
                         // The type match ignores case, e.g. "wifi" matches Wifi; an unknown name
                         // throws ArgumentException here, outside TryParse.
-                        switch ((NetworkType)System.Enum.Parse(typeof(NetworkType), dev, true))
+                        switch ((NetworkType)System.Enum.Parse(typeof(NetworkType), typeName, true))
                         {
                             case NetworkType.Default:
                                 break;

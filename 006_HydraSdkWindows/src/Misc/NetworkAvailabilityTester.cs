@@ -68,14 +68,12 @@ namespace Hydra.Sdk.Windows.Misc
         internal static List<NetworkAvailabilityTestResult> CheckNetworkAvailability()
         {
             // The tests run in this order, and the results list keeps the same order.
-            var result = new List<NetworkAvailabilityTestResult>
+            return new List<NetworkAvailabilityTestResult>
             {
                 NetworkInterfaceTest(),
                 CaptivePortalTest(),
                 CertificateTest()
             };
-
-            return result;
         }
 
         internal static string GetConnectionType()

@@ -33,11 +33,9 @@ namespace Hydra.Sdk.Windows.Services
         private JObject GetParsedConfig()
         {
             string rawConfig = configFileManager.GetFireshieldConfig();
-            JObject result = JObject.Parse(string.IsNullOrEmpty(rawConfig)
+            return JObject.Parse(string.IsNullOrEmpty(rawConfig)
                 ? configFileManager.GetFireshieldConfigTemplate()
                 : rawConfig);
-
-            return result;
         }
 
         #endregion
@@ -141,7 +139,7 @@ namespace Hydra.Sdk.Windows.Services
             if (domains == null)
             {
                 parsedConfig?.Add(new JProperty("domains", new JObject()));
-                domains = (JObject)parsedConfig?["domains"];
+                domains = parsedConfig?["domains"];
             }
 
             // The check runs after "domains" is created but returns before saving, so that object

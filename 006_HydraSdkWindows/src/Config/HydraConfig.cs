@@ -117,12 +117,7 @@ namespace Hydra.Sdk.Windows.Config
       /// </summary>
       private string FillRoutes(HydraConfigParams configParams)
       {
-         IEnumerable<string> torrents;
-
-         var templateTorrents = GetTorrents();
-         torrents = templateTorrents;
-
-         var torrentsArray = torrents as string[] ?? torrents.ToArray();
+         var torrentsArray = GetTorrents();
 
          torrentsArray.Shuffle(new Random());
 
@@ -166,11 +161,9 @@ namespace Hydra.Sdk.Windows.Config
       {
          var resourceNamePrefix = GetType().Namespace;
 
-         const string portsFileName = PortsFilename;
-
          var ports =
             JsonConvert.DeserializeObject<TorrentPort[]>(
-               resourceExtracter.Extract(resourceNamePrefix + "." + portsFileName));
+               resourceExtracter.Extract(resourceNamePrefix + "." + PortsFilename));
 
          var patternObject = new Dictionary<string, TorrentPort[]> {{"torrent", ports}};
 
@@ -179,26 +172,22 @@ namespace Hydra.Sdk.Windows.Config
 
       private string[] GetTorrents()
       {
-         var replace = GetTorrentsText();
-
          // Line breaks are removed before splitting, so "a;\r\nb;" gives ["a","b"]. Empty entries
          // are dropped, but spaces are kept.
-         return replace.Replace("\n", string.Empty).Replace("\r", string.Empty).Split(new[] {";"},
+         return GetTorrentsText().Replace("\n", string.Empty).Replace("\r", string.Empty).Split(new[] {";"},
             StringSplitOptions.RemoveEmptyEntries);
       }
 
       private string GetHydraConfigTemplate()
       {
          var resourceNamePrefix = GetType().Namespace;
-         const string templateFileName = TemplateFilename;
-         return resourceExtracter.Extract(resourceNamePrefix + "." + templateFileName);
+         return resourceExtracter.Extract(resourceNamePrefix + "." + TemplateFilename);
       }
 
       private string GetTorrentsText()
       {
          var resourceNamePrefix = GetType().Namespace;
-         const string torrentsFileName = TorrentsFilename;
-         return resourceExtracter.Extract(resourceNamePrefix + "." + torrentsFileName);
+         return resourceExtracter.Extract(resourceNamePrefix + "." + TorrentsFilename);
       }
 
       #endregion

@@ -95,10 +95,10 @@ namespace Hydra.Sdk.Windows.Reporting.SystemInfo
         /// </summary>
         private static void GetHash()
         {
-            var hash = GetSystemProperty(HdPropertiesPath, "SerialNumber");
+            var serialNumber = GetSystemProperty(HdPropertiesPath, "SerialNumber");
             var machineName = Environment.MachineName;
             var sb = new StringBuilder()
-                .Append(hash)
+                .Append(serialNumber)
                 .Append(machineName)
                 .Append(GetOfflineInstallId());
             using (var md5Hash = MD5.Create())

@@ -60,7 +60,7 @@ namespace WindowsService.Foundation.Firewall.NetFilter
         public void SetBindingRules(NF_BINDING_RULE[] rules)
         {           
 
-            string Get(byte[] array)
+            string ToDottedString(byte[] array)
             {
                 StringBuilder builder = new StringBuilder();
                 if (array == null)
@@ -94,9 +94,9 @@ namespace WindowsService.Foundation.Firewall.NetFilter
                     sb.Append($"processId: {rule.processId}");
                     sb.Append($"newLocalPort: {rule.newLocalPort}");
 
-                    sb.Append("localIpAddress: " + Get(rule.localIpAddress));
-                    sb.Append("localIpAddressMask: " + Get(rule.localIpAddressMask));
-                    sb.Append("newLocalIpAddress: " + Get(rule.newLocalIpAddress));
+                    sb.Append("localIpAddress: " + ToDottedString(rule.localIpAddress));
+                    sb.Append("localIpAddressMask: " + ToDottedString(rule.localIpAddressMask));
+                    sb.Append("newLocalIpAddress: " + ToDottedString(rule.newLocalIpAddress));
 
                     Trace.WriteLine(sb.ToString());
 

@@ -37,17 +37,17 @@ namespace WindowsService.Foundation.Firewall.NetFilter
             if (rule.LocalPorts.Any() && rule.RemotePorts.IsEmpty)
             {
                 // The result is lazy and is enumerated by the consumer's ToArray.
-                return rule.LocalPorts.Select(x => ImportRule(x, 0));
+                return rule.LocalPorts.Select(x => CopyWithPorts(x, 0));
             }
 
             if (rule.LocalPorts.IsEmpty && rule.RemotePorts.Any())
             {
-                return rule.RemotePorts.Select(x => ImportRule(0, x));
+                return rule.RemotePorts.Select(x => CopyWithPorts(0, x));
             }
 
-            return rule.LocalPorts.SelectMany(x => rule.RemotePorts.Select(y => ImportRule(x, y)));
+            return rule.LocalPorts.SelectMany(x => rule.RemotePorts.Select(y => CopyWithPorts(x, y)));
 
-            NF_RULE_EX ImportRule(int localPort, int remotePort)
+            NF_RULE_EX CopyWithPorts(int localPort, int remotePort)
             {
                 // This copies the struct, so every produced rule starts from the same template. A
                 // port of 0 means unset.

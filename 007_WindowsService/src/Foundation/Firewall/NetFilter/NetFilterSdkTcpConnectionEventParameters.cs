@@ -48,7 +48,7 @@ namespace WindowsService.Foundation.Firewall.NetFilter
 
         public FilteringFlags FilteringFlags
         {
-            get => (FilteringFlags)(newFilteringFlags ?? (FilteringFlags)ConnectionInfo.filteringFlag);
+            get => newFilteringFlags ?? (FilteringFlags)ConnectionInfo.filteringFlag;
             set => newFilteringFlags = value;
         }
 

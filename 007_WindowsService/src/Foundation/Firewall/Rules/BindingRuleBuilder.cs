@@ -54,7 +54,7 @@ namespace WindowsService.Foundation.Firewall.Rules
 
         public IBindingRuleBuilder WithLocalPorts(params int[] localPorts)
         {
-            return ((IBindingRuleBuilder)this).WithLocalPorts((IEnumerable<int>)localPorts);
+            return this.WithLocalPorts((IEnumerable<int>)localPorts);
         }
 
         /// <summary>
@@ -76,7 +76,7 @@ namespace WindowsService.Foundation.Firewall.Rules
         {
             // The address is wrapped as a direct prefix and overwrites any prefix set earlier
             // through WithLocalIPNetworkPrefix, and the other way round.
-            return ((IBindingRuleBuilder)this).WithLocalIPNetworkPrefix(IPNetworkPrefix.CreateDirect(localAddress));
+            return this.WithLocalIPNetworkPrefix(IPNetworkPrefix.CreateDirect(localAddress));
         }
 
         public IBindingRuleBuilder WithNewLocalIPAddress(IPAddress localAddress)

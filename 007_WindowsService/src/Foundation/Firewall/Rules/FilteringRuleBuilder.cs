@@ -67,7 +67,7 @@ namespace WindowsService.Foundation.Firewall.Rules
 
         public IFilteringRuleBuilder WithLocalPorts(params int[] localPorts)
         {
-            return ((IFilteringRuleBuilder)this).WithLocalPorts((IEnumerable<int>)localPorts);
+            return this.WithLocalPorts((IEnumerable<int>)localPorts);
         }
 
         public IFilteringRuleBuilder WithLocalPorts(IEnumerable<int> localPorts)
@@ -87,7 +87,7 @@ namespace WindowsService.Foundation.Firewall.Rules
 
         public IFilteringRuleBuilder WithRemotePorts(params int[] remotePorts)
         {
-            return ((IFilteringRuleBuilder)this).WithRemotePorts((IEnumerable<int>)remotePorts);
+            return this.WithRemotePorts((IEnumerable<int>)remotePorts);
         }
 
         /// <summary>
@@ -106,7 +106,7 @@ namespace WindowsService.Foundation.Firewall.Rules
         /// </summary>
         public IFilteringRuleBuilder WithLocalIPAddress(IPAddress localAddress)
         {
-            return ((IFilteringRuleBuilder)this).WithLocalIPNetworkPrefix(IPNetworkPrefix.CreateDirect(localAddress));
+            return this.WithLocalIPNetworkPrefix(IPNetworkPrefix.CreateDirect(localAddress));
         }
 
         public IFilteringRuleBuilder WithLocalIPNetworkPrefix(IPNetworkPrefix localAddressPrefix)
@@ -120,7 +120,7 @@ namespace WindowsService.Foundation.Firewall.Rules
         /// </summary>
         public IFilteringRuleBuilder WithRemoteIPAddress(IPAddress remoteAddress)
         {
-            return ((IFilteringRuleBuilder)this).WithRemoteIPNetworkPrefix(IPNetworkPrefix.CreateDirect(remoteAddress));
+            return this.WithRemoteIPNetworkPrefix(IPNetworkPrefix.CreateDirect(remoteAddress));
         }
 
         public IFilteringRuleBuilder WithRemoteIPNetworkPrefix(IPNetworkPrefix remoteAddressPrefix)

@@ -294,16 +294,16 @@ namespace WindowsService.Foundation.Firewall.NetFilter
         /// <summary>
         /// Fixed 16 bytes holds an IPv6 address; IPv4 uses the leading bytes.
         /// </summary>
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 16)]
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = (int)NF_CONSTS.NF_MAX_IP_ADDRESS_LENGTH)]
         internal byte[] localIpAddress;
 
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 16)]
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = (int)NF_CONSTS.NF_MAX_IP_ADDRESS_LENGTH)]
         internal byte[] localIpAddressMask;
 
         /// <summary>
         /// Address the matched socket is rebound to.
         /// </summary>
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 16)]
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = (int)NF_CONSTS.NF_MAX_IP_ADDRESS_LENGTH)]
         internal byte[] newLocalIpAddress;
 
         internal UInt16 newLocalPort;

@@ -44,7 +44,7 @@ namespace WindowsService.Foundation.Firewall.NetFilter
         /// <summary>
         /// Bit 0 of the driver flags marks the packet as read-only.
         /// </summary>
-        public bool IsReadOnly => (Options.flags & 0x00000001) == 0x00000001;
+        public bool IsReadOnly => (Options.flags & (uint)NF_IP_FLAG.NFIF_READONLY) == (uint)NF_IP_FLAG.NFIF_READONLY;
 
         public IReadOnlyCollection<byte> Data => lazyData.Value;
 

@@ -57,8 +57,8 @@ namespace WindowsService.Foundation.Firewall.Rules
         public override string ToString()
         {
             var properties = new StringBuilder();
-            var rules = GetType().GetProperties(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
-            foreach (PropertyInfo info in rules)
+            var propertyInfos = GetType().GetProperties(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
+            foreach (PropertyInfo info in propertyInfos)
             {
                 properties.Append($"{info.Name}: {info.GetValue(this, null)} ");
             }

@@ -98,9 +98,9 @@ namespace WindowsService.Foundation.Firewall.Rules {
         public override bool Equals(object obj) {
             var retv = false;
 
-            var rule = obj as SpeedLimit;
-            if (rule != null) {
-                retv = (ClientId == rule.ClientId);
+            var other = obj as SpeedLimit;
+            if (other != null) {
+                retv = (ClientId == other.ClientId);
             }
 
             return retv;

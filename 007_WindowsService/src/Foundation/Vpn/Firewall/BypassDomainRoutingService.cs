@@ -91,9 +91,9 @@ namespace WindowsService.Foundation.Vpn.Firewall
         {
             lock (resolvedDomainsLock)
             {
-                foreach (IPAddress resolvedDomain in resolvedDomains)
+                foreach (IPAddress address in resolvedDomains)
                 {
-                    bypassRouteService.DeleteBypassRoute(resolvedDomain);
+                    bypassRouteService.DeleteBypassRoute(address);
                 }
                 resolvedDomains.Clear();
             }

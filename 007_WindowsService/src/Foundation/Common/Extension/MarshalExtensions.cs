@@ -62,10 +62,10 @@ namespace WindowsService.Foundation.Common.Extension
             where TEnum : Enum
         {
             Type enumType = typeof(TEnum);
-            Type underCertaintyType = Enum.GetUnderlyingType(enumType);
+            Type underlyingType = Enum.GetUnderlyingType(enumType);
             // The read width follows the enum's underlying type, so a byte-backed enum reads one
             // byte.
-            int enumStorageSize = Marshal.SizeOf(underCertaintyType);
+            int enumStorageSize = Marshal.SizeOf(underlyingType);
 
             return enumStorageSize switch
             {
@@ -75,7 +75,7 @@ namespace WindowsService.Foundation.Common.Extension
                 8 => (TEnum)Enum.ToObject(enumType, Marshal.ReadInt64(source)),
                 _ => throw new InvalidOperationException(string.Format(CultureInfo.InvariantCulture,
                     "Invalid enum '{0}' base type ('{1}') size ({2} bytes)." +
-                    " Should be either 1, 2, 4 or 8 bytes.", enumType.Name, underCertaintyType.Name, enumStorageSize))
+                    " Should be either 1, 2, 4 or 8 bytes.", enumType.Name, underlyingType.Name, enumStorageSize))
             };            
         }
 

@@ -116,12 +116,12 @@ namespace WindowsService.Foundation.Common.Networking
         {
             if (!string.IsNullOrEmpty(value))
             {
-                var semiIndex = value.Split('/');
+                var parts = value.Split('/');
                 // The input must have exactly one '/', and the length must fit the address family.
                 // Other families are rejected.
-                if (semiIndex.Length == 2 &&
-                    IPAddress.TryParse(semiIndex[0], out IPAddress prefix) &&
-                    byte.TryParse(semiIndex[1], out byte bits) &&
+                if (parts.Length == 2 &&
+                    IPAddress.TryParse(parts[0], out IPAddress prefix) &&
+                    byte.TryParse(parts[1], out byte bits) &&
                     (prefix.AddressFamily == AddressFamily.InterNetwork && bits <= 32 ||
                     prefix.AddressFamily == AddressFamily.InterNetworkV6 && bits <= 128))
                 {

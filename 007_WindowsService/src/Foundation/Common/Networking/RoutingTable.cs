@@ -32,9 +32,7 @@ namespace WindowsService.Foundation.Common.Networking
 
             forwardRow.InterfaceIndex = (uint)interfaceIndex.Index;
             forwardRow.DestinationPrefix.Prefix = ConvertSocketAddress(destinationNetwork.Prefix);
-            // The cast to byte keeps only the low 8 bits, so PrefixLength is expected to be 0 to
-            // 128.
-            forwardRow.DestinationPrefix.PrefixLength = (byte)destinationNetwork.PrefixLength;
+            forwardRow.DestinationPrefix.PrefixLength = destinationNetwork.PrefixLength;
             forwardRow.NextHop = ConvertSocketAddress(gateway);
             // NETMGMT marks the route as a static management route.
             forwardRow.Protocol = UnsafeNativeMethods.NL_ROUTE_PROTOCOL.NETMGMT;
@@ -54,7 +52,7 @@ namespace WindowsService.Foundation.Common.Networking
 
             forwardRow.InterfaceIndex = (uint)interfaceIndex.Index;
             forwardRow.DestinationPrefix.Prefix = ConvertSocketAddress(destinationNetwork.Prefix);
-            forwardRow.DestinationPrefix.PrefixLength = (byte)destinationNetwork.PrefixLength;
+            forwardRow.DestinationPrefix.PrefixLength = destinationNetwork.PrefixLength;
 
             // Note that the gateway must be set to the value with which the route was added. Otherwise, route deletion fails.
             forwardRow.NextHop = ConvertSocketAddress(gateway);

@@ -136,8 +136,7 @@ namespace WindowsService.Foundation.Common.Networking
         /// </summary>
         static UnsafeNativeMethods.SOCKADDR_INET ConvertSocketAddress(IPAddress address)
         {
-            UnsafeNativeMethods.SOCKADDR_INET socketAddress;
-            socketAddress = default(UnsafeNativeMethods.SOCKADDR_INET);
+            var socketAddress = default(UnsafeNativeMethods.SOCKADDR_INET);
             socketAddress.si_family = (ushort)address.AddressFamily;
             switch (address.AddressFamily)
             {

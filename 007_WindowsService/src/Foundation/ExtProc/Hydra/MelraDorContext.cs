@@ -69,9 +69,9 @@ namespace WindowsService.Foundation.ExtProc.Hydra
             // for full type-library automation. Other apartments get the activation context alone.
             if (Thread.CurrentThread.GetApartmentState() == ApartmentState.MTA)
             {
-                var result1 = ProxyStubApartmentActivatorFactory?.Invoke();
-                var result2 = fullTypeLibAutomation ? ActCtxThreadActivatorFactory?.Invoke() : null;
-                return Disposable.Create(result1, result2);
+                var proxyStubActivation = ProxyStubApartmentActivatorFactory?.Invoke();
+                var actCtxActivation = fullTypeLibAutomation ? ActCtxThreadActivatorFactory?.Invoke() : null;
+                return Disposable.Create(proxyStubActivation, actCtxActivation);
             }
             
             return ActCtxThreadActivatorFactory?.Invoke();

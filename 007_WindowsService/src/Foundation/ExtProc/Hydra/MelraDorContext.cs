@@ -28,12 +28,12 @@ namespace WindowsService.Foundation.ExtProc.Hydra
                 // the current directory.
                 var assemblyPath = Path.GetDirectoryName(typeof(MelraDor).Assembly.Location);
 
-                var typeLibraryFilePath = Path.Combine(assemblyPath, "melrador.tlb");
+                var typeLibraryFilePath = Path.Combine(assemblyPath, MelraDor.TypeLibFile);
 
                 if (!File.Exists(typeLibraryFilePath))
                     throw new InvalidOperationException($"Required file '{typeLibraryFilePath}' can't be found.");
 
-                var manifestFilePath = Path.Combine(assemblyPath, "melrador.manifest");
+                var manifestFilePath = Path.Combine(assemblyPath, MelraDor.TypeLibManifestFile);
 
                 if (!File.Exists(manifestFilePath))
                     throw new InvalidOperationException($"Required file '{manifestFilePath}' can't be found.");

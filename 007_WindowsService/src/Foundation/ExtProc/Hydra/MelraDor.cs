@@ -106,35 +106,35 @@ namespace WindowsService.Foundation.ExtProc.Hydra
         {
             try
             {
-                var process = await launcher.Launch(enableHydraLogs).ConfigureAwait(false);
+                var connectParameters = await launcher.Launch(enableHydraLogs).ConfigureAwait(false);
                 
                 // Only the ready event and the Process object are disposed here; objectHandle
                 // outlives them and is passed to the instance on success.
-                using (process.ReadyEventWaitHandle)
-                using (process.Process)
+                using (connectParameters.ReadyEventWaitHandle)
+                using (connectParameters.Process)
                 {
-                    string managerName = Path.GetFileNameWithoutExtension(process.Executable).ToLowerInvariant();
+                    string managerName = Path.GetFileNameWithoutExtension(connectParameters.Executable).ToLowerInvariant();
                     // The helper registers its object under "name:pid" with the lower case file
                     // name and no extension, e.g. "hydra:4120" for Hydra.exe with process id 4120.
-                    var defaultObjectId = string.Format(CultureInfo.InvariantCulture, "{0}:{1}", managerName, process.Process.Id);
+                    var defaultObjectId = string.Format(CultureInfo.InvariantCulture, "{0}:{1}", managerName, connectParameters.Process.Id);
                     // Output is drained only if the launcher redirected it; calling
                     // BeginOutputReadLine on a stream that is not redirected throws.
-                    if (process.Process.StartInfo.RedirectStandardOutput)
+                    if (connectParameters.Process.StartInfo.RedirectStandardOutput)
                     {
-                        process.Process.OutputDataReceived += DataReceivedHandler;
-                        process.Process.BeginOutputReadLine();
+                        connectParameters.Process.OutputDataReceived += DataReceivedHandler;
+                        connectParameters.Process.BeginOutputReadLine();
                     }
-                    if (process.Process.StartInfo.RedirectStandardError)
+                    if (connectParameters.Process.StartInfo.RedirectStandardError)
                     {
-                        process.Process.ErrorDataReceived += DataReceivedHandler;
-                        process.Process.BeginErrorReadLine();
+                        connectParameters.Process.ErrorDataReceived += DataReceivedHandler;
+                        connectParameters.Process.BeginErrorReadLine();
                     }
 
                     // A zero handle means the launcher gave none, so one is opened from the
                     // Process object.
-                    var objectHandle = process.ProcessHandle == IntPtr.Zero
-                        ? ProcessHandle.FromProcess(process.Process)
-                        : ProcessHandle.FromHandle(process.ProcessHandle);
+                    var objectHandle = connectParameters.ProcessHandle == IntPtr.Zero
+                        ? ProcessHandle.FromProcess(connectParameters.Process)
+                        : ProcessHandle.FromHandle(connectParameters.ProcessHandle);
                     try
                     {
                         // Access denied is tolerated while the process still runs, and it is then
@@ -154,7 +154,7 @@ namespace WindowsService.Foundation.ExtProc.Hydra
                     try
                     {
                         var timeout = GetRpcReadyTimeout(rpcReadyTimeout);
-                        var rpcReadyTask = process.ReadyEventWaitHandle.WaitOneAsync(timeout);
+                        var rpcReadyTask = connectParameters.ReadyEventWaitHandle.WaitOneAsync(timeout);
                         // Racing readiness against exit lets a helper that dies early fail at once
                         // instead of after the whole timeout.
                         var processFinished = objectHandle.WaitOneAsync();

@@ -459,10 +459,10 @@ namespace WindowsService.Foundation.ExtProc.Hydra
         /// </summary>
         internal static void TranslateInvalidCastException(ITunnelManager rpcObj, InvalidCastException handlingException)
         {
-            IntPtr p = Marshal.GetIUnknownForObject(rpcObj);
+            IntPtr unknown = Marshal.GetIUnknownForObject(rpcObj);
             Guid typeGuid = typeof(ITunnelManager).GUID;
             IntPtr control;
-            HRESULT hr = new HRESULT(Marshal.QueryInterface(p, ref typeGuid, out control));
+            HRESULT hr = new HRESULT(Marshal.QueryInterface(unknown, ref typeGuid, out control));
             if (hr == HRESULT.E_NOINTERFACE)
             {
                 throw new InvalidOperationException("Invalid application configuration.", handlingException);

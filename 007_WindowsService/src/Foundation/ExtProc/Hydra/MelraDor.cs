@@ -578,25 +578,25 @@ namespace WindowsService.Foundation.ExtProc.Hydra
         /// <summary>
         /// An unparsable string or an unknown type gives IPAddress.None, not an exception.
         /// </summary>
-        private static IPAddress GetAddress(object x)
+        private static IPAddress GetAddress(object value)
         {
             IPAddress address;
-            var xx = x as string;
-            if (xx != null)
+            var text = value as string;
+            if (text != null)
             {
-                return IPAddress.TryParse(xx, out address) ? address : IPAddress.None;
+                return IPAddress.TryParse(text, out address) ? address : IPAddress.None;
             }
 
-            if (x is int)
+            if (value is int)
             {
                 // The bytes are reversed, so the integer is read with its most significant byte
                 // first. On a little endian machine 0x0A000001 becomes 10.0.0.1.
-                return new IPAddress(BitConverter.GetBytes((int)x).Reverse().ToArray());
+                return new IPAddress(BitConverter.GetBytes((int)value).Reverse().ToArray());
             }
 
-            if (x is uint)
+            if (value is uint)
             {
-                return new IPAddress(BitConverter.GetBytes((uint)x).Reverse().ToArray());
+                return new IPAddress(BitConverter.GetBytes((uint)value).Reverse().ToArray());
             }
 
             return IPAddress.None;

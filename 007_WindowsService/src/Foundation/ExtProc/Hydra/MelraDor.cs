@@ -1282,10 +1282,10 @@ namespace WindowsService.Foundation.ExtProc.Hydra
             {
                 using (ActivateContextForRpcCall(true))
                 {
-                    uint info;
-                    // An unknown socket leaves info at 0, and 0 is still sent to the helper.
-                    protectedSocketsMap.TryRemove(socket.Handle, out info);
-                    RpcObj.ReleaseProtectedSocket(info);
+                    uint helperSocketId;
+                    // An unknown socket leaves helperSocketId at 0, and 0 is still sent to the helper.
+                    protectedSocketsMap.TryRemove(socket.Handle, out helperSocketId);
+                    RpcObj.ReleaseProtectedSocket(helperSocketId);
                 }
             }
             catch (ExternalException ex)

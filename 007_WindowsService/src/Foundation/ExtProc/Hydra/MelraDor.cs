@@ -606,7 +606,7 @@ namespace WindowsService.Foundation.ExtProc.Hydra
         /// Joins two 32 bit halves into one value; e.g. hi 1, lo 5 gives 4294967301. A hi of
         /// 0x80000000 or more gives a negative long.
         /// </summary>
-        private static long ToUInt64(uint hi, uint lo)
+        private static long ToInt64(uint hi, uint lo)
         {
             return ((long)hi << 32) | lo;
         }
@@ -697,8 +697,8 @@ namespace WindowsService.Foundation.ExtProc.Hydra
         {
             var info = new TrafficCounters
             {
-                Rx = ToUInt64(counters.RxHi, counters.RxLo),
-                Tx = ToUInt64(counters.TxHi, counters.TxLo),
+                Rx = ToInt64(counters.RxHi, counters.RxLo),
+                Tx = ToInt64(counters.TxHi, counters.TxLo),
             };
 
             TrafficChanged.Emit(this, info);
@@ -1192,8 +1192,8 @@ namespace WindowsService.Foundation.ExtProc.Hydra
                     TRAFFIC_COUNTERS Info = RpcObj.QueryTrafficCounters();
                     return new TrafficCounters
                     {
-                        Rx = ToUInt64(Info.RxHi, Info.RxLo),
-                        Tx = ToUInt64(Info.TxHi, Info.TxLo)
+                        Rx = ToInt64(Info.RxHi, Info.RxLo),
+                        Tx = ToInt64(Info.TxHi, Info.TxLo)
                     };
                 }
             }

@@ -706,7 +706,7 @@ namespace WindowsService.Foundation.ExtProc.Hydra
 
         void ITunnelController.FireshieldDomainBlocked(uint domainsBlockedCount)
         {
-            FireshieldDomainBlocked.Emit(this, (long)domainsBlockedCount);
+            FireshieldDomainBlocked.Emit(this, domainsBlockedCount);
         }
 
         void ITunnelController.FireshieldUnsafeResource(UNSAFE_BLOCKED_RESOURCE unsafeResource)

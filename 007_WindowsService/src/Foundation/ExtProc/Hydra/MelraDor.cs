@@ -637,7 +637,7 @@ namespace WindowsService.Foundation.ExtProc.Hydra
                 }
 
                 // Exited is raised on the thread pool without being awaited, so slow handlers do
-                // not hold up Exhausted.
+                // not hold up ProcessExit.
                 Task.Run(() => Exited.SafeEmit(this, exitCode));
                 return exitCode;
             }
@@ -751,7 +751,7 @@ namespace WindowsService.Foundation.ExtProc.Hydra
         /// <summary>
         /// Completes with the exit code once the helper process ends. It is set only by Initialize.
         /// </summary>
-        internal Task<int> Exhausted
+        internal Task<int> ProcessExit
         {
             get;
             private set;
@@ -1315,7 +1315,7 @@ namespace WindowsService.Foundation.ExtProc.Hydra
                 return ProcessHandle.QueryExitCode();
             }
 
-            // Only the first caller sends Quit; later callers just wait on Exhausted.
+            // Only the first caller sends Quit; later callers just wait on ProcessExit.
             if (Interlocked.CompareExchange(ref quitPending, 1, 0) == 0)
             {
                 try
@@ -1328,7 +1328,7 @@ namespace WindowsService.Foundation.ExtProc.Hydra
                 catch (ExternalException ex)
                 {
                     // If Quit fails over COM, the process is terminated with that HRESULT as its
-                    // exit code. Denied termination is ignored, and Exhausted is still awaited.
+                    // exit code. Denied termination is ignored, and ProcessExit is still awaited.
                     try
                     {
                         ProcessHandle.Terminate(ex.HResult);
@@ -1345,7 +1345,7 @@ namespace WindowsService.Foundation.ExtProc.Hydra
                 }
             }
 
-            await Exhausted;
+            await ProcessExit;
             return ProcessHandle.QueryExitCode();
         }
 
@@ -1400,7 +1400,7 @@ namespace WindowsService.Foundation.ExtProc.Hydra
         {
             RpcObj = rpcObj;
             ProcessHandle = process;
-            Exhausted = AsyncWaitForProcessExit(processFinished, process);
+            ProcessExit = AsyncWaitForProcessExit(processFinished, process);
         }
     }
 }

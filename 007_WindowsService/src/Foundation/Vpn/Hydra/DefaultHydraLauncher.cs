@@ -59,10 +59,10 @@ namespace WindowsService.Foundation.Vpn.Hydra
                 await Context.SwitchToThreadPool(false);
             }
 
-            var client = CreateRandomEventName();
+            var eventName = CreateRandomEventName();
             // The event is named with a random name and passed to the child process as its client
             // id, so both processes can open the same handle.
-            EventWaitHandle syncHandle = new EventWaitHandle(false, EventResetMode.ManualReset, client, out _);
+            EventWaitHandle syncHandle = new EventWaitHandle(false, EventResetMode.ManualReset, eventName, out _);
 
             try
             {
@@ -74,7 +74,7 @@ namespace WindowsService.Foundation.Vpn.Hydra
                     logRootPath = Path.Combine(this.pathCatalog.WriteRootCommonDataPath, "logs");
                 }
 
-                var arguments = BuildDefaultArgumentsList(client, logRootPath);
+                var arguments = BuildDefaultArgumentsList(eventName, logRootPath);
 
                 var process = Process.Start(new ProcessStartInfo
                 {
@@ -96,7 +96,7 @@ namespace WindowsService.Foundation.Vpn.Hydra
 
                     // From here on the caller owns both handles; the catch blocks below dispose
                     // them only if a failure happens before this return.
-                    return new MelraDorConnectParameters(client, syncHandle, process, path);
+                    return new MelraDorConnectParameters(eventName, syncHandle, process, path);
                 }
                 catch
                 {

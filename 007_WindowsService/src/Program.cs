@@ -86,11 +86,11 @@ namespace WindowsService
                     return;
                 }
 
-                var dd = Marshal.GetDelegateForFunctionPointer(setDefaultDllDirectoriesAddress, typeof(SetDefaultDllDirectoriesInvoker));
+                var setDefaultDllDirectories = Marshal.GetDelegateForFunctionPointer(setDefaultDllDirectoriesAddress, typeof(SetDefaultDllDirectoriesInvoker));
 
                 // 0x1000 is LOAD_LIBRARY_SEARCH_DEFAULT_DIRS: application directory, System32 and
                 // directories added with AddDllDirectory.
-                var success = (bool)dd.DynamicInvoke(0x00001000u);
+                var success = (bool)setDefaultDllDirectories.DynamicInvoke(0x00001000u);
                 if (!success)
                 {
                     HydraLogger.Trace("Something goes wrong with setting default DLL directories.");

@@ -159,8 +159,8 @@ namespace WindowsService
 					// "STATE:60,connected,idle" reports "connected" at now plus 60 seconds, UTC.
 					var expirationSeconds = long.Parse(data[0]);
 					string status = data[1], previousStatus = data[2];
-					var getState = DateTime.UtcNow.AddSeconds(expirationSeconds);
-					StateChanged?.Invoke(this, new StateChangedEventArgs(getState, status));
+					var timestamp = DateTime.UtcNow.AddSeconds(expirationSeconds);
+					StateChanged?.Invoke(this, new StateChangedEventArgs(timestamp, status));
 					break;
 				case "BYTECOUNT":
 					// Fields are session bytes in and out; a malformed number throws and ends the

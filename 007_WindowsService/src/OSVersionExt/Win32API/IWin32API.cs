@@ -9,6 +9,6 @@ namespace WindowsService.OSVersionExt.Win32API
         /// with STATUS_SUCCESS.
         /// </summary>
         NTSTATUS RtlGetVersion(ref OSVERSIONINFOEX versionInfo);
-        int GetSystemMetrics(SystemMetric systemIndexIndex);
+        int GetSystemMetrics(SystemMetric systemMetric);
     }
 }

@@ -122,8 +122,8 @@ namespace WindowsService.Foundation.Common.Networking
                 if (parts.Length == 2 &&
                     IPAddress.TryParse(parts[0], out IPAddress prefix) &&
                     byte.TryParse(parts[1], out byte bits) &&
-                    (prefix.AddressFamily == AddressFamily.InterNetwork && bits <= 32 ||
-                    prefix.AddressFamily == AddressFamily.InterNetworkV6 && bits <= 128))
+                    (prefix.AddressFamily == AddressFamily.InterNetwork && bits <= MaxPrefixLengthIPv4 ||
+                    prefix.AddressFamily == AddressFamily.InterNetworkV6 && bits <= MaxPrefixLengthIPv6))
                 {
                     networkPrefix = Create(prefix, bits);
                     return true;
@@ -145,8 +145,8 @@ namespace WindowsService.Foundation.Common.Networking
             var prefix = IPAddress.Parse(parts[0]);
             // Values above 255 make this throw before the family check runs.
             var bits = byte.Parse(parts[1], CultureInfo.InvariantCulture);
-            if (prefix.AddressFamily == AddressFamily.InterNetwork && bits > 32 ||
-                prefix.AddressFamily == AddressFamily.InterNetworkV6 && bits > 128)
+            if (prefix.AddressFamily == AddressFamily.InterNetwork && bits > MaxPrefixLengthIPv4 ||
+                prefix.AddressFamily == AddressFamily.InterNetworkV6 && bits > MaxPrefixLengthIPv6)
             {
                 throw new FormatException($"Wrong bits count for address family");
             }

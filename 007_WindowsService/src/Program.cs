@@ -204,12 +204,11 @@ namespace WindowsService
 
         private static AssemblyInstaller GetInstaller()
         {
-            AssemblyInstaller installer = new AssemblyInstaller(
+            return new AssemblyInstaller(
                 typeof(VpnService).Assembly, null)
             {
                 UseNewContext = true
             };
-            return installer;
         }
 
         private static void ExtractResource(string resource, string path)

@@ -46,9 +46,9 @@ namespace WindowsService
 				{
 					if ((bool)adapter["IPEnabled"] && ((string)adapter["MACAddress"]).Replace(":", string.Empty) == physicalAddress)
 					{
-						var newDns = adapter.GetMethodParameters("SetIPConnectionMetric");
-						newDns["IPConnectionMetric"] = metric;
-						adapter.InvokeMethod("SetIPConnectionMetric", newDns, null);
+						var newMetric = adapter.GetMethodParameters("SetIPConnectionMetric");
+						newMetric["IPConnectionMetric"] = metric;
+						adapter.InvokeMethod("SetIPConnectionMetric", newMetric, null);
 					}
 				}
 			}

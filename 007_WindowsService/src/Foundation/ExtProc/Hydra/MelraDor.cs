@@ -106,35 +106,35 @@ namespace WindowsService.Foundation.ExtProc.Hydra
         {
             try
             {
-                var process = await launcher.Launch(enableHydraLogs).ConfigureAwait(false);
+                var connectParameters = await launcher.Launch(enableHydraLogs).ConfigureAwait(false);
                 
                 // Only the ready event and the Process object are disposed here; objectHandle
                 // outlives them and is passed to the instance on success.
-                using (process.ReadyEventWaitHandle)
-                using (process.Process)
+                using (connectParameters.ReadyEventWaitHandle)
+                using (connectParameters.Process)
                 {
-                    string managerName = Path.GetFileNameWithoutExtension(process.Executable).ToLowerInvariant();
+                    string managerName = Path.GetFileNameWithoutExtension(connectParameters.Executable).ToLowerInvariant();
                     // The helper registers its object under "name:pid" with the lower case file
                     // name and no extension, e.g. "hydra:4120" for Hydra.exe with process id 4120.
-                    var defaultObjectId = string.Format(CultureInfo.InvariantCulture, "{0}:{1}", managerName, process.Process.Id);
+                    var defaultObjectId = string.Format(CultureInfo.InvariantCulture, "{0}:{1}", managerName, connectParameters.Process.Id);
                     // Output is drained only if the launcher redirected it; calling
                     // BeginOutputReadLine on a stream that is not redirected throws.
-                    if (process.Process.StartInfo.RedirectStandardOutput)
+                    if (connectParameters.Process.StartInfo.RedirectStandardOutput)
                     {
-                        process.Process.OutputDataReceived += DataReceivedHandler;
-                        process.Process.BeginOutputReadLine();
+                        connectParameters.Process.OutputDataReceived += DataReceivedHandler;
+                        connectParameters.Process.BeginOutputReadLine();
                     }
-                    if (process.Process.StartInfo.RedirectStandardError)
+                    if (connectParameters.Process.StartInfo.RedirectStandardError)
                     {
-                        process.Process.ErrorDataReceived += DataReceivedHandler;
-                        process.Process.BeginErrorReadLine();
+                        connectParameters.Process.ErrorDataReceived += DataReceivedHandler;
+                        connectParameters.Process.BeginErrorReadLine();
                     }
 
                     // A zero handle means the launcher gave none, so one is opened from the
                     // Process object.
-                    var objectHandle = process.ProcessHandle == IntPtr.Zero
-                        ? ProcessHandle.FromProcess(process.Process)
-                        : ProcessHandle.FromHandle(process.ProcessHandle);
+                    var objectHandle = connectParameters.ProcessHandle == IntPtr.Zero
+                        ? ProcessHandle.FromProcess(connectParameters.Process)
+                        : ProcessHandle.FromHandle(connectParameters.ProcessHandle);
                     try
                     {
                         // Access denied is tolerated while the process still runs, and it is then
@@ -154,7 +154,7 @@ namespace WindowsService.Foundation.ExtProc.Hydra
                     try
                     {
                         var timeout = GetRpcReadyTimeout(rpcReadyTimeout);
-                        var rpcReadyTask = process.ReadyEventWaitHandle.WaitOneAsync(timeout);
+                        var rpcReadyTask = connectParameters.ReadyEventWaitHandle.WaitOneAsync(timeout);
                         // Racing readiness against exit lets a helper that dies early fail at once
                         // instead of after the whole timeout.
                         var processFinished = objectHandle.WaitOneAsync();
@@ -459,10 +459,10 @@ namespace WindowsService.Foundation.ExtProc.Hydra
         /// </summary>
         internal static void TranslateInvalidCastException(ITunnelManager rpcObj, InvalidCastException handlingException)
         {
-            IntPtr p = Marshal.GetIUnknownForObject(rpcObj);
+            IntPtr unknown = Marshal.GetIUnknownForObject(rpcObj);
             Guid typeGuid = typeof(ITunnelManager).GUID;
             IntPtr control;
-            HRESULT hr = new HRESULT(Marshal.QueryInterface(p, ref typeGuid, out control));
+            HRESULT hr = new HRESULT(Marshal.QueryInterface(unknown, ref typeGuid, out control));
             if (hr == HRESULT.E_NOINTERFACE)
             {
                 throw new InvalidOperationException("Invalid application configuration.", handlingException);
@@ -578,25 +578,25 @@ namespace WindowsService.Foundation.ExtProc.Hydra
         /// <summary>
         /// An unparsable string or an unknown type gives IPAddress.None, not an exception.
         /// </summary>
-        private static IPAddress GetAddress(object x)
+        private static IPAddress GetAddress(object value)
         {
             IPAddress address;
-            var xx = x as string;
-            if (xx != null)
+            var text = value as string;
+            if (text != null)
             {
-                return IPAddress.TryParse(xx, out address) ? address : IPAddress.None;
+                return IPAddress.TryParse(text, out address) ? address : IPAddress.None;
             }
 
-            if (x is int)
+            if (value is int)
             {
                 // The bytes are reversed, so the integer is read with its most significant byte
                 // first. On a little endian machine 0x0A000001 becomes 10.0.0.1.
-                return new IPAddress(BitConverter.GetBytes((int)x).Reverse().ToArray());
+                return new IPAddress(BitConverter.GetBytes((int)value).Reverse().ToArray());
             }
 
-            if (x is uint)
+            if (value is uint)
             {
-                return new IPAddress(BitConverter.GetBytes((uint)x).Reverse().ToArray());
+                return new IPAddress(BitConverter.GetBytes((uint)value).Reverse().ToArray());
             }
 
             return IPAddress.None;
@@ -606,7 +606,7 @@ namespace WindowsService.Foundation.ExtProc.Hydra
         /// Joins two 32 bit halves into one value; e.g. hi 1, lo 5 gives 4294967301. A hi of
         /// 0x80000000 or more gives a negative long.
         /// </summary>
-        private static long ToUInt64(uint hi, uint lo)
+        private static long ToInt64(uint hi, uint lo)
         {
             return ((long)hi << 32) | lo;
         }
@@ -637,7 +637,7 @@ namespace WindowsService.Foundation.ExtProc.Hydra
                 }
 
                 // Exited is raised on the thread pool without being awaited, so slow handlers do
-                // not hold up Exhausted.
+                // not hold up ProcessExit.
                 Task.Run(() => Exited.SafeEmit(this, exitCode));
                 return exitCode;
             }
@@ -697,8 +697,8 @@ namespace WindowsService.Foundation.ExtProc.Hydra
         {
             var info = new TrafficCounters
             {
-                Rx = ToUInt64(counters.RxHi, counters.RxLo),
-                Tx = ToUInt64(counters.TxHi, counters.TxLo),
+                Rx = ToInt64(counters.RxHi, counters.RxLo),
+                Tx = ToInt64(counters.TxHi, counters.TxLo),
             };
 
             TrafficChanged.Emit(this, info);
@@ -706,7 +706,7 @@ namespace WindowsService.Foundation.ExtProc.Hydra
 
         void ITunnelController.FireshieldDomainBlocked(uint domainsBlockedCount)
         {
-            FireshieldDomainBlocked.Emit(this, (long)domainsBlockedCount);
+            FireshieldDomainBlocked.Emit(this, domainsBlockedCount);
         }
 
         void ITunnelController.FireshieldUnsafeResource(UNSAFE_BLOCKED_RESOURCE unsafeResource)
@@ -751,7 +751,7 @@ namespace WindowsService.Foundation.ExtProc.Hydra
         /// <summary>
         /// Completes with the exit code once the helper process ends. It is set only by Initialize.
         /// </summary>
-        internal Task<int> Exhausted
+        internal Task<int> ProcessExit
         {
             get;
             private set;
@@ -1192,8 +1192,8 @@ namespace WindowsService.Foundation.ExtProc.Hydra
                     TRAFFIC_COUNTERS Info = RpcObj.QueryTrafficCounters();
                     return new TrafficCounters
                     {
-                        Rx = ToUInt64(Info.RxHi, Info.RxLo),
-                        Tx = ToUInt64(Info.TxHi, Info.TxLo)
+                        Rx = ToInt64(Info.RxHi, Info.RxLo),
+                        Tx = ToInt64(Info.TxHi, Info.TxLo)
                     };
                 }
             }
@@ -1282,10 +1282,10 @@ namespace WindowsService.Foundation.ExtProc.Hydra
             {
                 using (ActivateContextForRpcCall(true))
                 {
-                    uint info;
-                    // An unknown socket leaves info at 0, and 0 is still sent to the helper.
-                    protectedSocketsMap.TryRemove(socket.Handle, out info);
-                    RpcObj.ReleaseProtectedSocket(info);
+                    uint helperSocketId;
+                    // An unknown socket leaves helperSocketId at 0, and 0 is still sent to the helper.
+                    protectedSocketsMap.TryRemove(socket.Handle, out helperSocketId);
+                    RpcObj.ReleaseProtectedSocket(helperSocketId);
                 }
             }
             catch (ExternalException ex)
@@ -1315,7 +1315,7 @@ namespace WindowsService.Foundation.ExtProc.Hydra
                 return ProcessHandle.QueryExitCode();
             }
 
-            // Only the first caller sends Quit; later callers just wait on Exhausted.
+            // Only the first caller sends Quit; later callers just wait on ProcessExit.
             if (Interlocked.CompareExchange(ref quitPending, 1, 0) == 0)
             {
                 try
@@ -1328,7 +1328,7 @@ namespace WindowsService.Foundation.ExtProc.Hydra
                 catch (ExternalException ex)
                 {
                     // If Quit fails over COM, the process is terminated with that HRESULT as its
-                    // exit code. Denied termination is ignored, and Exhausted is still awaited.
+                    // exit code. Denied termination is ignored, and ProcessExit is still awaited.
                     try
                     {
                         ProcessHandle.Terminate(ex.HResult);
@@ -1345,7 +1345,7 @@ namespace WindowsService.Foundation.ExtProc.Hydra
                 }
             }
 
-            await Exhausted;
+            await ProcessExit;
             return ProcessHandle.QueryExitCode();
         }
 
@@ -1400,7 +1400,7 @@ namespace WindowsService.Foundation.ExtProc.Hydra
         {
             RpcObj = rpcObj;
             ProcessHandle = process;
-            Exhausted = AsyncWaitForProcessExit(processFinished, process);
+            ProcessExit = AsyncWaitForProcessExit(processFinished, process);
         }
     }
 }

@@ -38,7 +38,8 @@ namespace Hydra.Sdk.Windows.Tests
 
     /// <summary>
     /// The backend client as the SDK uses it (Backend.UserApi.BackendService), against the
-    /// stand-in: the reply envelope, the token, the transport, and the calls 004 did not have.
+    /// stand-in: the reply envelope, the token, the transport, and the calls for locations,
+    /// bypass domains and network rules.
     /// </summary>
     public class BackendServiceTests : IClassFixture<BackendFixture>
     {
@@ -160,7 +161,7 @@ namespace Hydra.Sdk.Windows.Tests
             Assert.NotNull(remoteConfig.ClientNetworksListHash);
         }
 
-        // Calls 004 did not have
+        // Locations, bypass domains and network rules
 
         [Fact]
         public async Task LocationsListTheCarriersCustomLocations()
